@@ -1,0 +1,50 @@
+using System;
+
+namespace SVF
+{
+    /// <summary>
+    /// Contains the arguments for the progress event of the SVFFile class.
+    /// </summary>
+    public class SVFProgressEventArgs : EventArgs
+    {
+        private int progress;
+
+        /// <summary>
+        /// Initializes a new instance of the SVF.SVFProgressEventArgs class.
+        /// </summary>
+        public SVFProgressEventArgs()
+            : this(0)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the SVF.SVFProgressEventArgs class.
+        /// </summary>
+        /// <param name="percent">The progress percent.</param>
+        public SVFProgressEventArgs(int percent)
+        {
+            Progress = percent;
+        }
+    
+        /// <summary>
+        /// Gets or sets the progress.
+        /// </summary>
+        public int Progress
+        {
+            get
+            {
+                return progress;
+            }
+            set
+            {
+                // Only negative values are rejected; values above 100 are allowed.
+                if (value < 0)
+                {
+                    throw new ArgumentOutOfRangeException("The progress percent value must be non-negative.");
+                }
+
+                progress = value;
+            }
+        }
+    }
+}

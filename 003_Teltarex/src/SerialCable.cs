@@ -1,0 +1,16 @@
+using Teltarex;
+using Teltarex.Studio.Services.Device;
+using ZalteFen;
+using System;
+using System.IO.Ports;
+
+namespace Teltarex
+{
+    public delegate void ClosedDelegate(IntPtr DriverHandle);
+
+    public delegate void FinishedDelegate();
+
+    public delegate void OpenDelegate(IntPtr DriverHandle);
+
+    public delegate void SerialCableClosedDelegate();
+}

@@ -1,0 +1,141 @@
+using System;
+using System.Collections;
+using Microsoft.Win32.SafeHandles;
+using System.Runtime.InteropServices;
+using CableInterface.Cable;
+using ZalteFen;
+
+namespace Teltarex
+{
+	public class TeltarexCableManager : CableInterface.Cable.CableManager
+	{
+		// implement driver guid
+		private Guid driverGuid=new Guid("{5EC78E73-AFDC-465F-B4EC-301E00C42EE8}");
+		TeltarexCable[] ConnectedCables = new TeltarexCable[0];
+
+        ZalteFenDeviceList deviceList;
+        Utils.PnPMessage.PnPMessageHandler pnpMsgHandler;
+
+        public TeltarexCableManager()
+        {
+        }
+
+        /// <summary>
+        /// called to initialize a manager
+        /// </summary>
+        public void Init()
+        {
+            pnpMsgHandler = new Utils.PnPMessage.PnPMessageHandler();
+            pnpMsgHandler.RegisterInterface(driverGuid);
+
+            deviceList = new ZalteFenDeviceList(pnpMsgHandler);
+            deviceList.AddGuid(driverGuid, false);
+
+            deviceList.DeviceListChanged += new ZalteFen.DeviceListChangedDelegate(ChangedHandler);
+            deviceList.Refresh();
+        }
+        
+        
+        /// <summary>
+        /// called to shutdown a manager
+        /// </summary>
+		public void ShutDown()
+		{
+        }
+
+		public CableInterface.Cable.Cable[] GetConnectedCables()
+		{
+			return ConnectedCables;
+		}
+
+
+        /// <summary>
+        /// private function to refresh connected device list
+        /// </summary>
+        private void ChangedHandler(Object sender, EventArgs e)
+        {
+            UpdateDeviceList();
+            if (d != null)
+            {
+                d(); 
+            }
+        }
+
+        private void UpdateDeviceList()
+        {
+            ZalteFenDeviceListItem[] tmpList = deviceList.ConnectedDevices;
+
+            ArrayList NewConnectedCables = new ArrayList();
+            bool[] updated = new bool[ConnectedCables.Length];
+            for (int i = 0; i < updated.Length; i++)
+                updated[i] = false;
+
+            for (int i = 0; i < tmpList.Length; i++)
+            {
+                bool NewItem = true;
+                TeltarexCable acab = new TeltarexCable(tmpList[i], pnpMsgHandler);
+                for (int j = 0; j < ConnectedCables.Length; j++)
+                {
+                    if (acab.theZalteFenDeviceListItem.ProductName == 
+                            ConnectedCables[j].theZalteFenDeviceListItem.ProductName &&
+                        acab.theZalteFenDeviceListItem.SerialNumber == 
+                            ConnectedCables[j].theZalteFenDeviceListItem.SerialNumber)
+                    {
+                        NewConnectedCables.Add(ConnectedCables[j]);
+                        updated[j] = true;
+                        NewItem = false;
+                        break;
+                    }
+                }
+
+                if (NewItem==true)
+                {
+                    TeltarexCable acab2 = new TeltarexCable(tmpList[i], pnpMsgHandler );
+                    acab2.StatusChanged += new ChangedDelegate(nc_StatusChanged);
+                    NewConnectedCables.Add(acab2);
+                }
+            }
+            ConnectedCables = new TeltarexCable[NewConnectedCables.Count];
+            NewConnectedCables.CopyTo(ConnectedCables);
+        }
+
+        private void nc_StatusChanged()
+        {
+            if (d != null)
+            {
+                d();
+            }
+        }
+
+        public static bool DriverPresent()
+        {
+            return true;
+        }
+
+        public event CableInterface.Cable.ChangedDelegate Changed 
+        {
+            add 
+            {
+                CableInterface.Cable.ChangedDelegate tmp;
+                do {
+                    tmp = d;
+                } while 
+                (System.Threading.Interlocked.CompareExchange(ref d,
+                (CableInterface.Cable.ChangedDelegate) System.Delegate.Combine(tmp,
+                value), tmp) != tmp);
+            }
+            remove 
+            {
+                CableInterface.Cable.ChangedDelegate tmp;
+                do {
+                    tmp = d;
+                } while 
+                (System.Threading.Interlocked.CompareExchange(ref d,
+                (CableInterface.Cable.ChangedDelegate) System.Delegate.Remove(tmp,
+                value), tmp) != tmp);
+            }
+        }
+
+        ChangedDelegate d;
+	}
+}

@@ -1,0 +1,11 @@
+namespace DeviceDatabase.BSDL
+{
+	public enum PortType
+	{
+		In,
+		Out,
+		Buffer,
+		InOut,
+		Linkage,
+	}
+}

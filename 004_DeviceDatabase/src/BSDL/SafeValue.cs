@@ -1,0 +1,9 @@
+namespace DeviceDatabase.BSDL
+{
+	public enum SafeValue
+	{
+		Low,
+		High,
+		X,
+	}
+}

@@ -1,0 +1,8 @@
+namespace DeviceDatabase.BSDL
+{
+	public enum TCKHaltStateValue
+	{
+		Low,
+		Both,
+	}
+}
