@@ -5,7 +5,7 @@ namespace SVF
     /// <summary>
     /// SVF exception message class.
     /// </summary>
-    public class SVFException : Exception
+    public partial class SVFException : Exception
     {
         /// <summary>
         /// A value of -1 means no line is known, and the message then has no line suffix.
@@ -86,6 +86,32 @@ namespace SVF
             get
             { 
                 return errorLine;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Problems found in a file, optionally tied to the line that caused them.
+    /// </summary>
+    public partial class SVFException
+    {
+        /// <summary>
+        /// Gets the error line in the SVF file; the same value as ErrorLine.
+        /// </summary>
+        public int LineNumber
+        {
+            get { return errorLine; }
+        }
+        public bool IsLineNumberValid
+        {
+            get
+            {
+                // Zero or negative counts as no line number, so the constructors that take no line
+                // number (-1) report invalid.
+                if(errorLine > 0)
+                    return true;
+                else
+                    return false;
             }
         }
     }

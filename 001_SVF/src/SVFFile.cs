@@ -53,8 +53,6 @@ namespace SVF
 
         #region ProgressChanged Event
 
-        public delegate void SVFProgressEventDelegate(object sender, SVFProgressEventArgs e);
-
         public event SVFProgressEventDelegate ProgressChanged;
 
         #endregion
@@ -125,8 +123,8 @@ namespace SVF
 
         #endregion
 
-        private TAPControllerState runState = TAPControllerState.RUN_TEST_IDLE;
-        private TAPControllerState endState = TAPControllerState.RUN_TEST_IDLE;
+        private TAPControllerState runState = TAPControllerState.RunTestIdle;
+        private TAPControllerState endState = TAPControllerState.RunTestIdle;
 
         /// <summary>
         /// Initializes a new instance of the SVFFile class.
@@ -521,17 +519,23 @@ namespace SVF
                 throw new SVFException("Invalid integer number.", buffer.LineNumber);
             }
 
-            int number = 0;
+            long number = 0;
 
             for (int i = 0; i < cc; i++)
             {
                 // Each digit is weighted by a falling power of ten, so "345" is 3*100 + 4*10 +
                 // 5*1.
-                number += (buffer.GetByte() - '0') * deg;
+                number += (long) (buffer.GetByte() - '0') * deg;
                 deg = (int) (deg / 10);
             }
 
-            return number;
+            // A ten-digit value above Int32.MaxValue is refused rather than wrapped.
+            if (number > Int32.MaxValue)
+            {
+                throw new SVFException("Invalid integer number.", buffer.LineNumber);
+            }
+
+            return (int) number;
         }
 
         /// <summary>
@@ -828,7 +832,22 @@ namespace SVF
         /// Processes the SVF file.
         /// </summary>
         /// <param name="jtag">A CableInterface.JTAG.IJTAG object.</param>
+        /// <exception cref="SVFException">The file is invalid or the cable failed, for example on a TDO mismatch.</exception>
         public void Process(IJTAG jtag)
+        {
+            try
+            {
+                ProcessCommands(jtag);
+            }
+            catch (JTAGException e)
+            {
+                // A cable error is reported at the line of the command that caused it.
+                throw new SVFException(e.Message, buffer.LineNumber, e);
+            }
+        }
+
+        // Plays the commands through the cable.
+        private void ProcessCommands(IJTAG jtag)
         {
             if (!isLoaded)
             {
@@ -845,10 +864,10 @@ namespace SVF
             this.jtag = jtag;
             this.jtag.SetDefaultTCKFrequency();
             this.jtag.ResetTAPController();
-            this.jtag.DREndState = TAPControllerState.RUN_TEST_IDLE;
-            this.jtag.IREndState = TAPControllerState.RUN_TEST_IDLE;
-            runState = TAPControllerState.RUN_TEST_IDLE;
-            endState = TAPControllerState.RUN_TEST_IDLE;
+            this.jtag.DREndState = TAPControllerState.RunTestIdle;
+            this.jtag.IREndState = TAPControllerState.RunTestIdle;
+            runState = TAPControllerState.RunTestIdle;
+            endState = TAPControllerState.RunTestIdle;
 
             // Clearing only lengths and compare flags is enough, because every later command
             // checks its length before it uses the stored arrays.
@@ -874,7 +893,6 @@ namespace SVF
             // Initializes progress events
             previousPosition = 0;
             RaiseProgressChangedEvent(0);
-            int i = 0;
 
             while (true)
             {
@@ -955,7 +973,6 @@ namespace SVF
                 }
 
                 UpdateProgress(buffer.Tell);
-                Console.WriteLine(i++);
             }
 
             RaiseProgressChangedEvent(100);
@@ -970,19 +987,19 @@ namespace SVF
             switch ((Keyword) id)
             {
                 case Keyword.RESET:
-                    jtag.DREndState = TAPControllerState.TEST_LOGIC_RESET;
+                    jtag.DREndState = TAPControllerState.TestLogicReset;
                     break;
 
                 case Keyword.IDLE:
-                    jtag.DREndState = TAPControllerState.RUN_TEST_IDLE;
+                    jtag.DREndState = TAPControllerState.RunTestIdle;
                     break;
 
                 case Keyword.DRPAUSE:
-                    jtag.DREndState = TAPControllerState.SHIFT_DR_PAUSE;
+                    jtag.DREndState = TAPControllerState.DRPause;
                     break;
 
                 case Keyword.IRPAUSE:
-                    jtag.DREndState = TAPControllerState.SHIFT_IR_PAUSE;
+                    jtag.DREndState = TAPControllerState.IRPause;
                     break;
 
                 default:
@@ -1000,19 +1017,19 @@ namespace SVF
             switch ((Keyword) id)
             {
                 case Keyword.RESET:
-                    jtag.IREndState = TAPControllerState.TEST_LOGIC_RESET;
+                    jtag.IREndState = TAPControllerState.TestLogicReset;
                     break;
 
                 case Keyword.IDLE:
-                    jtag.IREndState = TAPControllerState.RUN_TEST_IDLE;
+                    jtag.IREndState = TAPControllerState.RunTestIdle;
                     break;
 
                 case Keyword.DRPAUSE:
-                    jtag.IREndState = TAPControllerState.SHIFT_DR_PAUSE;
+                    jtag.IREndState = TAPControllerState.DRPause;
                     break;
 
                 case Keyword.IRPAUSE:
-                    jtag.IREndState = TAPControllerState.SHIFT_IR_PAUSE;
+                    jtag.IREndState = TAPControllerState.IRPause;
                     break;
 
                 default:
@@ -1327,23 +1344,23 @@ namespace SVF
                     // Naming a run state also resets the end state to it; a later ENDSTATE can
                     // still override it.
                     case Keyword.RESET:
-                        runState = TAPControllerState.TEST_LOGIC_RESET;
-                        endState = TAPControllerState.TEST_LOGIC_RESET;
+                        runState = TAPControllerState.TestLogicReset;
+                        endState = TAPControllerState.TestLogicReset;
                         break;
 
                     case Keyword.IDLE:
-                        runState = TAPControllerState.RUN_TEST_IDLE;
-                        endState = TAPControllerState.RUN_TEST_IDLE;
+                        runState = TAPControllerState.RunTestIdle;
+                        endState = TAPControllerState.RunTestIdle;
                         break;
 
                     case Keyword.DRPAUSE:
-                        runState = TAPControllerState.SHIFT_DR_PAUSE;
-                        endState = TAPControllerState.SHIFT_DR_PAUSE;
+                        runState = TAPControllerState.DRPause;
+                        endState = TAPControllerState.DRPause;
                         break;
 
                     case Keyword.IRPAUSE:
-                        runState = TAPControllerState.SHIFT_IR_PAUSE;
-                        endState = TAPControllerState.SHIFT_IR_PAUSE;
+                        runState = TAPControllerState.IRPause;
+                        endState = TAPControllerState.IRPause;
                         break;
 
                     default:
@@ -1351,7 +1368,7 @@ namespace SVF
                 }
 
                 // Get run_count
-                time = GetIntegerNumber();
+                time = GetRealNumber();
             }
 
             // Get state_or_time
@@ -1409,10 +1426,14 @@ namespace SVF
                 // Is MAXIMUM defined?
                 if (keywords.Contains(buffer, charsBefore, endChars) == (int) Keyword.MAXIMUM)
                 {
-                    // The SEC word after the maximum time is not checked here; it is left for the
-                    // ENDSTATE or semicolon checks.
+                    // The maximum time must be followed by SEC.
                     maxTime = GetRealNumber();
                     isMaxTimeDefined = true;
+
+                    if (keywords.Contains(buffer, charsBefore, endChars) != (int) Keyword.SEC)
+                    {
+                        throw new SVFException("RUNTEST - Invalid keyword.", buffer.LineNumber);
+                    }
                 }
 
                 else
@@ -1437,19 +1458,19 @@ namespace SVF
                 switch ((Keyword) keywords.Contains(buffer, charsBefore, endChars))
                 {
                     case Keyword.RESET:
-                        endState = TAPControllerState.TEST_LOGIC_RESET;
+                        endState = TAPControllerState.TestLogicReset;
                         break;
 
                     case Keyword.IDLE:
-                        endState = TAPControllerState.RUN_TEST_IDLE;
+                        endState = TAPControllerState.RunTestIdle;
                         break;
 
                     case Keyword.DRPAUSE:
-                        endState = TAPControllerState.SHIFT_DR_PAUSE;
+                        endState = TAPControllerState.DRPause;
                         break;
 
                     case Keyword.IRPAUSE:
-                        endState = TAPControllerState.SHIFT_IR_PAUSE;
+                        endState = TAPControllerState.IRPause;
                         break;
 
                     default:
@@ -1584,11 +1605,11 @@ namespace SVF
             // used.
             if (isTDODefined)
             {
-                jtag.ScanDR(dataTDI, 0, dataTDO, 0, dataMASK, 0, dataSMASK, 0, dataLength, ScanDRMode.DEFAULT);
+                jtag.ScanDR(dataTDI, 0, dataTDO, 0, dataMASK, 0, dataSMASK, 0, dataLength, ScanDRMode.Header);
             }
             else
             {
-                jtag.ScanDR(dataTDI, 0, null, 0, dataMASK, 0, dataSMASK, 0, dataLength, ScanDRMode.DEFAULT);
+                jtag.ScanDR(dataTDI, 0, null, 0, dataMASK, 0, dataSMASK, 0, dataLength, ScanDRMode.Header);
             }
         }
 
@@ -1703,9 +1724,8 @@ namespace SVF
 
             while (true)
             {
-                // Only one space is skipped per loop, which is enough because the loader never
-                // writes two spaces in a row outside parentheses.
-                if (buffer.Peek() == ' ')
+                // A line break followed by an indented ';' leaves two spaces in a row.
+                while (buffer.Peek() == ' ')
                 {
                     buffer.GetByte();
                 }

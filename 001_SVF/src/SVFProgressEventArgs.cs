@@ -40,10 +40,21 @@ namespace SVF
                 // Only negative values are rejected; values above 100 are allowed.
                 if (value < 0)
                 {
-                    throw new ArgumentOutOfRangeException("The progress percent value must be non-negative.");
+                    throw new ArgumentOutOfRangeException("value", "The progress percent value must be non-negative.");
                 }
 
                 progress = value;
+            }
+        }
+
+        /// <summary>
+        /// Gets the progress percent.
+        /// </summary>
+        public int Percent
+        {
+            get
+            {
+                return progress;
             }
         }
     }

@@ -2,6 +2,7 @@ using Utils.AsynchronousIO;
 using System;
 using System.Threading;
 using System.Runtime.InteropServices;
+using Overlapped = Utils.AsynchronousIO.OVERLAPPED;
 
 namespace ZalteFen
 {

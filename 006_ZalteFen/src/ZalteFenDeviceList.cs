@@ -6,10 +6,14 @@ using Microsoft.Win32;
 
 using Utils.PnPMessage;
 using Utils.AsynchronousIO;
-using Overlapped = Utils.AsynchronousIO.Overlapped;
+using Overlapped = Utils.AsynchronousIO.OVERLAPPED;
+using Win32API = Utils.AsynchronousIO.Win32API;
 
 namespace ZalteFen
 {
+	/// <summary>Raised when the device list has changed.</summary>
+	public delegate void DeviceListChangedDelegate(object sender, EventArgs e);
+
 	/// <summary>
 	/// Provides a list of connected ZalteFen Driver devices.
 	/// </summary>
@@ -134,7 +138,7 @@ namespace ZalteFen
 
 			if (pnpMsgHandler != null)
 			{
-				pnpMsgHandler.PnPEvent += new PnPEventHandler(PnPEventHandler);
+				pnpMsgHandler.PnPEvent += new PnPEventDelegate(PnPEventHandler);
 			}
 		}
 
@@ -177,14 +181,14 @@ namespace ZalteFen
 		// Handler for PnP events.
 		private void PnPEventHandler(object sender, PnPEventArgs e)
 		{
-			if (e.EventInformation != 0) return;
+			if (e.eventInformation != PnPEventInformation.InterfaceGUID) return;
 
 			lock (lockObject)
 			{
-				if (!interfaceGuids.Contains(e.InterfaceGuid)) return;
+				if (!interfaceGuids.Contains(e.interfaceGuid)) return;
 
 				// Refresh the device list.
-				RefreshDeviceList(e.InterfaceGuid);
+				RefreshDeviceList(e.interfaceGuid);
 			}
 			RaiseDeviceListChangedEvent();
 		}
@@ -199,7 +203,7 @@ namespace ZalteFen
 			List<string> addedDevices = new List<string>();
 			
 			// First remove the non-existent devices.
-			string[] symbolicLinks = SymbolicLink.GetSymbolicLinks(guid);
+			string[] symbolicLinks = SymbolicLink.GetSymbolicLinks(guid).ToArray();
 
 			foreach (string deviceLink in devices.Keys)
 			{

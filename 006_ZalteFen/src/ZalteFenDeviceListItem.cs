@@ -5,7 +5,8 @@ using System.Threading;
 using Microsoft.Win32;
 using Utils.AsynchronousIO;
 using Utils.PnPMessage;
-using Overlapped = Utils.AsynchronousIO.Overlapped;
+using Overlapped = Utils.AsynchronousIO.OVERLAPPED;
+using Win32API = Utils.AsynchronousIO.Win32API;
 
 namespace ZalteFen
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Utils.AsynchronousIO;
 using System.Threading;
 using System.Runtime.InteropServices;
+using Overlapped = Utils.AsynchronousIO.OVERLAPPED;
 
 namespace ZalteFen
 {

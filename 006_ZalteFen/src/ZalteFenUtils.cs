@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Utils.AsynchronousIO;
-using Overlapped = Utils.AsynchronousIO.Overlapped;
+using Overlapped = Utils.AsynchronousIO.OVERLAPPED;
 
 namespace ZalteFen
 {

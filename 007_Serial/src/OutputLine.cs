@@ -82,7 +82,7 @@ namespace Serial
             // Links are keyed by hash code, so two lines with equal hash codes would replace each
             // other.
             int hc = theLine.GetHashCode();
-            if (theEdge == edge.NONE)
+            if (theEdge == edge.continuous)
             {
                 if (synchronizationLinks.Contains(hc))
                 {
@@ -168,11 +168,11 @@ namespace Serial
                         {
                             // Edge times are shifted by tProp, half a period, so the linked lines
                             // sample in the middle of the bit.
-                            tempqueue.Enqueue(new triggerPair(newData[i].time + tProp, edge.RISING));
+                            tempqueue.Enqueue(new triggerPair(newData[i].time + tProp, edge.rising));
                         }
                         else // new falling edge
                         {
-                            tempqueue.Enqueue(new triggerPair(newData[i].time + tProp, edge.FALLING));
+                            tempqueue.Enqueue(new triggerPair(newData[i].time + tProp, edge.falling));
                         }
                     }
                     // currentValue carries across calls, so an edge at the start of a batch is

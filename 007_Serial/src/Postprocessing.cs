@@ -92,14 +92,17 @@ internal class Postprocessing : InputBitstream{
 		System.Collections.Queue posBits=new System.Collections.Queue();
 		int numBits=data.Length;
 		// When a count is set, only that many input bits are looked at. In SPI mode, start, parity
-		// and stop bits use up input without lowering the count.
-		if(diNum >=0 && diNum < data.Length)
+		// and stop bits use up input without lowering the count, so the whole batch is looked at
+		// up to the end of the frame that completes the count.
+		if(diNum >=0 && diNum < data.Length && diSerialMode!=serialMode.SPI)
 			numBits=diNum;
 		for(int i=0; i < numBits; i++){
 			if(diSerialMode==serialMode.SPI){
+				if(diNum==0 && currentSpiState==spiState.WAIT_START)
+					break;
 				switch(currentSpiState){
 					case spiState.WAIT_START:
-						if(data[i]==bit.B0){
+						if(data[i]==bit.zero){
 							// The frame takes spiDataBitNum data bits, since the first one also
 							// goes through READING before the counter is checked.
 							spiBitsLeft=spiDataBitNum - 1;
@@ -108,8 +111,9 @@ internal class Postprocessing : InputBitstream{
 						}
 						break;
 					case spiState.READING:
-						posBits.Enqueue(data[i]);
-						if (data[i]==bit.B1){
+						if(diNum != 0)
+							posBits.Enqueue(data[i]);
+						if (data[i]==bit.one){
 							currentParity++;
 						}
 						if (spiBitsLeft>0){
@@ -136,15 +140,15 @@ internal class Postprocessing : InputBitstream{
 						}
 						if(data[i] != actParity){
 							// B2 is put into the data stream to mark a parity error.
-							posBits.Enqueue(bit.B2);  //P_ERROR
+							posBits.Enqueue(bit.error);  //P_ERROR
 						}
 						currentSpiState=spiState.WAIT_STOP;
 						break;
 					case spiState.WAIT_STOP:
 						// Stop bits are checked only when frame checking is on. A failed check
 						// also puts B2 in the stream.
-						if( spiFrameCheck && data[i]!=bit.B1){
-							posBits.Enqueue(bit.B2);  //P_ERROR
+						if( spiFrameCheck && data[i]!=bit.one){
+							posBits.Enqueue(bit.error);  //P_ERROR
 						}
 						currentSpiState=spiState.WAIT_START;
 						break;

@@ -40,7 +40,7 @@ internal class Queue : OutputBitstream {
 		realQueue=new System.Collections.Queue();
 		infiniteQueue=new System.Collections.Queue();
 		myQueue=realQueue;
-		lastElement=bit.B0;
+		lastElement=bit.zero;
 	}
 	
 	/// <summary>
@@ -124,7 +124,7 @@ internal class Queue : OutputBitstream {
 	{
 		realQueue.Clear();
 		infiniteQueue.Clear();
-		lastElement=bit.B0;
+		lastElement=bit.zero;
 		myQueue=realQueue;
 		theGraph.refresh(whichLine,myQueue.Count);
 	}

@@ -159,6 +159,8 @@ internal class SerialIOManager {
 					};
 						
 			datapack.qop=qop;
+			// ASYNC_CLK is not written to the device, but its record is drained the same way.
+			outputLines[3].getData(startTime+SchedulePeriod);
 			
 			qualifiedInputPattern[] qip={new qualifiedInputPattern(diInputLine.getSampleTimes(startTime+SchedulePeriod),linemask.DI)};
 		

@@ -62,37 +62,37 @@ internal class SoftwareSerialCable:SerialCable,CableInterface.Serial.SerialInter
 		specs.domains[0].configs[0].lines=new edge[5];
 		// Index 0 (CLK) is the trigger line. setSyncConfig takes it as the clock that every other
 		// line follows.
-		specs.domains[0].configs[0].lines[0]=edge.trigger;
-		specs.domains[0].configs[0].lines[1]=edge.positive;
-		specs.domains[0].configs[0].lines[2]=edge.positive;
-		specs.domains[0].configs[0].lines[4]=edge.negative;
+		specs.domains[0].configs[0].lines[0]=edge.both;
+		specs.domains[0].configs[0].lines[1]=edge.rising;
+		specs.domains[0].configs[0].lines[2]=edge.rising;
+		specs.domains[0].configs[0].lines[4]=edge.falling;
 		specs.domains[0].configs[1]=new SyncConfig();
 		specs.domains[0].configs[1].lines=new edge[5];
-		specs.domains[0].configs[1].lines[0]=edge.trigger;
-		specs.domains[0].configs[1].lines[1]=edge.positive;
-		specs.domains[0].configs[1].lines[2]=edge.positive;
-		specs.domains[0].configs[1].lines[4]=edge.positive;
+		specs.domains[0].configs[1].lines[0]=edge.both;
+		specs.domains[0].configs[1].lines[1]=edge.rising;
+		specs.domains[0].configs[1].lines[2]=edge.rising;
+		specs.domains[0].configs[1].lines[4]=edge.rising;
 		specs.domains[0].configs[2]=new SyncConfig();
 		specs.domains[0].configs[2].lines=new edge[5];
-		specs.domains[0].configs[2].lines[0]=edge.trigger;
-		specs.domains[0].configs[2].lines[1]=edge.negative;
-		specs.domains[0].configs[2].lines[2]=edge.positive;
-		specs.domains[0].configs[2].lines[4]=edge.negative;
+		specs.domains[0].configs[2].lines[0]=edge.both;
+		specs.domains[0].configs[2].lines[1]=edge.falling;
+		specs.domains[0].configs[2].lines[2]=edge.rising;
+		specs.domains[0].configs[2].lines[4]=edge.falling;
 		specs.domains[0].configs[3]=new SyncConfig();
 		specs.domains[0].configs[3].lines=new edge[5];
-		specs.domains[0].configs[3].lines[0]=edge.trigger;
-		specs.domains[0].configs[3].lines[1]=edge.negative;
-		specs.domains[0].configs[3].lines[2]=edge.positive;
-		specs.domains[0].configs[3].lines[4]=edge.positive;
+		specs.domains[0].configs[3].lines[0]=edge.both;
+		specs.domains[0].configs[3].lines[1]=edge.falling;
+		specs.domains[0].configs[3].lines[2]=edge.rising;
+		specs.domains[0].configs[3].lines[4]=edge.rising;
 		
 		lines=new Line[5];
 		outputLines=new OutputLine[4];
 
-		lines[0]=new OutputLine(graphconnector,0,CableInterface.Serial.line.CLK);
-		lines[1]=new OutputLine(graphconnector,0,CableInterface.Serial.line.DO);
-		lines[2]=new OutputLine(graphconnector,0,CableInterface.Serial.line.RST);
-		lines[3]=new OutputLine(graphconnector,0,CableInterface.Serial.line.ASYNC_CLK);
-		lines[4]=new InputLine(graphconnector,0,CableInterface.Serial.line.DI);
+		lines[0]=new OutputLine(graphconnector,0,CableInterface.Serial.line.clk);
+		lines[1]=new OutputLine(graphconnector,0,CableInterface.Serial.line.ext);
+		lines[2]=new OutputLine(graphconnector,0,CableInterface.Serial.line.rst);
+		lines[3]=new OutputLine(graphconnector,0,CableInterface.Serial.line.asy);
+		lines[4]=new InputLine(graphconnector,0,CableInterface.Serial.line.di);
 		
 		outputLines[0]=(OutputLine)lines[0];
 		outputLines[1]=(OutputLine)lines[1];
@@ -165,7 +165,7 @@ internal class SoftwareSerialCable:SerialCable,CableInterface.Serial.SerialInter
 		//find clk local
 		OutputLine clklocal=null;
 		for(int i=0;i<outputLines.Length; i++){
-			if(currentconfig.lines[i]==edge.trigger){
+			if(currentconfig.lines[i]==edge.both){
 				clklocal=outputLines[i];
 			}
 		}
@@ -214,7 +214,7 @@ internal class SoftwareSerialCable:SerialCable,CableInterface.Serial.SerialInter
 	
 	public SerialInterfaceType getSerialInterfaceType()
 	{
-		return SerialInterfaceType.BitBang;
+		return SerialInterfaceType.BITBANG;
 	}
 	
 	/// <summary>

@@ -529,15 +529,18 @@ namespace DeviceDatabase.BSDL
             if (j == 0)
                 throw new BSDLException("Invalid integer number.", buffer.LineNumber);
 
-            int r = 0;
+            long r = 0;
 
             for (int q = 0; q < j; q++)
             {
-                r += ((buffer.GetByte() - '0') * i);
+                r += ((long)(buffer.GetByte() - '0') * i);
                 i /= 10;
             }
 
-            return r;
+            if (r > int.MaxValue)
+                throw new BSDLException("Invalid integer number.", buffer.LineNumber);
+
+            return (int)r;
         }
 
         private double GetRealNumber()
@@ -792,7 +795,7 @@ namespace DeviceDatabase.BSDL
                     throw new BSDLException("String constant expected.", buffer.LineNumber);
 
                 buffer.ReadMode = DataBufferReadMode.MoveToNextWord;
-                defaultPackageName = buffer.GetNextWord(charsBefore, endChars);
+                bsdlData.packageName = defaultPackageName = buffer.GetNextWord(charsBefore, endChars);
 
                 buffer.ReadMode = DataBufferReadMode.StopOnWhiteSpace;
                 while (buffer.Peek() == ' ')
@@ -991,7 +994,7 @@ namespace DeviceDatabase.BSDL
             buffer.ReadMode = DataBufferReadMode.StopOnWhiteSpace;
             if (keywords.Contains(buffer, charsBefore, endChars) != (int)Keyword.USE)
                 throw new BSDLException("'USE' expected.", buffer.LineNumber);
-            while (buffer.GetByte() != ';') ;
+            SkipStatement();
 
             while (true)
             {
@@ -1001,7 +1004,7 @@ namespace DeviceDatabase.BSDL
                     buffer.Seek(filePosition, SeekOrigin.Begin);
                     break;
                 }
-                while (buffer.GetByte() != ';') ;
+                SkipStatement();
             }
         }
 
@@ -1059,7 +1062,7 @@ namespace DeviceDatabase.BSDL
                     buffer.Seek(filePosition, SeekOrigin.Begin);
                     break;
                 }
-                while (buffer.GetByte() != ';') ;
+                SkipStatement();
             }
         }
 
@@ -1474,7 +1477,7 @@ namespace DeviceDatabase.BSDL
                 else
                     throw;
             }
-            while (buffer.GetByte() != ';') ;
+            SkipStatement();
         }
 
         private void GetOptionalRegisters()
@@ -1617,13 +1620,27 @@ namespace DeviceDatabase.BSDL
 
         private void GetRegisterAccessDescription()
         {
-            while (buffer.GetByte() != ';') ;
+            int filePosition = buffer.Tell;
+            buffer.ReadMode = DataBufferReadMode.StopOnWhiteSpace;
+            bool isRegisterAccess = (keywords.Contains(buffer, charsBefore, endChars) == (int)Keyword.ATTRIBUTE)
+                && (keywords.Contains(buffer, charsBefore, endChars) == (int)Keyword.REGISTER_ACCESS);
+            buffer.Seek(filePosition, SeekOrigin.Begin);
+            if (isRegisterAccess)
+                SkipStatement();
         }
 
         private void GetBoundaryScanRegisterDescription()
         {
-            while (buffer.GetByte() != ';') ;
-            while (buffer.GetByte() != ';') ;
+            SkipStatement();
+            SkipStatement();
+        }
+
+        private void SkipStatement()
+        {
+            int c;
+            while ((c = buffer.GetByte()) != ';')
+                if (c == -1)
+                    throw new BSDLException("';' expected.", buffer.LineNumber);
         }
 
         private void GetDesignWarning()
@@ -1643,7 +1660,7 @@ namespace DeviceDatabase.BSDL
                     throw;
             }
 
-            while (buffer.GetByte() != ';') ;
+            SkipStatement();
         }
         #endregion
 

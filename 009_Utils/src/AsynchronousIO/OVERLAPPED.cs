@@ -4,16 +4,17 @@ using System.Threading;
 using System.Security.Permissions;
 using System.Net.Sockets;
 
-namespace ZalteFen
+namespace Utils.AsynchronousIO
 {
 	/// <summary>
 	/// Holds a Windows OVERLAPPED structure in unmanaged memory so its address stays fixed while
 	/// the kernel writes to it during an asynchronous transfer.
 	/// </summary>
-	internal class OVERLAPPED : IDisposable
+	public class OVERLAPPED : IDisposable
 	{
 		private IntPtr ptr;
 		private int isDisposed;
+		private EventWaitHandle completedEvent;
 		public IntPtr Internal
 		{
 			get
@@ -81,7 +82,7 @@ namespace ZalteFen
 #region Construction / Destruction
 		public IntPtr UnmanagedPointer { get { if (isDisposed != 0) throw new ObjectDisposedException(ToString()); return ptr; } }
 
-		internal OVERLAPPED()
+		public OVERLAPPED()
 		{
 			// Two pointer-sized fields, two 32-bit offsets and the event handle: 3*8+8 = 32 bytes
 			// on 64-bit, 3*4+8 = 20 on 32-bit.
@@ -112,5 +113,23 @@ namespace ZalteFen
 			GC.SuppressFinalize(this);
 		}
 #endregion
+
+		/// <summary>
+		/// Clears the structure and sets its event (reset) before the structure is used for a request.
+		/// </summary>
+		public void Initialize(EventWaitHandle e)
+		{
+			if (isDisposed != 0) throw new ObjectDisposedException(ToString());
+			for (int i = 0; i < Size; i++)
+			{
+				Marshal.WriteByte(ptr, i, 0);
+			}
+			e.Reset();
+			completedEvent = e;
+			hEvent = e.SafeWaitHandle.DangerousGetHandle();
+		}
+
+		/// <summary>The event given to <see cref="Initialize"/>; null before it.</summary>
+		public EventWaitHandle Event { get { return completedEvent; } }
 	}
 }
