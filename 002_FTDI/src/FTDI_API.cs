@@ -82,7 +82,7 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
     FTDCB theFTDCB;
     WinAPI.COMMTIMEOUTS theCOMMTIMEOUTS;
     bool open;
-    uint W32Handle;
+    IntPtr W32Handle;
     internal bool Open {
         get {
             return open;
@@ -105,22 +105,29 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
 		H = Marshal.AllocHGlobal(SerialBytes.Length);
 		Marshal.Copy(SerialBytes,0,H,SerialBytes.Length);
 		W32Handle=FTDI.FT_W32_CreateFile(
-			(uint)(int)H,
+			H,
 			0xC0000000, // GENERIC_READ | GENERIC_WRITE
 			0,
 			System.IntPtr.Zero,
 			3, // OPEN_EXISTING
 			(uint)(W32_FT_FileFlagsAndAttributes.FILE_FLAG_OVERLAPPED|W32_FT_FileFlagsAndAttributes.FILE_ATTRIBUTE_NORMAL|W32_FT_FileFlagsAndAttributes.FT_OPEN_BY_SERIAL_NUMBER),
 			System.IntPtr.Zero);
+		Marshal.FreeHGlobal(H);
+		if(W32Handle == new IntPtr(-1)) {
+			throw new CableException("openDevice: FT_W32_CreateFile failed. Error code: "+Marshal.GetLastWin32Error());
+		}
 		// The driver handle is read as a pointer stored 8 bytes into the block that W32Handle
 		// refers to.
 		IntPtr pDriverHandle = Marshal.ReadIntPtr((System.IntPtr)((long)W32Handle+8));
 		if(OpenedEvent != null) OpenedEvent(pDriverHandle);
 		// Get the current DCB.
 		IntPtr H2 = Marshal.AllocHGlobal(80);
-		// FTDCB wraps this 80-byte buffer, which is sized to match StructLayout Size=80 of FTDCB.
-		// setBaudRate later writes it back through pFTDCB.
-		FTDI.FT_W32_GetCommState(W32Handle,H2);
+		// FTDCB wraps this buffer, which is larger than a DCB. setBaudRate later writes it back
+		// through pFTDCB.
+		if(!FTDI.FT_W32_GetCommState(W32Handle,H2)) {
+			FTDI.FT_W32_CloseHandle(W32Handle);
+			throw new CableException("openDevice: FT_W32_GetCommState failed. Error code: "+Marshal.GetLastWin32Error());
+		}
 		theFTDCB = new FTDCB(H2);
 		// Set the read and write timeouts
 		theCOMMTIMEOUTS = new WinAPI.COMMTIMEOUTS();
@@ -238,11 +245,6 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
 				if(period<shortestPeriod) {
 					shortestPeriod=period;
 				}
-			} else { // same value instead increment this.
-				// A change at the same time as the one before is folded into it, so coincident
-				// changes on different pins act as one. For example, +0x08 at t and -0x01 at t
-				// become -0x01 + 0x08 = 7 in this slot.
-				changevalues[i]+=changevalues[i-1];
 			}
 			i++;
 		}
@@ -289,7 +291,7 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
 		// Worked number: with TimePerByte 25000 and the first change at startTime+60000, bytes
 		// 0..2 are given the initial value.
 		int endbyte=(int)System.Math.Floor((double)((changetimes[0]-startTime)/TimePerByte));
-		for(j=startbyte;j<=endbyte;j++) {
+		for(j=startbyte;j<=endbyte && j<ByteCount;j++) {
 			newOutputData.data[j]=b;
 		}
 		byte c = b;
@@ -302,7 +304,7 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
 			if(changevalues[changeIndex]>0)
 				c |= (byte)changevalues[changeIndex];
 
-			for(j=startbyte;j<=endbyte;j++) {
+			for(j=startbyte;j<=endbyte && j<ByteCount;j++) {
 				newOutputData.data[j]=c;
 			}
 		}
@@ -638,7 +640,7 @@ internal class FTDIOverlappedRead : OverlappedRead {
             }
         } else {
             // Copy from the buffer to the managed buffer
-            Marshal.Copy(p_bufPtr,p_buf,0,(int)p_BytesToTransfer);
+            Marshal.Copy(p_bufPtr,p_buf,0,(int)p_BytesTransferred);
             p_Complete = true;
             IOEnd = System.DateTime.Now.Ticks;
         }
@@ -651,7 +653,7 @@ internal class FTDIOverlappedRead : OverlappedRead {
         if(status!=0) {
             // Success
             // Copy from the buffer to the managed buffer
-            Marshal.Copy(p_bufPtr,p_buf,0,(int)p_BytesToTransfer);
+            Marshal.Copy(p_bufPtr,p_buf,0,(int)p_BytesTransferred);
             p_Complete = true;
             IOEnd = System.DateTime.Now.Ticks;
         } else {

@@ -261,11 +261,12 @@ namespace FTDI
 				{
 					throw new System.InvalidOperationException("JTAG chain is not opened.");
 				}
-				// The value is checked only for sign.
 				if (value <= 0)
 				{
 					throw new System.ArgumentException("TCK frequency must be positive.");
 				}
+				theDevice.MPSSE_SetTCKFreq((int)value);
+				tckFrequency = value;
 			}
 		}
 
@@ -742,7 +743,7 @@ namespace FTDI
 					theDevice.MPSSE_WriteTMSReadTDO(resetTMS, ref dummyBuffer, resetTMSLength, 1); // Reset TAP controller.
 					theDevice.MPSSE_WriteTMSReadTDO(shiftDRTMS, ref dummyBuffer, shiftDRTMSLength, 1); // Entering the SHIFT-DR stage.
 				}
-				catch (JTAGException)
+				catch (Exception)
 				{
 					// The device was opened by EnableJTAGInterface, so it is closed before the
 					// exception is passed on to the caller.
@@ -772,7 +773,7 @@ namespace FTDI
 					{
 						theDevice.MPSSE_WriteTDIReadTDO(TDI, ref TDO, detectionLength);
 					}
-					catch (JTAGException)
+					catch (Exception)
 					{
 						Close(false);
 
@@ -836,7 +837,7 @@ namespace FTDI
 				// value of currentState.
 				theDevice.MPSSE_WriteTMSReadTDO(resetTMS, ref dummyBuffer, resetTMSLength, 1); // Reset TAP controller.
 			}
-			catch (JTAGException)
+			catch (Exception)
 			{
 				Close(false);
 
@@ -1074,18 +1075,21 @@ namespace FTDI
 
 			// In ScanOut mode a null tdo means the captured bits are discarded. In the other mode
 			// tdo and mask hold the expected values and the bits to compare.
-			if (tdoMode == TDOMode.ScanOut)
+			bool verified = true;
+			if (tdoMode == TDOMode.ReadWrite)
 			{
 				if (tdo != null)
 				{
 					// Readback TDO.
-					DecomposeData(HeaderLength, ref HeaderTdo, HeaderMask, bitSize, ref tdo, mask, TrailerLength, ref TrailerTdo, TrailerMask, DataLength, thisTDO);
+					byte[] readTdo = SkipBytes(tdo, tdoOffset);
+					DecomposeData(HeaderLength, ref HeaderTdo, HeaderMask, bitSize, ref readTdo, SkipBytes(mask, maskOffset), TrailerLength, ref TrailerTdo, TrailerMask, DataLength, thisTDO);
+					Array.Copy(readTdo, 0, tdo, tdoOffset, readTdo.Length);
 				}
 			}
 			else
 			{
 				// Verify TDO.
-				VerifyData(HeaderLength, HeaderTdo, HeaderMask, bitSize, tdo, mask, TrailerLength, TrailerTdo, TrailerMask, DataLength, thisTDO);
+				verified = VerifyData(HeaderLength, HeaderTdo, HeaderMask, bitSize, SkipBytes(tdo, tdoOffset), SkipBytes(mask, maskOffset), TrailerLength, TrailerTdo, TrailerMask, DataLength, thisTDO);
 			}
 			// If the controller is not moved after the shift, it stays in Exit1-IR. That is
 			// recorded so the next state change starts from the right place.
@@ -1096,6 +1100,10 @@ namespace FTDI
 			else
 			{
 				currentState = TAPControllerState.IRExit1;
+			}
+			if (!verified)
+			{
+				throw new JTAGException("Verify error.");
 			}
 
 			#endregion
@@ -1187,7 +1195,7 @@ namespace FTDI
 
 			// Full and Head scans may start in a stable state and are moved into Shift-DR. Other
 			// modes continue a scan in progress and must start in Shift-DR.
-			if ((mode == ScanDRMode.Full) || (mode == ScanDRMode.Head))
+			if ((mode == ScanDRMode.Header) || (mode == ScanDRMode.DataRegister))
 			{
 				// Check start state.
 				if (stateTransitionBeforeShift)
@@ -1219,7 +1227,7 @@ namespace FTDI
 				}
 			}
 
-			if ((mode == ScanDRMode.Full) || (mode == ScanDRMode.Head))
+			if ((mode == ScanDRMode.Header) || (mode == ScanDRMode.DataRegister))
 			{
 				if (stateTransitionBeforeShift)
 				{
@@ -1266,6 +1274,16 @@ namespace FTDI
 				modifiedSmask[i - smaskOffset] = smask[i];
 			}
 
+			// The header goes with the first segment and the trailer with the last one.
+			if ((mode != ScanDRMode.Header) && (mode != ScanDRMode.DataRegister))
+			{
+				HeaderLength = 0;
+			}
+			if ((mode != ScanDRMode.Header) && (mode != ScanDRMode.DataRegisterTrailer))
+			{
+				TrailerLength = 0;
+			}
+
 			ComposeData(HeaderLength, HeaderTdi, HeaderSmask, bitSize, modifiedTdi, modifiedSmask, TrailerLength, TrailerTdi, TrailerSmask,
 				ref DataLength, ref Data, ref TDIVal, ref lastBitIndex, ref lastBitMask);
 
@@ -1291,28 +1309,31 @@ namespace FTDI
 			{
 				// Only Full and Tail scans move on to the DR end state. Head and middle segments
 				// do not.
-				if ((mode == ScanDRMode.Full) || (mode == ScanDRMode.Tail))
+				if ((mode == ScanDRMode.Header) || (mode == ScanDRMode.DataRegisterTrailer))
 				{
 					SetTAPControllerState(theState);
 				}
 			}
 
-			if (tdoMode == TDOMode.ScanOut)
+			bool verified = true;
+			if (tdoMode == TDOMode.ReadWrite)
 			{
 				if (tdo != null)
 				{
 					// Readback TDO.
-					DecomposeData(HeaderLength, ref HeaderTdo, HeaderMask, bitSize, ref tdo, mask, TrailerLength, ref TrailerTdo, TrailerMask, DataLength, thisTDO);
+					byte[] readTdo = SkipBytes(tdo, tdoOffset);
+					DecomposeData(HeaderLength, ref HeaderTdo, HeaderMask, bitSize, ref readTdo, SkipBytes(mask, maskOffset), TrailerLength, ref TrailerTdo, TrailerMask, DataLength, thisTDO);
+					Array.Copy(readTdo, 0, tdo, tdoOffset, readTdo.Length);
 				}
 			}
 			else
 			{
 				// Verify TDO.
-				VerifyData(HeaderLength, HeaderTdo, HeaderMask, bitSize, tdo, mask, TrailerLength, TrailerTdo, TrailerMask, DataLength, thisTDO);
+				verified = VerifyData(HeaderLength, HeaderTdo, HeaderMask, bitSize, SkipBytes(tdo, tdoOffset), SkipBytes(mask, maskOffset), TrailerLength, TrailerTdo, TrailerMask, DataLength, thisTDO);
 			}
-			// For Head and middle segments the state is recorded as Shift-DR so that the next
-			// ScanDR segment passes the start state check.
-			if ((mode == ScanDRMode.Full) || (mode == ScanDRMode.Tail))
+			// Head and middle segments go back from Exit1-DR to Shift-DR through Pause-DR and
+			// Exit2-DR (TMS 0, 1, 0), which shifts nothing, so the next segment goes on.
+			if ((mode == ScanDRMode.Header) || (mode == ScanDRMode.DataRegisterTrailer))
 			{
 				if (stateTransitionAfterShift)
 				{
@@ -1325,7 +1346,12 @@ namespace FTDI
 			}
 			else
 			{
+				theDevice.MPSSE_WriteTMSReadTDO(new byte[1] { 0x02 }, ref lastTDO, 3, 0);
 				currentState = TAPControllerState.ShiftDR;
+			}
+			if (!verified)
+			{
+				throw new JTAGException("Verify error.");
 			}
 
 			#endregion
@@ -2283,6 +2309,20 @@ namespace FTDI
 		}
 
 		/// <summary>
+		/// The bytes of data from offset on (null stays null).
+		/// </summary>
+		private static byte[] SkipBytes(byte[] data, int offset)
+		{
+			if (data == null || offset == 0)
+			{
+				return data;
+			}
+			byte[] result = new byte[data.Length - offset];
+			Array.Copy(data, offset, result, 0, result.Length);
+			return result;
+		}
+
+		/// <summary>
 		/// Fill up entire data structure with ones.
 		/// </summary>
 		private void FillMaskWithAllCares(byte[] data, int offset, int bitLength)
@@ -2421,7 +2461,7 @@ namespace FTDI
 				}
 
 				int bitCount = 0;
-				if (dataArray != null)
+				if (dataArray != null && count > 0)
 				{
 					for (int i = 0; i < dataArray.Length; ++i)
 					{
@@ -2514,7 +2554,7 @@ namespace FTDI
 				}
 				int bitCount = 0;
 
-				if (dataArray != null)
+				if (dataArray != null && count > 0)
 				{
 					for (int i = 0; i < dataArray.Length; ++i)
 					{
@@ -2600,7 +2640,7 @@ namespace FTDI
 					count = TrailerLength;
 				}
 				int bitCount = 0;
-				if (dataArray != null)
+				if (dataArray != null && count > 0)
 				{
 					for (int i = 0; i < dataArray.Length; ++i)
 					{
@@ -2649,7 +2689,7 @@ namespace FTDI
 		private JTAGDeviceDatabase deviceDatabase;
 		private bool useCustomHeadersAndTrailers = false;
 		private bool instructionLengthCheck = false;
-		private TDOMode tdoMode = TDOMode.ScanOut;
+		private TDOMode tdoMode = TDOMode.ReadWrite;
 		private TAPControllerState currentState = TAPControllerState.TestLogicReset;
 		private bool isOpened = false;
 		private int selectedDevice;

@@ -1,80 +1,20 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace FTDI {
+namespace WinAPI {
 
-/// <summary>
-/// Win32 API externs and structures. used by the rest of the program.
-/// </summary>
-class WinAPI {
-    /// <summary>
-    /// Win32 API external functions
-    /// </summary>
-	#region API functions
-	[ DllImport("kernel32")]
-	[ return: MarshalAs(UnmanagedType.Bool) ]
-	public static extern bool ReadFileEx (
-		System.IntPtr hFile ,
-		System.IntPtr lpBuffer ,
-		uint nNumberOfBytesToRead ,
-		System.IntPtr lpOverlapped,
-        System.IntPtr lpCompletionRoutine);
-
-    [DllImport("kernel32")]
-    [ return: MarshalAs(UnmanagedType.Bool) ]
-    public static extern bool ReadFile (
-        System.IntPtr hFile ,
-        System.IntPtr lpBuffer ,
-        uint nNumberOfBytesToRead ,
-        System.IntPtr lpNumberOfBytesRead,
-        IntPtr lpOverlapped);
-	#endregion
+/* Win32 structures and enums used by the FTD2XX W32 calls (FTDCB, FTTIMEOUTS, FTCOMSTAT and the
+ * overlapped I/O). DCB, COMMTIMEOUTS and COMSTAT are formatted classes, because their wrappers
+ * read them back with Marshal.PtrToStructure(IntPtr, object). */
     #region API Structures
-	/// <summary>
-	/// These mirror the top-level enums in the same namespace, but they are public.
-	/// </summary>
-	public enum FT_PurgeConst {
-		FT_PURGE_RX                         = 0x1,
-		FT_PURGE_TX                         = 0x2
-	}
-	public enum FT_Status {
-		FT_OK                               = 0x00,
-		FT_INVALID_HANDLE                   = 0x01,
-		FT_DEVICE_NOT_FOUND                 = 0x02,
-		FT_DEVICE_NOT_OPENED                = 0x03,
-		FT_IO_ERROR                         = 0x04,
-		FT_INSUFFICIENT_RESOURCES           = 0x05,
-		FT_INVALID_PARAMETER                = 0x06,
-		FT_INVALID_BAUD_RATE                = 0x07,
-		FT_DEVICE_NOT_OPENED_FOR_ERASE      = 0x08,
-		FT_DEVICE_NOT_OPENED_FOR_WRITE      = 0x09,
-		FT_FAILED_TO_WRITE_DEVICE           = 0x0A,
-		FT_EEPROM_READ_FAILED               = 0x0B,
-		FT_EEPROM_WRITE_FAILED              = 0x0C,
-		FT_EEPROM_ERASE_FAILED              = 0x0D,
-		FT_EEPROM_NOT_PRESENT               = 0x0E,
-		FT_EEPROM_NOT_PROGRAMMED            = 0x0F,
-		FT_INVALID_ARGS                     = 0x10,
-		FT_NOT_SUPPORTED                    = 0x11,
-		FT_OTHER_ERROR                      = 0x12
-	};
-	public enum FT_BitMode  {
-		Reset               = 0x00,
-		AsyncBitBang        = 0x01,
-		MPSSE               = 0x02,
-		SyncBitBang         = 0x04,
-		MCUHostEmulation    = 0x08,
-		OptoIsolated        = 0x10
-	};
-
 /// <summary>
-/// The size is fixed at 80 bytes to match the buffer that openDevice allocates for GetCommState.
+/// The 28-byte Win32 DCB. The bit fields of the flags dword are properties.
 /// </summary>
-[StructLayout(LayoutKind.Sequential,Size=80)]
-public struct FTDCB {
-    public uint mDCBlength ; /* sizeof(DCB)                     */
+[StructLayout(LayoutKind.Sequential,CharSet=CharSet.Ansi)]
+public class DCB {
+    public uint DCBlength = 28 ; /* sizeof(DCB)                     */
     public uint BaudRate ; /* current baud rate               */
-    public uint AdditionalFlags ; /* additional flags:bit                     */
+    private uint Flags ; /* flags:bit                     */
                 /*  0: fBinary, binary mode assumed (should be 1)                     */
                 /*  1: fParity, enable parity checking                     */
                 /*  2: fOutxCtsFlow, enable CTS protocol                     */
@@ -89,25 +29,47 @@ public struct FTDCB {
                 /* 12-13: fRtsControl, RTS flow control (00:Disable, 01:Enable, 10:Handshake, 11:Toggle)                     */
                 /* 14: fAbortOnError, abort all reads and writes on error                     */
                 /* 15: fDummy2, reserved                     */
-    public uint Reserved2 ; /* reserved; do not use                     */
-    public uint XonLim ; /* transmit XON threshold                     */
-    public uint XoffLim ; /* transmit XOFF threshold                     */
+    private ushort Reserved2 ; /* reserved; do not use                     */
+    public ushort XonLim ; /* transmit XON threshold                     */
+    public ushort XoffLim ; /* transmit XOFF threshold                     */
     public byte ByteSize ; /* number of bits/byte, 4-8                     */
     public byte Parity ; /* 0-4=no,odd,even,mark,space               */
     public byte StopBits ; /* 0,1,2 = 1, 1.5, 2                       */
-    public sbyte XonChar ; /* Tx and Rx XON character                     */
-    public sbyte XoffChar ; /* Tx and Rx XOFF character                     */
-    public sbyte ErrorChar ; /* error replacement character                     */
-    public sbyte EofChar ; /* end of input character                     */
-    public sbyte EvtChar ; /* received event character                     */
-    public System.UInt16 Reserved3 ; /* reserved; do not use                     */
+    public char XonChar ; /* Tx and Rx XON character                     */
+    public char XoffChar ; /* Tx and Rx XOFF character                     */
+    public char ErrorChar ; /* error replacement character                     */
+    public char EofChar ; /* end of input character                     */
+    public char EvtChar ; /* received event character                     */
+    private System.UInt16 Reserved3 ; /* reserved; do not use                     */
+
+    public uint fParity { get{ return GetBits(1,1); } set{ SetBits(1,1,value); } }
+    public uint fOutxCtsFlow { get{ return GetBits(2,1); } set{ SetBits(2,1,value); } }
+    public uint fOutxDsrFlow { get{ return GetBits(3,1); } set{ SetBits(3,1,value); } }
+    public uint fDtrControl { get{ return GetBits(4,3); } set{ SetBits(4,3,value); } }
+    public uint fDsrSensitivity { get{ return GetBits(6,1); } set{ SetBits(6,1,value); } }
+    public uint fTXContinueOnXoff { get{ return GetBits(7,1); } set{ SetBits(7,1,value); } }
+    public uint fOutX { get{ return GetBits(8,1); } set{ SetBits(8,1,value); } }
+    public uint fInX { get{ return GetBits(9,1); } set{ SetBits(9,1,value); } }
+    public uint fErrorChar { get{ return GetBits(10,1); } set{ SetBits(10,1,value); } }
+    public uint fRtsControl { get{ return GetBits(12,3); } set{ SetBits(12,3,value); } }
+    public uint fAbortOnError { get{ return GetBits(14,1); } set{ SetBits(14,1,value); } }
+
+    private uint GetBits(int shift, uint mask) {
+        return (Flags >> shift) & mask;
+    }
+    private void SetBits(int shift, uint mask, uint value) {
+        Flags = (Flags & ~(mask << shift)) | ((value & mask) << shift);
+    }
 };
+    public enum W32_DTRFlow { DTR_CONTROL_DISABLE = 0, DTR_CONTROL_ENABLE = 1, DTR_CONTROL_HANDSHAKE = 2 }
+    public enum W32_RTSFlow { RTS_CONTROL_DISABLE = 0, RTS_CONTROL_ENABLE = 1, RTS_CONTROL_HANDSHAKE = 2, RTS_CONTROL_TOGGLE = 3 }
+    public enum W32_Parity { NOPARITY = 0, ODDPARITY = 1, EVENPARITY = 2, MARKPARITY = 3, SPACEPARITY = 4 }
     /// <summary>
     /// Size 20 covers five 32-bit fields in the Win32 COMMTIMEOUTS order. The order must not
     /// change, because StructureToPtr copies them in this sequence.
     /// </summary>
     [StructLayout(LayoutKind.Sequential,Size=20)]
-    public struct COMMTIMEOUTS {
+    public class COMMTIMEOUTS {
         public uint ReadIntervalTimeout;
         public uint ReadTotalTimeoutMultiplier;
         public uint ReadTotalTimeoutConstant; 
@@ -119,12 +81,27 @@ public struct FTDCB {
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     public struct OVERLAPPED {
-        uint Internal;
-        uint InternalHigh;
+        IntPtr Internal;
+        IntPtr InternalHigh;
         uint Offset;
         uint OffsetHigh;
         public System.IntPtr hEvent;
     }
+    /// <summary>
+    /// The Win32 COMSTAT: the status bits of the first dword, then the queue counts.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public class COMSTAT {
+        private uint Flags;
+        public uint cbInQue;
+        public uint cbOutQue;
+        public uint fCtsHold { get{ return Flags & 1; } }
+        public uint fDsrHold { get{ return (Flags >> 1) & 1; } }
+        public uint fRlsdHold { get{ return (Flags >> 2) & 1; } }
+        public uint fXoffHold { get{ return (Flags >> 3) & 1; } }
+        public uint fXoffSent { get{ return (Flags >> 4) & 1; } }
+        public uint fEof { get{ return (Flags >> 5) & 1; } }
+        public uint fTxim { get{ return (Flags >> 6) & 1; } }
+    }
     #endregion
-}
 }

@@ -242,7 +242,7 @@ namespace Teltarex
         }
 
         /// <summary>
-        /// Gets or sets the TCK frequency in Hz. This method returns one million (1000000 Hz), which is the maximum frequency
+        /// Gets or sets the TCK frequency in Hz, at most one million (1000000 Hz), which is the maximum frequency
         /// the cable supports.
         /// </summary>
         public double TCKFrequency
@@ -274,6 +274,8 @@ namespace Teltarex
                 {
                     throw new ArgumentException("TCK frequency must be positive.");
                 }
+
+                tckFrequency = Math.Min(value, 1e6);
             }
         }
 
@@ -330,8 +332,8 @@ namespace Teltarex
 
                 switch (value)
                 {
-                    case TAPControllerState.Reset:
-                    case TAPControllerState.Idle:
+                    case TAPControllerState.TestLogicReset:
+                    case TAPControllerState.RunTestIdle:
                     case TAPControllerState.IRPause:
                     case TAPControllerState.DRPause:
                         irEndState = value;
@@ -374,8 +376,8 @@ namespace Teltarex
 
                 switch (value)
                 {
-                    case TAPControllerState.Reset:
-                    case TAPControllerState.Idle:
+                    case TAPControllerState.TestLogicReset:
+                    case TAPControllerState.RunTestIdle:
                     case TAPControllerState.IRPause:
                     case TAPControllerState.DRPause:
                         drEndState = value;
@@ -692,8 +694,8 @@ namespace Teltarex
         private bool stableStateCheck = true;                               // Flag that indicates whether the state to which the TAP controller state 
                                                                             // goes must be a stable state or not, when the JTAG chain is identified.
         private double tckFrequency = 1e6;                                  // TCK frequency
-        private TAPControllerState irEndState = TAPControllerState.Idle;    // TAP controller state to which Shift-IR state transitions to.
-        private TAPControllerState drEndState = TAPControllerState.Idle;    // TAP controller state to which Shift-DR state transitions to.
+        private TAPControllerState irEndState = TAPControllerState.RunTestIdle;    // TAP controller state to which Shift-IR state transitions to.
+        private TAPControllerState drEndState = TAPControllerState.RunTestIdle;    // TAP controller state to which Shift-DR state transitions to.
         private int timeOut = Timeout.Infinite;                             // Timeout value.
         private int maxJTAGDeviceNumber = 16;                               // Value representing maximum number of devices
                                                                             // the cable can detect in the JTAG chain.
@@ -726,20 +728,20 @@ namespace Teltarex
             this.usbDevice = usbDevice;
 
             // Precalculates the data for the TAP controller state transitions.
-            CreateStatePathData(TAPControllerState.Reset, TAPControllerState.ShiftDR, out resetToDRShift);
-            CreateStatePathData(TAPControllerState.Reset, TAPControllerState.ShiftIR, out resetToIRShift);
-            CreateStatePathData(TAPControllerState.Idle, TAPControllerState.ShiftDR, out idleToDRShift);
-            CreateStatePathData(TAPControllerState.Idle, TAPControllerState.ShiftIR, out idleToIRShift);
+            CreateStatePathData(TAPControllerState.TestLogicReset, TAPControllerState.ShiftDR, out resetToDRShift);
+            CreateStatePathData(TAPControllerState.TestLogicReset, TAPControllerState.ShiftIR, out resetToIRShift);
+            CreateStatePathData(TAPControllerState.RunTestIdle, TAPControllerState.ShiftDR, out idleToDRShift);
+            CreateStatePathData(TAPControllerState.RunTestIdle, TAPControllerState.ShiftIR, out idleToIRShift);
             CreateStatePathData(TAPControllerState.DRPause, TAPControllerState.ShiftDR, out DRPauseToDRShift);
             CreateStatePathData(TAPControllerState.DRPause, TAPControllerState.ShiftIR, out DRPauseToIRShift);
             CreateStatePathData(TAPControllerState.IRPause, TAPControllerState.ShiftDR, out IRPauseToDRShift);
             CreateStatePathData(TAPControllerState.IRPause, TAPControllerState.ShiftIR, out IRPauseToIRShift);
-            CreateStatePathData(TAPControllerState.DRExit1, TAPControllerState.Reset, out DRExit1ToReset);
-            CreateStatePathData(TAPControllerState.DRExit1, TAPControllerState.Idle, out DRExit1ToIdle);
+            CreateStatePathData(TAPControllerState.DRExit1, TAPControllerState.TestLogicReset, out DRExit1ToReset);
+            CreateStatePathData(TAPControllerState.DRExit1, TAPControllerState.RunTestIdle, out DRExit1ToIdle);
             CreateStatePathData(TAPControllerState.DRExit1, TAPControllerState.DRPause, out DRExit1ToDRPause);
             CreateStatePathData(TAPControllerState.DRExit1, TAPControllerState.IRPause, out DRExit1ToIRPause);
-            CreateStatePathData(TAPControllerState.IRExit1, TAPControllerState.Reset, out IRExit1ToReset);
-            CreateStatePathData(TAPControllerState.IRExit1, TAPControllerState.Idle, out IRExit1ToIdle);
+            CreateStatePathData(TAPControllerState.IRExit1, TAPControllerState.TestLogicReset, out IRExit1ToReset);
+            CreateStatePathData(TAPControllerState.IRExit1, TAPControllerState.RunTestIdle, out IRExit1ToIdle);
             CreateStatePathData(TAPControllerState.IRExit1, TAPControllerState.DRPause, out IRExit1ToDRPause);
             CreateStatePathData(TAPControllerState.IRExit1, TAPControllerState.IRPause, out IRExit1ToIRPause);
         }
@@ -1001,10 +1003,10 @@ namespace Teltarex
             {
                 switch (currentRegisterTransferState)
                 {
-                    case TAPControllerState.Reset:
+                    case TAPControllerState.TestLogicReset:
                         startValues = resetToIRShift;
                         break;
-                    case TAPControllerState.Idle:
+                    case TAPControllerState.RunTestIdle:
                         startValues = idleToIRShift;
                         break;
                     case TAPControllerState.DRPause:
@@ -1033,10 +1035,10 @@ namespace Teltarex
             {
                 switch (currentRegisterTransferState)
                 {
-                    case TAPControllerState.Reset:
+                    case TAPControllerState.TestLogicReset:
                         endValues = IRExit1ToReset;
                         break;
-                    case TAPControllerState.Idle:
+                    case TAPControllerState.RunTestIdle:
                         endValues = IRExit1ToIdle;
                         break;
                     case TAPControllerState.DRPause:
@@ -1333,8 +1335,8 @@ namespace Teltarex
                     {
                         // If scanning is to start with a state transition, the current TAP 
                         // controller must be in a stable state.
-                        if (currentStateCopy != TAPControllerState.Reset &&
-                            currentStateCopy != TAPControllerState.Idle &&
+                        if (currentStateCopy != TAPControllerState.TestLogicReset &&
+                            currentStateCopy != TAPControllerState.RunTestIdle &&
                             currentStateCopy != TAPControllerState.DRPause &&
                             currentStateCopy != TAPControllerState.IRPause)
                         {
@@ -1370,10 +1372,10 @@ namespace Teltarex
                 {
                     switch (currentStateCopy)
                     {
-                        case TAPControllerState.Reset:
+                        case TAPControllerState.TestLogicReset:
                             startValues = resetToDRShift;
                             break;
-                        case TAPControllerState.Idle:
+                        case TAPControllerState.RunTestIdle:
                             startValues = idleToDRShift;
                             break;
                         case TAPControllerState.DRPause:
@@ -1393,10 +1395,10 @@ namespace Teltarex
                 {
                     switch (currentStateCopy)
                     {
-                        case TAPControllerState.Reset:
+                        case TAPControllerState.TestLogicReset:
                             endValues = DRExit1ToReset;
                             break;
-                        case TAPControllerState.Idle:
+                        case TAPControllerState.RunTestIdle:
                             endValues = DRExit1ToIdle;
                             break;
                         case TAPControllerState.DRPause:
@@ -2060,8 +2062,8 @@ namespace Teltarex
             {
                 switch ((TAPControllerState)statePath[statePath.Length - 1])
                 {
-                    case TAPControllerState.Reset:
-                    case TAPControllerState.Idle:
+                    case TAPControllerState.TestLogicReset:
+                    case TAPControllerState.RunTestIdle:
                     case TAPControllerState.DRPause:
                     case TAPControllerState.IRPause:
                         break;
@@ -2258,7 +2260,7 @@ namespace Teltarex
                 default:
                     throw new JTAGException("Invalid JTAG mode.");
             }
-            currentState = TAPControllerState.Reset;
+            currentState = TAPControllerState.TestLogicReset;
         }
 
         /// <summary>
@@ -2286,15 +2288,15 @@ namespace Teltarex
             {
                 throw new ArgumentOutOfRangeException("clkCount", "Number of TCK pulses must be positive.");
             }
-            if (runState != TAPControllerState.Reset &&
-                runState != TAPControllerState.Idle &&
+            if (runState != TAPControllerState.TestLogicReset &&
+                runState != TAPControllerState.RunTestIdle &&
                 runState != TAPControllerState.DRPause &&
                 runState != TAPControllerState.IRPause)
             {
                 throw new ArgumentException("Invalid RUN state.", "runState");
             }
-            if (endState != TAPControllerState.Reset &&
-                endState != TAPControllerState.Idle &&
+            if (endState != TAPControllerState.TestLogicReset &&
+                endState != TAPControllerState.RunTestIdle &&
                 endState != TAPControllerState.DRPause &&
                 endState != TAPControllerState.IRPause)
             {
@@ -2319,7 +2321,7 @@ namespace Teltarex
                 timeOut += this.timeOut + (int)(((double)clkCount / this.tckFrequency) * 1000.0);
             }
 
-            if (currentState == TAPControllerState.Reset)
+            if (currentState == TAPControllerState.TestLogicReset)
             {
                 // Sets reset bit. 
                 header = 0x40;

@@ -1,5 +1,4 @@
 using Teltarex;
-using Teltarex.Studio.Services.Device;
 using ZalteFen;
 using System;
 using System.IO.Ports;

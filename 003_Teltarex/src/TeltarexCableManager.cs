@@ -73,12 +73,11 @@ namespace Teltarex
             for (int i = 0; i < tmpList.Length; i++)
             {
                 bool NewItem = true;
-                TeltarexCable acab = new TeltarexCable(tmpList[i], pnpMsgHandler);
                 for (int j = 0; j < ConnectedCables.Length; j++)
                 {
-                    if (acab.theZalteFenDeviceListItem.ProductName == 
+                    if (tmpList[i].ProductName == 
                             ConnectedCables[j].theZalteFenDeviceListItem.ProductName &&
-                        acab.theZalteFenDeviceListItem.SerialNumber == 
+                        tmpList[i].SerialNumber == 
                             ConnectedCables[j].theZalteFenDeviceListItem.SerialNumber)
                     {
                         NewConnectedCables.Add(ConnectedCables[j]);

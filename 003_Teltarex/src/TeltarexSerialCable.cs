@@ -186,7 +186,7 @@ namespace Teltarex
 
         public SerialInterfaceType getSerialInterfaceType()
         {
-            return SerialInterfaceType.TwoWire;
+            return SerialInterfaceType.SERIAL;
         }
 
         public void reset()
@@ -447,10 +447,10 @@ namespace Teltarex
                             lastCLKtime = pulseTime;
                             pulseTime += 1000000000 / (currentfreq * 2);
                         }
-                        graphconnector.refresh(line.CLK, towrite[0]);
-                        graphconnector.refresh(line.DO, towrite[1]);
-                        graphconnector.refresh(line.DI, towrite[4]);
-                        graphconnector.refresh(line.RST, towrite[2]);
+                        graphconnector.refresh(line.clk, towrite[0]);
+                        graphconnector.refresh(line.ext, towrite[1]);
+                        graphconnector.refresh(line.di, towrite[4]);
+                        graphconnector.refresh(line.rst, towrite[2]);
                         curtime = pulseTime;
                         graphconnector.extendTo(curtime);
                     }
