@@ -886,7 +886,7 @@ namespace Teltarex
 				results[4].Max = 1000.0;
 				if (Alert != null)
 				{
-					if (data[10] > 0) 
+					if ((data[10] & 0x6) > 0)
 					{
 						if((data[10] & 0x2) > 0) Alert(AlertType.overcurrent);
 						if((data[10] & 0x4) > 0) Alert(AlertType.overtemperature);

@@ -14,7 +14,7 @@ using CableInterface.Cable;
 
 namespace GUI
 {
-    public class CableForm : WeifenLuo.WinFormsUI.DockContent
+    public class CableForm : WeifenLuo.WinFormsUI.Docking.DockContent
     {
         private delegate void SetTextDelegate(Form form, String s);
 
@@ -67,7 +67,7 @@ namespace GUI
             cableFunctionModule1.FormLaunched += new FormLaunchedDelegate(cableFunctionModule1_FormLaunched);
         }
 
-        private void cableFunctionModule1_FormLaunched(WeifenLuo.WinFormsUI.DockContent theForm, WeifenLuo.WinFormsUI.DockState state, bool split, WeifenLuo.WinFormsUI.DockAlignment alignment, double proportion)
+        private void cableFunctionModule1_FormLaunched(WeifenLuo.WinFormsUI.Docking.DockContent theForm, WeifenLuo.WinFormsUI.Docking.DockState state, bool split, WeifenLuo.WinFormsUI.Docking.DockAlignment alignment, double proportion)
         {
             // With no subscriber, the request is dropped.
             if (FormLaunched != null)

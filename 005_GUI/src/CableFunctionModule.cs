@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using CableInterface.Cable;
 using CableInterface.Control;
-using WeifenLuo.WinFormsUI;
+using WeifenLuo.WinFormsUI.Docking;
 using CableInterface.JTAG;
 using CableInterface.Serial;
 
@@ -111,7 +111,7 @@ namespace GUI
             // The control interface and its change event are wired up only when the cable offers
             // CABLE_CONTROL. Otherwise ci stays null, and RefreshGUI stops before the CLK and RST
             // boxes.
-            if (cms[(int)CableMode.CABLE_MODE_ID.CABLE_CONTROL] != CableModeStatus.NOTAVAIL)
+            if (cms[(int)CableInterface.Cable.Mode.Control] != CableModeStatus.Unavailable)
             {
                 ci = theCable.getControlInterface();
                 ccd = new ControlChangedDelegate(ci_ControlChanged);
@@ -123,7 +123,7 @@ namespace GUI
                 textBox1.Text = ci.GetCLKFreq().ToString();
             }
 
-            Refresh();
+            RefreshGUI();
         }        
 
         internal void ShutDown()
@@ -169,21 +169,21 @@ namespace GUI
 
             CableModeStatus[] cms = theCable.getCableStatus();
 
-            switch (cms[(int)CableMode.CABLE_MODE_ID.CABLE_JTAG])
+            switch (cms[(int)CableInterface.Cable.Mode.JTAG])
             {
-                case CableModeStatus.NOTAVAIL:
+                case CableModeStatus.Unavailable:
                     checkJTAG.Checked = false;
                     checkJTAG.Enabled = false;
                     break;
-                case CableModeStatus.ENABLED:
+                case CableModeStatus.Running:
                     checkJTAG.Checked = true;
                     checkJTAG.Enabled = true;
                     break;
-                case CableModeStatus.DISABLED:
+                case CableModeStatus.Available:
                     checkJTAG.Checked = false;
                     checkJTAG.Enabled = true;
                     break;
-                case CableModeStatus.BUSY:
+                case CableModeStatus.Busy:
                     checkJTAG.Checked = false;
                     checkJTAG.Enabled = false;
                     break;
@@ -191,21 +191,21 @@ namespace GUI
                     break;
             }
 
-            switch (cms[(int)CableMode.CABLE_MODE_ID.CABLE_SERIAL])
+            switch (cms[(int)CableInterface.Cable.Mode.SPI])
             {
-                case CableModeStatus.NOTAVAIL:
+                case CableModeStatus.Unavailable:
                     checkBitBangIO.Checked = false;
                     checkBitBangIO.Enabled = false;
                     break;
-                case CableModeStatus.ENABLED:
+                case CableModeStatus.Running:
                     checkBitBangIO.Checked = true;
                     checkBitBangIO.Enabled = true;
                     break;
-                case CableModeStatus.DISABLED:
+                case CableModeStatus.Available:
                     checkBitBangIO.Checked = false;
                     checkBitBangIO.Enabled = true;
                     break;
-                case CableModeStatus.BUSY:
+                case CableModeStatus.Busy:
                     checkBitBangIO.Checked = false;
                     checkBitBangIO.Enabled = false;
                     break;
@@ -213,21 +213,21 @@ namespace GUI
                     break;
             }
 
-            switch (cms[(int)CableMode.CABLE_MODE_ID.CABLE_UART])
+            switch (cms[(int)CableInterface.Cable.Mode.USRT_Cable2])
             {
-                case CableModeStatus.NOTAVAIL:
+                case CableModeStatus.Unavailable:
                     checkUART.Checked = false;
                     checkUART.Enabled = false;
                     break;
-                case CableModeStatus.ENABLED:
+                case CableModeStatus.Running:
                     checkUART.Checked = true;
                     checkUART.Enabled = true;
                     break;
-                case CableModeStatus.DISABLED:
+                case CableModeStatus.Available:
                     checkUART.Checked = false;
                     checkUART.Enabled = true;
                     break;
-                case CableModeStatus.BUSY:
+                case CableModeStatus.Busy:
                     checkUART.Checked = false;
                     checkUART.Enabled = false;
                     break;
@@ -235,21 +235,21 @@ namespace GUI
                     break;
             }
 
-            switch (cms[(int)CableMode.CABLE_MODE_ID.CABLE_USRT])
+            switch (cms[(int)CableInterface.Cable.Mode.USRT_Cable1])
             {
-                case CableModeStatus.NOTAVAIL:
+                case CableModeStatus.Unavailable:
                     checkUSRT.Checked = false;
                     checkUSRT.Enabled = false;
                     break;
-                case CableModeStatus.ENABLED:
+                case CableModeStatus.Running:
                     checkUSRT.Checked = true;
                     checkUSRT.Enabled = true;
                     break;
-                case CableModeStatus.DISABLED:
+                case CableModeStatus.Available:
                     checkUSRT.Checked = false;
                     checkUSRT.Enabled = true;
                     break;
-                case CableModeStatus.BUSY:
+                case CableModeStatus.Busy:
                     checkUSRT.Checked = false;
                     checkUSRT.Enabled = false;
                     break;
@@ -259,18 +259,18 @@ namespace GUI
 
             // The control group stays usable while the mode is either ENABLED or DISABLED. It is
             // locked only when the mode is NOTAVAIL or BUSY.
-            switch (cms[(int)CableMode.CABLE_MODE_ID.CABLE_CONTROL])
+            switch (cms[(int)CableInterface.Cable.Mode.Control])
             {
-                case CableModeStatus.NOTAVAIL:
+                case CableModeStatus.Unavailable:
                     groupControl.Enabled = false;
                     break;
-                case CableModeStatus.ENABLED:
+                case CableModeStatus.Running:
                     groupControl.Enabled = true;
                     break;
-                case CableModeStatus.DISABLED:
+                case CableModeStatus.Available:
                     groupControl.Enabled = true;
                     break;
-                case CableModeStatus.BUSY:
+                case CableModeStatus.Busy:
                     groupControl.Enabled = false;
                     break;
                 default:
@@ -286,7 +286,7 @@ namespace GUI
             CLKState cs = ci.GetCLK();
             switch (cs)
             {
-                case CLKState.UNKNOWN:
+                case CLKState.Undefined:
                     checkCLK.Enabled = false;
                     checkCLK.Checked = false;
                     break;
@@ -306,7 +306,7 @@ namespace GUI
             RSTState rs = ci.GetRST();
             switch (rs)
             {
-                case RSTState.UNKNOWN:
+                case RSTState.Undefined:
                     checkRST.Enabled = false;
                     checkRST.Checked = false;
 
@@ -363,7 +363,7 @@ namespace GUI
                 // A new window opens only while the mode reports DISABLED. If the mode is ENABLED,
                 // BUSY or NOTAVAIL, checking the box does nothing. RefreshGUI resets the box on
                 // the next control change.
-                if (cms[(int)CableMode.CABLE_MODE_ID.CABLE_JTAG] == CableModeStatus.DISABLED)
+                if (cms[(int)CableInterface.Cable.Mode.JTAG] == CableModeStatus.Available)
                 {
                     /* We can enable this mode, so spawn a JTAG download window */
                     IJTAG JtagInterface = theCable.getJtagInterface(devDB);                    
@@ -409,7 +409,7 @@ namespace GUI
                 // This follows the same rule as the JTAG handler: a serial window is spawned only
                 // when the mode is DISABLED. Closing the window clears the box through
                 // serialForm_FormClosing.
-                if (cms[(int)CableMode.CABLE_MODE_ID.CABLE_SERIAL] == CableModeStatus.DISABLED)
+                if (cms[(int)CableInterface.Cable.Mode.SPI] == CableModeStatus.Available)
                 {
                     /* We can enable this mode, so spawn a serial GUI window */
                     SerialInterface SerialInterface = theCable.getSerialInterface();
@@ -446,7 +446,7 @@ namespace GUI
                 CableModeStatus[] cms = theCable.getCableStatus();
                 // The UART and USRT windows share getUxRTInterface(). The second constructor
                 // argument picks the mode: false here for UART, true for USRT.
-                if (cms[(int)CableMode.CABLE_MODE_ID.CABLE_UART] == CableModeStatus.DISABLED)
+                if (cms[(int)CableInterface.Cable.Mode.USRT_Cable2] == CableModeStatus.Available)
                 {
                     /* We can enable this mode, so spawn a UART GUI window */
                     UARTForm = new UxRTGUI(theCable.getUxRTInterface(), false);                    
@@ -482,7 +482,7 @@ namespace GUI
                 CableModeStatus[] cms = theCable.getCableStatus();
                 // This is the USRT version of the UART handler above, with true as the mode flag
                 // to UxRTGUI.
-                if (cms[(int)CableMode.CABLE_MODE_ID.CABLE_USRT] == CableModeStatus.DISABLED)
+                if (cms[(int)CableInterface.Cable.Mode.USRT_Cable1] == CableModeStatus.Available)
                 {
                     /* We can enable this mode, so spawn a USRT GUI window */
                     USRTForm = new UxRTGUI(theCable.getUxRTInterface(), true);                    

@@ -15,7 +15,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using System.Threading;
-using WeifenLuo.WinFormsUI;
+using WeifenLuo.WinFormsUI.Docking;
 using CableInterface.JTAG;
 using SVF;
 
@@ -63,6 +63,8 @@ namespace GUI
 		}
 
 		private delegate void WriteMessageDelegate(TextBox textBox, string message);
+
+		private delegate void MessageDelegate(string message);
 
 		/// <summary>
 		/// Lets the worker thread append to any log text box.
@@ -155,7 +157,7 @@ namespace GUI
 				this.jtag.DetectJTAGChain = true;
 				this.jtag.Open();
 				textBox1.AppendText("Found " + this.jtag.DeviceCount.ToString() + " device(s) in the JTAG chain.\r\n");
-				jtagDevicesBox.Enabled = true;
+				jtagDevicesBox.Enabled = this.jtag.DeviceCount > 0;
 				jtagDevicesBox.BeginUpdate();
 				this.jtagDevicesBox.Items.Clear();
 				for (int i = 0; i < this.jtag.DeviceCount; i++)
@@ -164,10 +166,9 @@ namespace GUI
 					jtagDevicesBox.Items.Add(jtagDeviceName);
 				}
 				jtagDevicesBox.EndUpdate();
-				// With an empty chain this assignment throws ArgumentOutOfRangeException. The
-				// catch then logs it and leaves the combo box and configure button disabled.
-				jtagDevicesBox.SelectedIndex = 0;
-				configureButton.Enabled = true;
+				if (this.jtag.DeviceCount > 0)
+					jtagDevicesBox.SelectedIndex = 0;
+				configureButton.Enabled = this.jtag.DeviceCount > 0;
 				this.jtag.Close();
 			}
 			catch (Exception ex)
@@ -249,7 +250,7 @@ namespace GUI
 				jtag.StableStateCheck = true;
 				jtag.StateTransitionBeforeShift = true;
 				jtag.StateTransitionAfterShift = true;
-				jtag.TDOMode = TDOMode.ShiftIR;
+				jtag.TDOMode = TDOMode.Verify;
 				jtag.TimeOut = -1;
                 jtag.Open();
 				jtag.SelectedDevice = selectedDevice;

@@ -233,6 +233,7 @@ namespace GUI
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "IOSettingsForm";
             this.Text = "IO Settings";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.IOSettingsForm_FormClosing);
             this.groupIO.ResumeLayout(false);
             this.groupIO.PerformLayout();
             this.ResumeLayout(false);

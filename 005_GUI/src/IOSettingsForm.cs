@@ -66,6 +66,7 @@ namespace GUI
 
             // Show is modeless, so this returns at once and the results arrive later through
             // SaveResultsEvent.
+            p_WindowOn = true;
             this.Show();
         }
 
@@ -162,6 +163,19 @@ namespace GUI
         {
             this.Hide();
             p_WindowOn = false;
+        }
+
+        /// <summary>
+        /// The title-bar close only hides the dialog, so it is not disposed.
+        /// </summary>
+        private void IOSettingsForm_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                this.Hide();
+                p_WindowOn = false;
+            }
         }
     }
 }

@@ -27,12 +27,12 @@ namespace GUI
         {
             // By default, output and input use opposite clock edges, and the other fields are MSB
             // first, 8 bits, no parity and no frame check.
-            DOedge = CableInterface.Serial.edge.leading;
-            DIedge = CableInterface.Serial.edge.trailing;
+            DOedge = CableInterface.Serial.edge.rising;
+            DIedge = CableInterface.Serial.edge.falling;
             DOBitFirst = Serial.bitfirst.MSB;
             DIBitFirst = Serial.bitfirst.MSB;
             dataBitNum = 8;
-            dataParity = Serial.parity.none;
+            dataParity = Serial.parity.None;
             FrameCheck = false;
         }
     }

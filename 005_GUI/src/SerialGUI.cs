@@ -3,7 +3,7 @@ namespace GUI {
 	using System.Drawing;
 	using System.ComponentModel;
 	using System.Windows.Forms;
-	using WeifenLuo.WinFormsUI;
+	using WeifenLuo.WinFormsUI.Docking;
 
 	public class SerialGUI: DockContent {
 		private System.ComponentModel.IContainer components;
@@ -152,10 +152,16 @@ namespace GUI {
             reset();
         }
 
+        /// <summary>
+        /// May be raised on the cable's I/O thread, so it is handed to the form's thread; closing
+        /// the form shuts the graph and the serial system down in NewGUI_FormClosing.
+        /// </summary>
         private void errorProc(Exception ex) {
+            if (InvokeRequired) {
+                BeginInvoke(new CableInterface.Serial.errorProcDelegate(errorProc), new object[] { ex });
+                return;
+            }
             MessageBox.Show(ex.Message, "Error!");
-            theGraph.shutDown();
-            theSystem.shutDown();
             this.Close();
         }
 
@@ -174,10 +180,10 @@ namespace GUI {
                 for (int i = 0; i < sconfig.lines.Length; i++) {
                     newConfig.lines[i] = sconfig.lines[i];
                 }
-                // In USRT mode lines 1 and 4 both take the output edge, so the input edge setting
-                // has no effect here.
+                // The output and input lines take their own edges, as in MOSI-MISO mode. With the
+                // input on the output's edge, it would read each bit one clock late.
                 newConfig.lines[1] = res.DOedge;
-                newConfig.lines[4] = res.DOedge;
+                newConfig.lines[4] = res.DIedge;
 
                 // Index 0 stays selected if no config in the domain matches every line of
                 // newConfig.
@@ -246,8 +252,7 @@ namespace GUI {
                 for (int i = 0; i < sconfig.lines.Length; i++) {
                     newConfig.lines[i] = sconfig.lines[i];
                 }
-                // In this mode the output and input lines get separate edges, unlike the USRT path
-                // where both take the output edge.
+                // The output and input lines get separate edges.
                 newConfig.lines[1] = res.DOedge;
                 newConfig.lines[4] = res.DIedge;
 
@@ -1859,7 +1864,8 @@ namespace GUI {
             // Above 50 Hz the graph is forced off and its checkbox locked; the prior checked state
             // is saved so it can be restored when the rate drops to 50 or below.
             if (f > 50) {
-                GraphWasEnabled = checkGraph.Checked;
+                if (checkGraph.Enabled)
+                    GraphWasEnabled = checkGraph.Checked;
                 checkGraph.Enabled = false;
                 disableGraph();
             } else {
@@ -1905,16 +1911,16 @@ namespace GUI {
         }
 
         /// <summary>
-        /// The reset buttons drive line dirA.
+        /// The reset buttons drive the reset line (rst).
         /// </summary>
         private void buttonRSTHigh_Click(object sender, System.EventArgs e) {
-            theSystem.clear(CableInterface.Serial.line.dirA);
-            theSystem.sendBit(CableInterface.Serial.line.dirA, CableInterface.Serial.bit.one);
+            theSystem.clear(CableInterface.Serial.line.rst);
+            theSystem.sendBit(CableInterface.Serial.line.rst, CableInterface.Serial.bit.one);
         }
 
         private void buttonRSTLow_Click(object sender, System.EventArgs e) {
-            theSystem.clear(CableInterface.Serial.line.dirA);
-            theSystem.sendBit(CableInterface.Serial.line.dirA, CableInterface.Serial.bit.zero);
+            theSystem.clear(CableInterface.Serial.line.rst);
+            theSystem.sendBit(CableInterface.Serial.line.rst, CableInterface.Serial.bit.zero);
         }
 
         private int abc = 0;
@@ -1963,25 +1969,25 @@ namespace GUI {
             Serial.action a = Serial.action.none;
             switch ((string) comboDOFunction.SelectedItem) {
                 case "inc":
-                    a = Serial.action.increment;
+                    a = Serial.action.inc;
                     break;
                 case "dec":
-                    a = Serial.action.decrement;
+                    a = Serial.action.dec;
                     break;
                 case "shl":
-                    a = Serial.action.shiftleft;
+                    a = Serial.action.shl;
                     break;
                 case "shr":
-                    a = Serial.action.shiftright;
+                    a = Serial.action.shr;
                     break;
                 case "rol":
-                    a = Serial.action.rotateleft;
+                    a = Serial.action.rol;
                     break;
                 case "ror":
-                    a = Serial.action.rotateright;
+                    a = Serial.action.ror;
                     break;
                 case "rnd":
-                    a = Serial.action.randomize;
+                    a = Serial.action.rnd;
                     break;
             }
             // DODI sends use no data bit count (0) and no parity.
@@ -1997,13 +2003,17 @@ namespace GUI {
             if (tabMode.SelectedIndex == 0) {
                 CommMode = Mode.DODI;
                 DODISettingsSaveResults(CurrentDODISettings);
-                theSystem.clear(CableInterface.Serial.line.select);
+                theSystem.clear(CableInterface.Serial.line.ext);
+                if (InInteraction == Interaction.Interactive)
+                    startInteractiveDODIRead();
             } else {
                 CommMode = Mode.USRT;
                 SPISettingsSaveResults(CurrentSPISettings);
-                // USRT mode leaves the select line high; DODI mode only clears it.
-                theSystem.clear(CableInterface.Serial.line.select);
-                theSystem.sendBit(CableInterface.Serial.line.select, CableInterface.Serial.bit.one);
+                // USRT mode leaves the data output line (ext) high; DODI mode only clears it.
+                theSystem.clear(CableInterface.Serial.line.ext);
+                theSystem.sendBit(CableInterface.Serial.line.ext, CableInterface.Serial.bit.one);
+                if (InInteraction == Interaction.Interactive)
+                    startInteractiveUSRTRead();
             }
             UpdateControls();
         }
@@ -2041,14 +2051,14 @@ namespace GUI {
 
             // USRT sends use the bit count and parity from the current USRT settings, with no auto
             // action.
-            theSystem.sendDo(guiInteractiveSourceUSRT, Serial.serialMode.USRT,
+            theSystem.sendDo(guiInteractiveSourceUSRT, Serial.serialMode.SPI,
                 num, gap, CurrentSPISettings.dataBitNum, CurrentSPISettings.dataParity, Serial.action.none);
             OutProcessState = ProcessState.Idle;
             UpdateControls();
         }
 
         private void startInteractiveUSRTRead() {
-            theSystem.readDiInfinite(guiInteractiveDestinationUSRT, Serial.serialMode.USRT, 
+            theSystem.readDiInfinite(guiInteractiveDestinationUSRT, Serial.serialMode.SPI, 
                 CurrentSPISettings.dataBitNum, CurrentSPISettings.FrameCheck, CurrentSPISettings.dataParity);
         }
 
@@ -2072,13 +2082,13 @@ namespace GUI {
 		}
 
         private void buttonDOHigh_Click(object sender, System.EventArgs e) {
-            theSystem.clear(CableInterface.Serial.line.select);
-            theSystem.sendBit(CableInterface.Serial.line.select, CableInterface.Serial.bit.one);
+            theSystem.clear(CableInterface.Serial.line.ext);
+            theSystem.sendBit(CableInterface.Serial.line.ext, CableInterface.Serial.bit.one);
         }
 
         private void buttonDOLow_Click(object sender, System.EventArgs e) {
-            theSystem.clear(CableInterface.Serial.line.select);
-            theSystem.sendBit(CableInterface.Serial.line.select, CableInterface.Serial.bit.zero);
+            theSystem.clear(CableInterface.Serial.line.ext);
+            theSystem.sendBit(CableInterface.Serial.line.ext, CableInterface.Serial.bit.zero);
         }
 
         private void buttonDOFileSend_Click(object sender, System.EventArgs e) {
@@ -2121,7 +2131,7 @@ namespace GUI {
                 buttonRXFileAction.Text = "Stop receiving file";
                 UpdateControls();
                 // USRT file receive uses the current bit count, frame check and parity.
-                theSystem.readDiInfinite(guiFileDestinationUSRT, Serial.serialMode.USRT,
+                theSystem.readDiInfinite(guiFileDestinationUSRT, Serial.serialMode.SPI,
                     CurrentSPISettings.dataBitNum, CurrentSPISettings.FrameCheck, CurrentSPISettings.dataParity);
             } else {
                 theSystem.stopDiInfinite();
@@ -2141,7 +2151,7 @@ namespace GUI {
         private void buttonTXFileSend_Click(object sender, System.EventArgs e) {
             OutProcessState = ProcessState.Busy;
             UpdateControls();
-            theSystem.sendDo(guiFileSourceUSRT, Serial.serialMode.USRT, 
+            theSystem.sendDo(guiFileSourceUSRT, Serial.serialMode.SPI, 
                 1, 0, CurrentSPISettings.dataBitNum, CurrentSPISettings.dataParity, Serial.action.none);
             OutProcessState = ProcessState.Idle;
             UpdateControls();
@@ -2170,12 +2180,12 @@ namespace GUI {
         }
 
         private void buttonDoCancel_Click(object sender, System.EventArgs e) {
-            // Cancel clears the select line.
-            theSystem.clear(CableInterface.Serial.line.select);
+            // Cancel clears the data output line (ext).
+            theSystem.clear(CableInterface.Serial.line.ext);
         }
 
         private void buttonTxCancel_Click(object sender, System.EventArgs e) {
-            theSystem.clear(CableInterface.Serial.line.select);
+            theSystem.clear(CableInterface.Serial.line.ext);
         }
 
         private void checkGraph_CheckedChanged(object sender, System.EventArgs e) {

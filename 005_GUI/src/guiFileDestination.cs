@@ -11,7 +11,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using Serial = CableInterface.Serial;
+using CableInterface.Serial;
 using CableInterface;
 
 namespace GUI
@@ -107,7 +107,7 @@ namespace GUI
 			processQueue(true);
 			fs.Close();
 		}
-		public void putBits(Serial.bit[] data)
+		public void putBits(bit[] data)
 		{
 			if (fs == null)
 				return;
@@ -115,7 +115,7 @@ namespace GUI
 			for(int i=0;i<data.Length;i++)
 			{				
 				// Error bits add no bit to the word stream, only a true flag.
-				if(data[i] != Serial.bit.Error)
+				if(data[i] != bit.error)
 				{
 					wordQueue.Enqueue(data[i]);
 					errorQueue.Enqueue(false);
@@ -139,8 +139,8 @@ namespace GUI
 					bitSize = wordQueue.Count;
 			}
 
-			Serial.bit[] word;
-			word = new Serial.bit[bitSize];
+			bit[] word;
+			word = new bit[bitSize];
 
 			bool hasError;
 			//process the queue & print whenever enough bits in queue have been accumulated
@@ -153,7 +153,7 @@ namespace GUI
 				{
 					for(int i=0;i<bitSize;i++)
 					{
-						word[i] = (Serial.bit)wordQueue.Dequeue();
+						word[i] = (bit)wordQueue.Dequeue();
 						if((bool)errorQueue.Dequeue()==true)
 							hasError=true;
 					}
@@ -162,7 +162,7 @@ namespace GUI
 				{
 					for(int i=bitSize-1;i>=0;i--)
 					{
-						word[i] = (Serial.bit)wordQueue.Dequeue();
+						word[i] = (bit)wordQueue.Dequeue();
 						if((bool)errorQueue.Dequeue()==true)
 							hasError=true;
 					}
@@ -178,11 +178,11 @@ namespace GUI
 				String rawInput="";
 				for (int i = 0; i < bitSize; i++)
 				{
-					if (word[i]==Serial.bit.One)
+					if (word[i]==bit.one)
 					{
 						rawInput += '1';
 					}
-					else if (word[i]==Serial.bit.Zero)
+					else if (word[i]==bit.zero)
 					{
 						rawInput+='0';
 					}

@@ -253,7 +253,7 @@ namespace GUI
                     break;
                 }
                 // Decimal tokens keep every digit and are cut down only by the mask. With bitSize
-                // 8, "300" gives 300 & 255 = 44.
+                // 8, "300" gives 300 & 255 = 44. A token too large for an int gives -1.
                 case 10: {
                     bool nonDec = false;
                     for (int i = start; i<end; ++i)
@@ -266,11 +266,10 @@ namespace GUI
                         for (int i = start; i<end; ++i)
                             s += (char)buffer[i];
                         try {
-                            ret = Convert.ToInt32(s,10);
+                            ret = Convert.ToInt32(s,10) & mask;
                         } catch {
                             MessageBox.Show("Unexpected error parsing decimal file!", "Error!");
                         }
-                        ret &= mask;
                     }
                     break;
                 }
@@ -282,9 +281,9 @@ namespace GUI
                             break;
                         }
                     if (!nonHex) {
-                        // Only the last bitSize / 4 hex digits are kept, and the division
-                        // truncates. With bitSize 10, that is 2 digits, and "3FF" is read as "FF".
-                        start = end - Math.Min(end - start, bitSize / 4);
+                        // Only the last (bitSize + 3) / 4 hex digits are kept. With bitSize 10, that
+                        // is 3 digits, and "3FF" is read as 0x3FF.
+                        start = end - Math.Min(end - start, (bitSize + 3) / 4);
                         string s = "";
                         for (int i = start; i<end; ++i)
                             s += (char)buffer[i];
@@ -307,11 +306,12 @@ namespace GUI
         private void ParseFile(string filename) {
             //Read in the entire file
             FileStream file = null;
-            // If the file cannot be opened, bits keeps whatever the previous open left in it.
+            // If the file cannot be opened, nothing is sent.
             try {
                 file = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
             } catch (System.Exception) {
                 MessageBox.Show($"Unable to open file \"{filename}\"!", "Error!");
+                bits = new bit[0];
                 return;
             }
             file.Seek(0, SeekOrigin.End);
@@ -412,7 +412,7 @@ namespace GUI
         }
 
         /// <summary>
-        /// Returns null if no file has parsed successfully yet.
+        /// Returns null before the first open, and an empty array when the file could not be opened.
         /// </summary>
         public bit[] getBits() {
             return bits;
@@ -430,8 +430,8 @@ namespace GUI
 		/// <summary>
 		/// Takes effect only at the next ParseFile, so it must be called before open.
 		/// </summary>
-		public void setBitFirst(bitfirst val) {
-			if(val == bitfirst.Msb) {
+		public void setBitFirst(Serial.bitfirst val) {
+			if(val == Serial.bitfirst.MSB) {
 				p_MsbFirst = true;
 			} else {
 				p_MsbFirst = false;

@@ -298,11 +298,11 @@ public class guiInteractiveSource : UserControl, Source
 				{
 					if (s[i] == '1')
 					{
-						ret[i] = CableInterface.Serial.bit.bitOne;
+						ret[i] = CableInterface.Serial.bit.one;
 					}
 					else
 					{
-						ret[i] = CableInterface.Serial.bit.bitZero;
+						ret[i] = CableInterface.Serial.bit.zero;
 					}
 				}
 			}
@@ -312,11 +312,11 @@ public class guiInteractiveSource : UserControl, Source
 				{
 					if (s[s.Length-i-1] == '1')
 					{
-						ret[i] = CableInterface.Serial.bit.bitOne;
+						ret[i] = CableInterface.Serial.bit.one;
 					}
 					else
 					{
-						ret[i] = CableInterface.Serial.bit.bitZero;
+						ret[i] = CableInterface.Serial.bit.zero;
 					}
 
 				}
@@ -330,9 +330,9 @@ public class guiInteractiveSource : UserControl, Source
 			
 		}
 
-		public void setBitFirst(Serial.bitfirst val)
+		public void setBitFirst(bitfirst val)
 		{
-			if (val == Serial.bitfirst.msb)
+			if (val == bitfirst.MSB)
 				p_MsbFirst=true;
 			else
 				p_MsbFirst=false;

@@ -6,7 +6,7 @@ namespace Serial {
 
 /// <summary>
 /// Takes sampled input bits and passes them to a destination, limited by a scheduled bit count. In
-/// SPI mode each frame is a start bit B0, data bits, optional parity and a stop bit.
+/// SPI mode each frame is a start bit (zero), data bits, optional parity and a stop bit.
 /// </summary>
 internal class Postprocessing : InputBitstream{
 	
@@ -139,14 +139,14 @@ internal class Postprocessing : InputBitstream{
 							actParity=(bit) ((currentParity + 1) % 2);
 						}
 						if(data[i] != actParity){
-							// B2 is put into the data stream to mark a parity error.
+							// An error bit is put into the data stream to mark a parity error.
 							posBits.Enqueue(bit.error);  //P_ERROR
 						}
 						currentSpiState=spiState.WAIT_STOP;
 						break;
 					case spiState.WAIT_STOP:
 						// Stop bits are checked only when frame checking is on. A failed check
-						// also puts B2 in the stream.
+						// also puts an error bit in the stream.
 						if( spiFrameCheck && data[i]!=bit.one){
 							posBits.Enqueue(bit.error);  //P_ERROR
 						}

@@ -96,7 +96,7 @@ namespace UxRT
       {
         try
         {
-          SerialLineControl lineCoding = theSerialPort.LineCoding;
+          SERIAL_LINE_CONTROL lineCoding = theSerialPort.LineCoding;
           lineCoding.Parity = value;
           theSerialPort.LineCoding = lineCoding;
         }
@@ -114,7 +114,7 @@ namespace UxRT
       {
         try
         {
-          SerialLineControl lineCoding = theSerialPort.LineCoding;
+          SERIAL_LINE_CONTROL lineCoding = theSerialPort.LineCoding;
           lineCoding.WordLength = (byte)value;
           theSerialPort.LineCoding = lineCoding;
           dataBitNum = value;
@@ -141,7 +141,7 @@ namespace UxRT
       {
         try
         {
-          SerialLineControl lineCoding = theSerialPort.LineCoding;
+          SERIAL_LINE_CONTROL lineCoding = theSerialPort.LineCoding;
           switch (value)
           {
             case 1:
@@ -169,7 +169,7 @@ namespace UxRT
       {
         try
         {
-          SerialTimeouts timeouts = theSerialPort.Timeouts;
+          SERIAL_TIMEOUTS timeouts = theSerialPort.Timeouts;
           timeouts.ReadTotalTimeoutConstant = (uint)value;
           theSerialPort.Timeouts = timeouts;
         }
@@ -187,7 +187,7 @@ namespace UxRT
       {
         try
         {
-          SerialTimeouts timeouts = theSerialPort.Timeouts;
+          SERIAL_TIMEOUTS timeouts = theSerialPort.Timeouts;
           timeouts.WriteTotalTimeoutConstant = (uint)value;
           theSerialPort.Timeouts = timeouts;
         }
@@ -241,7 +241,7 @@ namespace UxRT
       try
       {
         this.theSerialPort = new SerialPort(p_DeviceName);
-        SerialHandflow handflow = new SerialHandflow();
+        SERIAL_HANDFLOW handflow = new SERIAL_HANDFLOW();
         handflow.Handshake = Handshake.None;
         handflow.StripNullChars = false;
         handflow.AbortOnError = false;
@@ -550,6 +550,18 @@ namespace UxRT
 
     private void AsyncWriteDone(IAsyncResult result)
     {
+      try
+      {
+        if (result != null)
+          theSerialPort.EndWrite(result);
+      }
+      catch (System.Exception ex)
+      {
+        readyToSend = null;
+        OnError("Error writing to device.");
+        return;
+      }
+
       byte[] data = readyToSend(Math.Min(writeBufferSize, readBufferSize));
       if (data == null)
       {

@@ -9,7 +9,7 @@
 using System;
 using System.Collections;
 
-using Serial = CableInterface.Serial;
+using CableInterface.Serial;
 
 namespace GUI.VirtualGraph {
 	/// <summary>
@@ -66,14 +66,14 @@ namespace GUI.VirtualGraph {
 		/// on the head, so a list stays newest-first only if a line's patterns arrive in time
 		/// order.
 		/// </summary>
-		internal void Put(int whichLine, Serial.outputPair[] pattern) {
+		internal void Put(int whichLine, outputPair[] pattern) {
 			int level;
 
 			// Put and AdvanceTo share this lock, so no caller ever sees a list half-linked.
 			lock(this) {
 				if(whichLine < 0 || whichLine >= linenum) throw new ApplicationException("TempBuff.Put: " + "attempted to put into line " + whichLine + " but the last one is " + (linenum - 1));
 				for(int i = 0; i < pattern.Length; i++) {
-					if(pattern[i].data == Serial.bit.One) level = 1; else level = 0;
+					if(pattern[i].data == bit.one) level = 1; else level = 0;
 					if(level != roots[whichLine].p.level) {
 						ListElement e1 = new ListElement();
 						e1.p.time = pattern[i].time;

@@ -214,15 +214,15 @@ namespace GUI.VirtualGraph
 		{
 			switch(whichLine)
 			{
-				case CableInterface.Serial.line.tck:
+				case CableInterface.Serial.line.clk:
 					return 0;
-				case CableInterface.Serial.line.tdo:
-					return 1;
-				case CableInterface.Serial.line.tdi:
-					return 2;
-				case CableInterface.Serial.line.tms:
-					return 3;
 				case CableInterface.Serial.line.rst:
+					return 1;
+				case CableInterface.Serial.line.ext:
+					return 2;
+				case CableInterface.Serial.line.di:
+					return 3;
+				case CableInterface.Serial.line.asy:
 					return 4;
 			}
 			return -1;

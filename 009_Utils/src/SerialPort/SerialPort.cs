@@ -4,55 +4,12 @@ using System.ComponentModel;
 using System.Threading;
 using System.Runtime.InteropServices;
 using Utils.PnPMessage;
-using Utils.AsyncronousIO;
+using Utils.AsynchronousIO;
 
 using System.Windows.Forms;
 
 namespace Utils.SerialPort
 {
-    /// <summary>
-    /// Events that occur on the serial port.
-    /// </summary>
-    public enum SerialEvent : uint
-    {
-        /// <summary>
-        /// Character received.
-        /// </summary>
-        RxChar = 1,
-        /// <summary>
-        /// Event character received.
-        /// </summary>
-        RxFlag = 2,
-        /// <summary>
-        /// Any character sent, the output buffer is empty.
-        /// </summary>
-        TxEmpty = 4,
-        /// <summary>
-        /// CTS changed state.
-        /// </summary>
-        CTSChanged = 8,
-        /// <summary>
-        /// DSR changed state.
-        /// </summary>
-        DSRChanged = 16,
-        /// <summary>
-        /// RLSD changed state.
-        /// </summary>
-        RLSDChanged = 32,
-        /// <summary>
-        /// Break reception.
-        /// </summary>
-        BreakReceived = 64,
-        /// <summary>
-        /// Line-status error occurred.
-        /// </summary>
-        Error = 128,
-        /// <summary>
-        /// Ring indicator changed state.
-        /// </summary>
-        Ring = 256
-    }
-
     /// <summary>
     /// Represents the <see cref="SerialPort.DataReceived"/> event handler.
     /// </summary>
@@ -222,14 +179,14 @@ namespace Utils.SerialPort
 
         /// <summary>
         /// Gets or sets the threshold in bytes of the serial port receive buffer 
-        /// that causes a <see cref="SerialPort.DataReceived"/> event. Must be greater than 1.
+        /// that causes a <see cref="SerialPort.DataReceived"/> event. Must be at least 1.
         /// </summary>
         public int ReceivedBytesThreshold
         {
             get { return receivedBytesThreshold; }
             set
             {
-                if (value <= 1)
+                if (value < 1)
                 {
                     throw new ArgumentOutOfRangeException("ReceivedByteTreshold");
                 }
@@ -408,6 +365,7 @@ namespace Utils.SerialPort
                 }
 
                 // Start the thread that listens on the serial port events.
+                evKillEventThread.Reset();
                 eventThread = new Thread(new ThreadStart(EventThreadProc));
                 eventThread.IsBackground = true;
                 eventThread.Start();
@@ -645,7 +603,7 @@ namespace Utils.SerialPort
                 // The same structure is both the input and the output buffer. For a set it carries
                 // the new value. For a get it is overwritten by the driver.
                 result = Win32API.DeviceIoControl(serialPortHandle, ioControlCode, serialBaudRate,
-                    Marshal.SizeOf(serialBaudRate), serialBaudRate, Marshal.SizeOf(serialBaudRate), out bytesReturned, overlapped.UnmanagedPointer);
+                    Marshal.SizeOf(serialBaudRate), serialBaudRate, Marshal.SizeOf(serialBaudRate), out bytesReturned, overlapped);
                 error = Marshal.GetLastWin32Error();
                 if (result == 0)
                 {
@@ -743,7 +701,7 @@ namespace Utils.SerialPort
                     ioControlCode = IOCTL_SERIAL_SET_LINE_CONTROL;
                 }
                 result = Win32API.DeviceIoControl(serialPortHandle, ioControlCode, lineCoding,
-                    Marshal.SizeOf(lineCoding), lineCoding, Marshal.SizeOf(lineCoding), out bytesReturned, overlapped.UnmanagedPointer);
+                    Marshal.SizeOf(lineCoding), lineCoding, Marshal.SizeOf(lineCoding), out bytesReturned, overlapped);
                 error = Marshal.GetLastWin32Error();
                 // Wait for the operation to complete.
                 if (result == 0)
@@ -833,7 +791,7 @@ namespace Utils.SerialPort
                     ioControlCode = IOCTL_SERIAL_SET_HANDFLOW;
                 }
                 result = Win32API.DeviceIoControl(serialPortHandle, ioControlCode, handflow,
-                    Marshal.SizeOf(handflow), handflow, Marshal.SizeOf(handflow), out bytesReturned, overlapped.UnmanagedPointer);
+                    Marshal.SizeOf(handflow), handflow, Marshal.SizeOf(handflow), out bytesReturned, overlapped);
                 error = Marshal.GetLastWin32Error();
                 // Wait for the operation to complete.
                 if (result == 0)
@@ -1046,7 +1004,7 @@ namespace Utils.SerialPort
                 }
                 // Execute the operation.
                 result = Win32API.DeviceIoControl(serialPortHandle, ioControlCode, timeouts,
-                    Marshal.SizeOf(timeouts), timeouts, Marshal.SizeOf(timeouts), out bytesReturned, overlapped.UnmanagedPointer);
+                    Marshal.SizeOf(timeouts), timeouts, Marshal.SizeOf(timeouts), out bytesReturned, overlapped);
                 error = Marshal.GetLastWin32Error();
                 if (result == 0)
                 {
@@ -1135,7 +1093,7 @@ namespace Utils.SerialPort
                 }
                 // Execute the operation.
                 result = Win32API.DeviceIoControl(serialPortHandle, ioControlCode, specialChars, 
-                    Marshal.SizeOf(specialChars), specialChars, Marshal.SizeOf(specialChars), out bytesReturned, overlapped.UnmanagedPointer);
+                    Marshal.SizeOf(specialChars), specialChars, Marshal.SizeOf(specialChars), out bytesReturned, overlapped);
                 error = Marshal.GetLastWin32Error();
                 // Wait for the operation to complete.
                 if (result == 0)
@@ -1273,7 +1231,7 @@ namespace Utils.SerialPort
                 serialQueueSize.OutSize = txBufferSize;
                 // Execute the operation.
                 result = Win32API.DeviceIoControl(serialPortHandle, IOCTL_SERIAL_SET_QUEUE_SIZE,serialQueueSize,
-                    Marshal.SizeOf(serialQueueSize), serialQueueSize, Marshal.SizeOf(serialQueueSize), out bytesReturned, overlapped.UnmanagedPointer);
+                    Marshal.SizeOf(serialQueueSize), serialQueueSize, Marshal.SizeOf(serialQueueSize), out bytesReturned, overlapped);
                 error = Marshal.GetLastWin32Error();
                 if (result == 0)
                 {
@@ -1354,8 +1312,8 @@ namespace Utils.SerialPort
         #endregion
         #region Asynchronous serial port communication
         /// <summary>
-        /// Runs on a thread-pool thread when a pending read or write signals its wait handle. The
-        /// wait was registered with an infinite timeout, so timedOut is never true here.
+        /// Runs on a thread-pool thread when a pending read or write signals its wait handle, and
+        /// on the starting thread when it completed at once. timedOut is never true here.
         /// </summary>
         private void OnAsyncOperationCompleted(object state, bool timedOut)
         {
@@ -1488,6 +1446,7 @@ namespace Utils.SerialPort
                     serialPortTransfer.CompletedSynchronously = true;
                     serialPortTransfer.IsCompleted = true;
                     serialPortTransfer.BytesTransferred = bytesWritten;
+                    OnAsyncOperationCompleted(new object[] { serialPortTransfer, callback }, false);
                 }
                 return serialPortTransfer;
             }
@@ -1652,6 +1611,7 @@ namespace Utils.SerialPort
                     serialPortTransfer.CompletedSynchronously = true;
                     serialPortTransfer.IsCompleted = true;
                     serialPortTransfer.BytesTransferred = bytesRead;
+                    OnAsyncOperationCompleted(new object[] { serialPortTransfer, callback }, false);
                 }
                 return serialPortTransfer;
             }
@@ -1767,7 +1727,7 @@ namespace Utils.SerialPort
                 overlapped.Initialize(completionEvent);
 
                 result = Win32API.DeviceIoControl(serialPortHandle, ioctlCode, IntPtr.Zero, 0,
-                    IntPtr.Zero, 0, out bytesReturned, overlapped.UnmanagedPointer);
+                    IntPtr.Zero, 0, out bytesReturned, overlapped);
                 error = Marshal.GetLastWin32Error();
                 if (result == 0)
                 {
@@ -1850,7 +1810,7 @@ namespace Utils.SerialPort
             overlapped.Initialize(events[completionEventIndex]);
             // Execute the operation.
             result = Win32API.DeviceIoControl(serialPortHandle, ioctlCode, ref data, 4,
-                    ref data, 4, out bytesReturned, overlapped.UnmanagedPointer);
+                    ref data, 4, out bytesReturned, overlapped);
             error = Marshal.GetLastWin32Error();
             // Wait for the operation to complete.
             if (result == 0)
@@ -1925,7 +1885,7 @@ namespace Utils.SerialPort
             overlapped.Initialize(events[completionEventIndex]);
             // Execute the operation.
             result = Win32API.DeviceIoControl(serialPortHandle, IOCTL_SERIAL_GET_COMMSTATUS,
-                    status, Marshal.SizeOf(status), status, Marshal.SizeOf(status), out bytesReturned, overlapped.UnmanagedPointer);
+                    status, Marshal.SizeOf(status), status, Marshal.SizeOf(status), out bytesReturned, overlapped);
             error = Marshal.GetLastWin32Error();
             // Wait for the operation to complete.
             if (result == 0)
@@ -1980,7 +1940,7 @@ namespace Utils.SerialPort
                 overlapped.Initialize(completionEvent);
                 // Execute the operation.
                 result = Win32API.DeviceIoControl(serialPortHandle, IOCTL_SERIAL_GET_PROPERTIES, properties,
-                    Marshal.SizeOf(properties), properties, Marshal.SizeOf(properties), out bytesReturned, overlapped.UnmanagedPointer);
+                    Marshal.SizeOf(properties), properties, Marshal.SizeOf(properties), out bytesReturned, overlapped);
                 error = Marshal.GetLastWin32Error();
                 // Wait for the operation to complete.
                 if (result == 0)

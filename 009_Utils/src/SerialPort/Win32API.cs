@@ -1,5 +1,7 @@
 namespace Utils.SerialPort {
     using System;
+    using System.Runtime.InteropServices;
+    using Utils.AsynchronousIO;
 
 	/// <summary>
 	/// Contains values used by the IOCT (Input/Output Control) functions.
@@ -61,21 +63,6 @@ namespace Utils.SerialPort {
 	}
 
 	/// <summary>
-	/// Defines an asynchronous event handler.
-	/// </summary>
-	public delegate void SerialDataReceivedEventHandler(object sender, SerialDataReceivedEventArgs e);
-
-	/// <summary>
-	/// Defines an asynchronous error event handler.
-	/// </summary>
-	public delegate void SerialErrorReceivedEventHandler(object sender, SerialErrorReceivedEventArgs e);
-
-	/// <summary>
-	/// Defines an asynchronous pin change event handler.
-	/// </summary>
-	public delegate void SerialPinChangedEventHandler(object sender, SerialPinChangedEventArgs e);
-
-	/// <summary>
 	/// Flag bits for the control handshake field; the mask values cover several flags each, e.g.
 	/// DTRMask 0x3 is DTRControl | DTRHandShake.
 	/// </summary>
@@ -116,5 +103,116 @@ namespace Utils.SerialPort {
 		/// </summary>
 		TransmitToggle = 0x000000c0,
 		XoffContinue = 0x80000000
+	}
+
+	/// <summary>
+	/// kernel32 file and device I/O used by <see cref="SerialPort"/>.
+	/// </summary>
+	/// <remarks>
+	/// The DeviceIoControl wrappers take the <see cref="OVERLAPPED"/>: they reset its event before
+	/// the call and set it when the call does not stay pending, as Windows does.
+	/// </remarks>
+	internal static class Win32API
+	{
+		private const int ERROR_IO_PENDING = 997;
+
+		#region kernel32 imports
+		[DllImport("kernel32.dll", EntryPoint = "CreateFileW", CharSet = CharSet.Unicode, SetLastError = true)]
+		public static extern IntPtr CreateFile(string lpFileName, uint dwDesiredAccess, uint dwShareMode, IntPtr lpSecurityAttributes,
+			uint dwCreationDisposition, uint dwFlagsAndAttributes, IntPtr hTemplateFile);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		public static extern int CloseHandle(IntPtr hObject);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		public static extern int CancelIo(IntPtr hFile);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		public static extern int GetOverlappedResult(IntPtr hFile, IntPtr lpOverlapped, out int lpNumberOfBytesTransferred, bool bWait);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		public static extern int ReadFile(IntPtr hFile, IntPtr lpBuffer, int nNumberOfBytesToRead, out int lpNumberOfBytesRead, IntPtr lpOverlapped);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		public static extern int WriteFile(IntPtr hFile, IntPtr lpBuffer, int nNumberOfBytesToWrite, out int lpNumberOfBytesWritten, IntPtr lpOverlapped);
+
+		[DllImport("kernel32.dll", EntryPoint = "DeviceIoControl", SetLastError = true)]
+		private static extern int DeviceIoControlNative(IntPtr hDevice, uint dwIoControlCode, IntPtr lpInBuffer, int nInBufferSize,
+			IntPtr lpOutBuffer, int nOutBufferSize, out int lpBytesReturned, IntPtr lpOverlapped);
+
+		[DllImport("kernel32.dll", EntryPoint = "DeviceIoControl", SetLastError = true)]
+		private static extern int DeviceIoControlNative(IntPtr hDevice, uint dwIoControlCode, ref uint lpInBuffer, int nInBufferSize,
+			ref uint lpOutBuffer, int nOutBufferSize, out int lpBytesReturned, IntPtr lpOverlapped);
+		#endregion
+
+		#region OVERLAPPED wrappers
+		public static int DeviceIoControl(IntPtr hDevice, uint ioControlCode, IntPtr inBuffer, int inBufferSize,
+			IntPtr outBuffer, int outBufferSize, out int bytesReturned, OVERLAPPED overlapped)
+		{
+			int result = 0;
+			overlapped.Event.Reset();
+			try
+			{
+				result = DeviceIoControlNative(hDevice, ioControlCode, inBuffer, inBufferSize, outBuffer, outBufferSize, out bytesReturned, overlapped.UnmanagedPointer);
+			}
+			finally
+			{
+				EndRequest(result, overlapped);
+			}
+			return result;
+		}
+
+		public static int DeviceIoControl(IntPtr hDevice, uint ioControlCode, ref uint inBuffer, int inBufferSize,
+			ref uint outBuffer, int outBufferSize, out int bytesReturned, OVERLAPPED overlapped)
+		{
+			int result = 0;
+			overlapped.Event.Reset();
+			try
+			{
+				result = DeviceIoControlNative(hDevice, ioControlCode, ref inBuffer, inBufferSize, ref outBuffer, outBufferSize, out bytesReturned, overlapped.UnmanagedPointer);
+			}
+			finally
+			{
+				EndRequest(result, overlapped);
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// For the SERIAL_* classes: inBuffer is copied to an unmanaged block that the driver
+		/// reads and writes, and outBuffer is filled from it when the request has completed.
+		/// </summary>
+		public static int DeviceIoControl(IntPtr hDevice, uint ioControlCode, object inBuffer, int inBufferSize,
+			object outBuffer, int outBufferSize, out int bytesReturned, OVERLAPPED overlapped)
+		{
+			IntPtr buffer = Marshal.AllocHGlobal(Math.Max(inBufferSize, outBufferSize));
+			try
+			{
+				Marshal.StructureToPtr(inBuffer, buffer, false);
+				int result = DeviceIoControl(hDevice, ioControlCode, buffer, inBufferSize, buffer, outBufferSize, out bytesReturned, overlapped);
+				if (result != 0)
+				{
+					Marshal.PtrToStructure(buffer, outBuffer);
+				}
+				return result;
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(buffer);
+			}
+		}
+
+		/// <summary>
+		/// Sets the event of the OVERLAPPED unless the request stays pending, also when the call
+		/// is left by a ThreadAbortException, so the event thread's final wait ends.
+		/// </summary>
+		private static void EndRequest(int result, OVERLAPPED overlapped)
+		{
+			if (result != 0 || Marshal.GetLastWin32Error() != ERROR_IO_PENDING)
+			{
+				overlapped.Event.Set();
+			}
+		}
+		#endregion
 	}
 }

@@ -1,0 +1,40 @@
+using System;
+using System.Reflection;
+using CableInterface.Cable;
+using FTDI;
+using Teltarex;
+using Utils.PnPMessage;
+using Xunit;
+
+namespace HardwareTool.Tests
+{
+    public class PnPTests
+    {
+        // A device-interface arrival, as MessageForm hands it to the handler on WM_DEVICECHANGE.
+        private static void DeliverArrival(CableManager manager, Guid interfaceGuid)
+        {
+            PnPMessageHandler handler = (PnPMessageHandler)manager.GetType()
+                .GetField("pnpMsgHandler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+            PnPEventArgs e = new PnPEventArgs(PnPEventType.DeviceArrived, PnPEventInformation.InterfaceGUID, interfaceGuid, IntPtr.Zero);
+
+            typeof(PnPMessageHandler).GetMethod("OnPnPEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(handler, new object[] { e });
+        }
+
+        [Theory]
+        [InlineData("FTDI", "219d0508-57a8-4ff5-97a1-bd86587c6c7e")]
+        [InlineData("Teltarex", "5EC78E73-AFDC-465F-B4EC-301E00C42EE8")]
+        public void ArrivalReachesManagerChanged(string kind, string interfaceGuid)
+        {
+            CableManager manager = kind == "FTDI" ? (CableManager)new FTDICableManager() : new TeltarexCableManager();
+            int changed = 0;
+
+            manager.Init();
+            manager.Changed += delegate { changed++; };
+            DeliverArrival(manager, new Guid(interfaceGuid));
+
+            Assert.Equal(1, changed);
+            Assert.NotEmpty(manager.GetConnectedCables());
+            manager.ShutDown();
+        }
+    }
+}
