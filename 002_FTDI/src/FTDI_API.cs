@@ -274,6 +274,7 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
 		}
 		// so now compute the length of the buffer...
 		int ByteCount = (int)System.Math.Ceiling((double)(endTime-startTime)/TimePerByte);
+		TimePerByte = (endTime-startTime)/ByteCount+1; // the byte length processInputTiming reads back with
 		//Create the actual bit pattern!!
 		processedOutputData newOutputData = new processedOutputData(new byte[ByteCount],BaudRate,0);
 		// Output starts from the last byte sent in the previous call, so pins that no pattern

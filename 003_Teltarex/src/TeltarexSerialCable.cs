@@ -224,6 +224,7 @@ namespace Teltarex
                 while (true)
                 {
                     SyncConfig config;
+                    int l = outputconnectors[0].getLength(); // before the config, so clocks put after setSyncConfig get the new one
                     lock (this)
                     {
                         config = currentconfig; // Make a local copy here for thread safety
@@ -235,7 +236,6 @@ namespace Teltarex
                     if (config.lines[0] != edge.continuous)
                     { //Zero lines must always be continuous
                         //We have a clock that we have to resolve
-                        int l = outputconnectors[0].getLength();
                         int numbits = 0;
                         int curmyfreq = (int)Math.Min(Math.Ceiling(((double)currentfreq) / 2.0 / 10.0), MaxWrite);
                         if (l != -1)
