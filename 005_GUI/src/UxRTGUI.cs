@@ -19,6 +19,7 @@ namespace GUI
         private delegate void ConnectionDelegate(bool connected);
 
         private UxRT.UxRT theUxRT;
+        private UxRTInterface failedInterface;
         private IOSettingsForm theIOSettings;
         private int readThreshold = 1;
 
@@ -34,7 +35,7 @@ namespace GUI
 
         /// <summary>
         /// Reserves the cable's UART (USRT false) or USRT mode through UxRT and connects. If UxRT
-        /// cannot be built, the error is shown and the mode is released again.
+        /// cannot be built, the error is shown and the mode is released when the window closes.
         /// </summary>
         internal UxRTGUI(UxRTInterface itf, bool USRT)
         {
@@ -50,7 +51,7 @@ namespace GUI
             catch (Exception ex)
             {
                 WriteMessage("Error: " + ex.Message + "\r\n");
-                itf.releaseUxRT();
+                failedInterface = itf;
                 UpdateControls(false);
                 buttonConnect.Enabled = false;
                 return;
@@ -191,6 +192,12 @@ namespace GUI
                 UxRT.UxRT uxrt = theUxRT;
                 theUxRT = null;
                 uxrt.ShutDown();
+            }
+            else if (failedInterface != null)
+            {
+                UxRTInterface itf = failedInterface;
+                failedInterface = null;
+                itf.releaseUxRT();
             }
         }
 
