@@ -51,9 +51,9 @@ namespace GUI
             // groupControl when it is not, which keeps this button out of reach.
             ci.SetCLKFreq(Freq);
 
-            // The "##.##" format rounds to two decimals and prints no leading zero. For example,
-            // 0.25 shows as ".25" and 1000 shows as "1000".
-            textBox1.Text = Freq.ToString("##.##");
+            // The box shows the frequency the cable quantised the request to. The "##.##" format
+            // rounds to two decimals and prints no leading zero, e.g. 0.25 shows as ".25".
+            textBox1.Text = ci.GetCLKFreq().ToString("##.##");
         }        
         
         public CableFunctionModule()
