@@ -3176,6 +3176,10 @@ namespace Teltarex
             epOut.AbortAndFinishPendingTransfers();
             epIn.AbortAndFinishPendingTransfers();
             ep0.AbortAndFinishPendingTransfers();
+            // Releases a buffer left locked by a thread aborted before its transfer was pending.
+            epOutTransfer.Unlock();
+            epInTransfer.Unlock();
+            ep0Transfer.Unlock();
 
             // Disables the JTAG interface.
             DisableJTAGInterface();
