@@ -1,7 +1,10 @@
 using System;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using CableInterface.Cable;
 using FTDI;
+using GUI;
 using Teltarex;
 using Utils.PnPMessage;
 using Xunit;
@@ -35,6 +38,40 @@ namespace HardwareTool.Tests
             Assert.Equal(1, changed);
             Assert.NotEmpty(manager.GetConnectedCables());
             manager.ShutDown();
+        }
+
+        private static Form PumpAndFindPanel(MainForm main, string serial)
+        {
+            // Changed is handled through BeginInvoke, so let the message loop run.
+            for (int i = 0; i < 20; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+            return Array.Find(main.MdiChildren, delegate(Form child) { return child is CableForm && child.Text == serial; });
+        }
+
+        [Fact]
+        public void ArrivalGivesTheMainWindowItsPanel()
+        {
+            MainForm main = new MainForm();
+            main.Show();
+            try
+            {
+                Form panel = PumpAndFindPanel(main, "FTSIM001");
+                Assert.NotNull(panel);
+                panel.Close();
+                Assert.Null(PumpAndFindPanel(main, "FTSIM001"));
+
+                CableManager[] managers = (CableManager[])typeof(MainForm)
+                    .GetField("managers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
+                DeliverArrival(managers[0], new Guid("219d0508-57a8-4ff5-97a1-bd86587c6c7e"));
+                Assert.NotNull(PumpAndFindPanel(main, "FTSIM001"));
+            }
+            finally
+            {
+                main.Close();
+            }
         }
     }
 }
