@@ -1073,7 +1073,7 @@ namespace FTDI
 				SetTAPControllerState(theState);
 			}
 
-			// In ScanOut mode a null tdo means the captured bits are discarded. In the other mode
+			// In ReadWrite mode a null tdo means the captured bits are discarded. In the other mode
 			// tdo and mask hold the expected values and the bits to compare.
 			bool verified = true;
 			if (tdoMode == TDOMode.ReadWrite)

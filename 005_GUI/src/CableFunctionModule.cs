@@ -47,7 +47,7 @@ namespace GUI
                 return;
             }
 
-            // ci is only set in Enable when CABLE_CONTROL is available. RefreshGUI disables
+            // ci is only set in Enable when Control is available. RefreshGUI disables
             // groupControl when it is not, which keeps this button out of reach.
             ci.SetCLKFreq(Freq);
 
@@ -109,7 +109,7 @@ namespace GUI
 
           
             // The control interface and its change event are wired up only when the cable offers
-            // CABLE_CONTROL. Otherwise ci stays null, and RefreshGUI stops before the CLK and RST
+            // Control. Otherwise ci stays null, and RefreshGUI stops before the CLK and RST
             // boxes.
             if (cms[(int)CableInterface.Cable.Mode.Control] != CableModeStatus.Unavailable)
             {
@@ -159,7 +159,7 @@ namespace GUI
 
         /// <summary>
         /// This rebuilds every box from the cable's reported mode states. A mode counts as checked
-        /// only when it is ENABLED. BUSY and NOTAVAIL show as unchecked and disabled. Setting
+        /// only when it is Running. Busy and Unavailable show as unchecked and disabled. Setting
         /// Checked here fires the matching CheckedChanged handlers.
         /// </summary>
         internal void RefreshGUI()
@@ -257,8 +257,8 @@ namespace GUI
                     break;
             }
 
-            // The control group stays usable while the mode is either ENABLED or DISABLED. It is
-            // locked only when the mode is NOTAVAIL or BUSY.
+            // The control group stays usable while the mode is either Running or Available. It is
+            // locked only when the mode is Unavailable or Busy.
             switch (cms[(int)CableInterface.Cable.Mode.Control])
             {
                 case CableModeStatus.Unavailable:
@@ -360,8 +360,8 @@ namespace GUI
                 // The cable status is read again at click time instead of trusting the box state.
                 // RefreshGUI also sets Checked, and that fires this handler too.
                 CableModeStatus[] cms = theCable.getCableStatus();
-                // A new window opens only while the mode reports DISABLED. If the mode is ENABLED,
-                // BUSY or NOTAVAIL, checking the box does nothing. RefreshGUI resets the box on
+                // A new window opens only while the mode reports Available. If the mode is Running,
+                // Busy or Unavailable, checking the box does nothing. RefreshGUI resets the box on
                 // the next control change.
                 if (cms[(int)CableInterface.Cable.Mode.JTAG] == CableModeStatus.Available)
                 {
@@ -407,7 +407,7 @@ namespace GUI
             {
                 CableModeStatus[] cms = theCable.getCableStatus();
                 // This follows the same rule as the JTAG handler: a serial window is spawned only
-                // when the mode is DISABLED. Closing the window clears the box through
+                // when the mode is Available. Closing the window clears the box through
                 // serialForm_FormClosing.
                 if (cms[(int)CableInterface.Cable.Mode.SPI] == CableModeStatus.Available)
                 {

@@ -132,7 +132,7 @@ internal class Postprocessing : InputBitstream{
 					case spiState.WAIT_PARITY:
 						bit actParity;
 						// Even parity expects the count of ones mod 2. For example, 3 ones gives
-						// B1.
+						// bit.one.
 						if(spiParity==parity.Even){
 							actParity=(bit) (currentParity % 2);
 						}else{
