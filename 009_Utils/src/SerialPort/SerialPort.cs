@@ -5,6 +5,7 @@ using System.Threading;
 using System.Runtime.InteropServices;
 using Utils.PnPMessage;
 using Utils.AsynchronousIO;
+using Win32API = Utils.AsynchronousIO.Win32API;
 
 using System.Windows.Forms;
 
