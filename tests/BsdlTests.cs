@@ -73,6 +73,14 @@ namespace HardwareTool.Tests
         }
 
         [Fact]
+        public void LoadTakesTheFirstOfSeveralOpcodes()
+        {
+            BSDLData data = LoadText(Tiny.Replace("IDCODE (0001)", "IDCODE (0001, 0101)"));
+
+            Assert.Equal(new byte[] { 0x01 }, data.GetInstructionData("IDCODE").InstructionCode);
+        }
+
+        [Fact]
         public void LoadOfATruncatedFileThrowsInsteadOfLooping()
         {
             string truncated = Tiny.Substring(0, Tiny.IndexOf("\"0 (BC_1"));

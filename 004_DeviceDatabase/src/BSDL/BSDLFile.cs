@@ -1297,6 +1297,13 @@ namespace DeviceDatabase.BSDL
                 if (bitCounter > 0)
                     b[byteCounter] = (byte)(i & 0xff);
 
+                // An instruction may list further opcodes; the first one is used.
+                while (buffer.Peek() == ',')
+                {
+                    buffer.GetByte();
+                    buffer.GetNextWord(charsBefore, endChars);
+                }
+
                 while (buffer.Peek() == ' ')
                     buffer.GetByte();
 
