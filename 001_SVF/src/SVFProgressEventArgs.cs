@@ -37,10 +37,9 @@ namespace SVF
             }
             set
             {
-                // Only negative values are rejected; values above 100 are allowed.
-                if (value < 0)
+                if ((value < 0) || (value > 100))
                 {
-                    throw new ArgumentOutOfRangeException("value", "The progress percent value must be non-negative.");
+                    throw new ArgumentOutOfRangeException("value", "The progress percent value must be between 0 and 100.");
                 }
 
                 progress = value;
