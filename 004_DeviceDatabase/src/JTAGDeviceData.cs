@@ -110,10 +110,12 @@ namespace DeviceDatabase
                 }
 
                 // The dialog is given this instance; only DialogResult.OK makes Edit return true,
-                // and any other way of closing it returns false.
-                JTAGDeviceDataForm deviceDataForm = new JTAGDeviceDataForm(this);
-                DialogResult result = deviceDataForm.ShowDialog(owner);
-                return (result == DialogResult.OK);
+                // and any other way of closing it returns false. The dialog is disposed on return.
+                using (JTAGDeviceDataForm deviceDataForm = new JTAGDeviceDataForm(this))
+                {
+                    DialogResult result = deviceDataForm.ShowDialog(owner);
+                    return (result == DialogResult.OK);
+                }
             }
             finally
             {
