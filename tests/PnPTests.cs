@@ -8,6 +8,7 @@ using GUI;
 using Teltarex;
 using Utils.PnPMessage;
 using Xunit;
+using ZalteFen;
 
 namespace HardwareTool.Tests
 {
@@ -38,6 +39,17 @@ namespace HardwareTool.Tests
             Assert.Equal(1, changed);
             Assert.NotEmpty(manager.GetConnectedCables());
             manager.ShutDown();
+        }
+
+        [Fact]
+        public void RefreshOfOneInterfaceGuidKeepsTheOthersDevices()
+        {
+            ZalteFenDeviceList list = new ZalteFenDeviceList(null);
+
+            list.AddGuid(new Guid("5EC78E73-AFDC-465F-B4EC-301E00C42EE8"), false);
+            list.AddGuid(new Guid("219d0508-57a8-4ff5-97a1-bd86587c6c7e"), false);
+            list.Refresh();
+            Assert.Equal(1, list.Count);
         }
 
         private static Form PumpAndFindPanel(MainForm main, string serial)

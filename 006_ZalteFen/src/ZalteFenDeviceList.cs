@@ -207,6 +207,9 @@ namespace ZalteFen
 
 			foreach (string deviceLink in devices.Keys)
 			{
+				// Devices found through another interface GUID are not in this GUID's list.
+				if (devices[deviceLink].DriverGuid != guid) continue;
+
 				bool found = false;
 
 				for (int i = 0; i < symbolicLinks.Length; i++)
