@@ -396,6 +396,10 @@ namespace ZalteFen
 						devices.Add(deviceLink, deviceInfo);
 						deviceList.Add(deviceInfo);
 					}
+					catch (ZalteFenException)
+					{
+						// A device that cannot be queried or is not supported is left out; the others are still added.
+					}
 					finally
 					{
 						if (handle != new IntPtr(-1)) Win32API.CloseHandle(handle);
