@@ -119,6 +119,10 @@ namespace HardwareTool.Tests
 
             // The port opens only once at a time, so a second terminal on it cannot connect.
             t.Port.Connect();
+            // A chunk the port refuses ends that pull-mode write, so a new one may start.
+            t.Port.RegisterForWrite(delegate(int num) { return new byte[0]; });
+            t.Port.RegisterForWrite(delegate(int num) { return null; });
+            Assert.Equal(new string[] { "Device not open.", "Error writing to device." }, t.Errors);
             itf.releaseUxRT();
             Terminal second = new Terminal(itf, false);
             second.Port.Connect();

@@ -553,7 +553,7 @@ namespace UxRT
       try
       {
         if (result != null)
-          theSerialPort.EndWrite(result);
+          p_Sent += theSerialPort.EndWrite(result);
       }
       catch (System.Exception ex)
       {
@@ -575,10 +575,10 @@ namespace UxRT
           ProcessSendData(ref data);
 
         theSerialPort.BeginWrite(data, 0, data.Length, new AsyncCallback(AsyncWriteDone), null);
-        p_Sent += data.Length;
       }
       catch (System.Exception ex)
       {
+        readyToSend = null;
         OnError("Error writing to device.");
 
         // if the error is unrecoverable
