@@ -79,6 +79,8 @@ namespace ZalteFen
                             throw new ZalteFenDeviceException("Unable to set the transfer size.");
 
                         resetEvent.WaitOne();
+                        if (Win32API.GetOverlappedResult(usbDevice.DeviceHandle, overlapped, out bytesReturned, false) == 0)
+                            throw new ZalteFenDeviceException("Unable to set the transfer size.");
                     }
                 }
                 finally
