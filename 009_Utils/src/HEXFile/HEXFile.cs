@@ -129,7 +129,7 @@ namespace Utils.HEXFile {
 						throw new HEXFileException("Invalid HEX file.");
 					}
 
-					if(line[0] != ':') {
+					if(line.Length == 0 || line[0] != ':') {
 						throw new HEXFileException("Invalid HEX file.");
 					}
 
