@@ -95,6 +95,41 @@ namespace HardwareTool.Tests
             Assert.Equal(CableModeStatus.Available, cable.getCableStatus()[(int)Mode.JTAG]);
         }
 
+        /// <summary>
+        /// IDCODE of the first device read back: ScanIR selects it (the PROM in BYPASS), ScanDR
+        /// reads it back with no MASK.
+        /// </summary>
+        private static uint ReadIdcode(IJTAG jtag)
+        {
+            jtag.ScanIR(new byte[] { 0x09 }, 0, null, 0, null, 0, null, 0, 6);
+            byte[] tdo = new byte[4];
+            jtag.ScanDR(new byte[4], 0, tdo, 0, null, 0, null, 0, 32, ScanDRMode.Header);
+            return BitConverter.ToUInt32(tdo, 0) & 0x0FFFFFFF;
+        }
+
+        [Fact]
+        public void JtagReadsBackWithCustomHeaderWithoutTdo()
+        {
+            FTDICable cable = FindCable();
+            IJTAG jtag = cable.getJtagInterface(Database(true));
+            try
+            {
+                jtag.Open();
+                // The PROM's bypass bit as a custom DR header with no TDO; the IR framing as built.
+                jtag.SetHIR(new byte[] { 0xFF }, null, null, null, 8);
+                jtag.SetTIR(null, null, null, null, 0);
+                jtag.SetHDR(new byte[1], null, null, null, 1);
+                jtag.SetTDR(null, null, null, null, 0);
+                ((FTDI_JTAG)jtag).UseCustomHeadersAndTrailers = true;
+                Assert.Equal(0x01414093u, ReadIdcode(jtag));
+            }
+            finally
+            {
+                jtag.Close();
+                jtag.ShutDown();
+            }
+        }
+
         [Fact]
         public void JtagErrorsReachTheCaller()
         {

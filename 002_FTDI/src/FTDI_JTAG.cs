@@ -2560,9 +2560,8 @@ namespace FTDI
 					{
 						for (int j = 1; j <= 128; j *= 2)
 						{
-								// maskArray is indexed whenever dataArray is present, so a header,
-								// trailer or caller TDO array needs a MASK array of matching size.
-								if ((maskArray[i] & j) != 0)
+								// A null maskArray compares every bit.
+								if (maskArray == null || (maskArray[i] & j) != 0)
 								{
 									// Verify against Mask if the mask bit is 1, skip verification if the mask is 0.
 									if ((Data[index] & temp) / temp != (dataArray[i] & j) / j)
@@ -2589,6 +2588,19 @@ namespace FTDI
 						if (bitCount >= count)
 						{
 							break;
+						}
+					}
+				}
+				else
+				{
+					// A section without an array still takes its count bits of Data.
+					for (int k = 0; k < count; ++k)
+					{
+						temp *= 2;
+						if (temp == 0)
+						{
+							temp = 1;
+							++index;
 						}
 					}
 				}
@@ -2649,7 +2661,7 @@ namespace FTDI
 						dataArray[i] = 0;
 						for (int j = 1; j <= 128; j *= 2)
 						{
-							if ((maskArray[i] & j) != 0)
+							if (maskArray == null || (maskArray[i] & j) != 0)
 							{
 								// Each masked bit is added at its own bit position. The positions
 								// never overlap, so the addition acts the same as OR.
@@ -2672,6 +2684,19 @@ namespace FTDI
 						if (bitCount >= count)
 						{
 							break;
+						}
+					}
+				}
+				else
+				{
+					// A section without an array still takes its count bits of Data.
+					for (int k = 0; k < count; ++k)
+					{
+						temp *= 2;
+						if (temp == 0)
+						{
+							temp = 1;
+							++index;
 						}
 					}
 				}
