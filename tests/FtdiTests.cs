@@ -108,7 +108,7 @@ namespace HardwareTool.Tests
         }
 
         [Fact]
-        public void JtagReadsBackWithCustomHeaderWithoutTdo()
+        public void JtagReadsBackWithCustomHeaderWithoutTdoAndAfterReopen()
         {
             FTDICable cable = FindCable();
             IJTAG jtag = cable.getJtagInterface(Database(true));
@@ -121,6 +121,9 @@ namespace HardwareTool.Tests
                 jtag.SetHDR(new byte[1], null, null, null, 1);
                 jtag.SetTDR(null, null, null, null, 0);
                 ((FTDI_JTAG)jtag).UseCustomHeadersAndTrailers = true;
+                Assert.Equal(0x01414093u, ReadIdcode(jtag));
+                jtag.Close();
+                jtag.Open();
                 Assert.Equal(0x01414093u, ReadIdcode(jtag));
             }
             finally

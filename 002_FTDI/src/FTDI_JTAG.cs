@@ -833,9 +833,9 @@ namespace FTDI
 			// Return to the Test-Logic-Reset stage.
 			try
 			{
-				// Open always leaves the hardware in Test-Logic-Reset, which matches the initial
-				// value of currentState.
+				// Open always leaves the hardware in Test-Logic-Reset, and currentState follows it.
 				theDevice.MPSSE_WriteTMSReadTDO(resetTMS, ref dummyBuffer, resetTMSLength, 1); // Reset TAP controller.
+				currentState = TAPControllerState.TestLogicReset;
 			}
 			catch (Exception)
 			{
