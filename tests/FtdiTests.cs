@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using CableInterface.Cable;
 using CableInterface.JTAG;
+using CableInterface.Serial;
+using CableInterface.Serial.BitBang;
 using DeviceDatabase;
 using FTDI;
 using SVF;
@@ -70,6 +72,26 @@ namespace HardwareTool.Tests
             Assert.Equal("Simulated FT2232 ", cable.getDescription());
             // A rescan finds the cable again by its stripped serial and description.
             Assert.Same(cable, FindCable());
+        }
+
+        [Fact]
+        public void BitBangReadOfMoreBytesThanArriveFails()
+        {
+            FTDICable cable = FindCable();
+            BitBangDevice device = (BitBangDevice)cable.getSerialInterface();
+            try
+            {
+                OverlappedWrite write = device.write(new byte[2], 0);
+                write.StartIO();
+                write.WaitForIO();
+                // Two bytes come back for the two written; the read of four times out short.
+                OverlappedRead read = device.read(4);
+                Assert.Throws<CableException>(() => { read.StartIO(); read.WaitForIO(); });
+            }
+            finally
+            {
+                device.close();
+            }
         }
 
         [Fact]

@@ -642,6 +642,10 @@ internal class FTDIOverlappedRead : OverlappedRead {
         } else {
             // Copy from the buffer to the managed buffer
             Marshal.Copy(p_bufPtr,p_buf,0,(int)p_BytesTransferred);
+            // Fewer bytes than asked means the read timed out.
+            if(p_BytesTransferred<p_BytesToTransfer) {
+                throw new CableException("StartIO: FT_W32_ReadFile timed out. Bytes read: "+p_BytesTransferred);
+            }
             p_Complete = true;
             IOEnd = System.DateTime.Now.Ticks;
         }
@@ -655,6 +659,9 @@ internal class FTDIOverlappedRead : OverlappedRead {
             // Success
             // Copy from the buffer to the managed buffer
             Marshal.Copy(p_bufPtr,p_buf,0,(int)p_BytesTransferred);
+            if(p_BytesTransferred<p_BytesToTransfer) {
+                throw new CableException("WaitForIO: FT_W32_ReadFile timed out. Bytes read: "+p_BytesTransferred);
+            }
             p_Complete = true;
             IOEnd = System.DateTime.Now.Ticks;
         } else {
