@@ -637,11 +637,13 @@ internal class FTDIOverlappedRead : OverlappedRead {
             if(status == 997) {
                 return;
             } else {
+                cleanup();
                 throw new CableException("StartIO: FT_W32_ReadFile failed. Error code: "+status);
             }
         } else {
             // Copy from the buffer to the managed buffer
             Marshal.Copy(p_bufPtr,p_buf,0,(int)p_BytesTransferred);
+            cleanup();
             // Fewer bytes than asked means the read timed out.
             if(p_BytesTransferred<p_BytesToTransfer) {
                 throw new CableException("StartIO: FT_W32_ReadFile timed out. Bytes read: "+p_BytesTransferred);
@@ -651,24 +653,23 @@ internal class FTDIOverlappedRead : OverlappedRead {
         }
     }
     public override void WaitForIO() {
-        // A read that finished at once inside StartIO returns here and never reaches cleanup, so
-        // its unmanaged buffers are not freed.
+        // A read that finished at once inside StartIO has freed its unmanaged buffers there.
         if (p_Complete) return;
         uint status = p_theDevice.getOverlappedResult(p_OverlappedPtr,ref p_BytesTransferred);
         if(status!=0) {
             // Success
             // Copy from the buffer to the managed buffer
             Marshal.Copy(p_bufPtr,p_buf,0,(int)p_BytesTransferred);
+            cleanup();
             if(p_BytesTransferred<p_BytesToTransfer) {
                 throw new CableException("WaitForIO: FT_W32_ReadFile timed out. Bytes read: "+p_BytesTransferred);
             }
             p_Complete = true;
             IOEnd = System.DateTime.Now.Ticks;
         } else {
-            // The exception is thrown before cleanup, so the buffers stay allocated on this path.
+            cleanup();
             throw new CableException("WaitForIO: FT_W32_GetOverlappedResult failed. Error code: "+status);
         }
-        cleanup();
     }
     private void cleanup() {
         Marshal.FreeHGlobal(p_bufPtr);
