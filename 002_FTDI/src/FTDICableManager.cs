@@ -12,8 +12,8 @@ namespace FTDI {
     public class FTDICableManager : CableManager {
         static Guid driverGuid = new Guid("219d0508-57a8-4ff5-97a1-bd86587c6c7e");
         /// <summary>
-        /// This field is static, so all managers share it. UpdateDeviceArray swaps in a fresh list,
-        /// so callers should hold a reference to the list only while inside a lock.
+        /// This field is static, so all managers share it. UpdateDeviceArray refills this same list
+        /// in place, so its SyncRoot stays the one lock for every caller.
         /// </summary>
         private static ArrayList CablesConnected = new ArrayList();
         private PnPMessageHandler pnpMsgHandler;
@@ -231,7 +231,8 @@ namespace FTDI {
                 }
                 // Cables whose B node is gone drop out of the list here. Their StatusChanged
                 // handlers stay attached.
-                CablesConnected = NewlyClaimedCables;
+                CablesConnected.Clear();
+                CablesConnected.AddRange(NewlyClaimedCables);
             }
         }
 
