@@ -114,7 +114,7 @@ internal class FTDI   {
 	[ DllImport("FTD2XX.dll" , CharSet=CharSet.Ansi ,SetLastError=true) ]
 	public static extern bool FT_W32_SetCommState(IntPtr nFT_Handle , IntPtr lpDCB);
 	[ DllImport("FTD2XX.dll" , CharSet=CharSet.Ansi ,SetLastError=true) ]
-	public static extern bool FT_W32_GetCommTimeouts(IntPtr nFT_Handle , out IntPtr pTimeouts);
+	public static extern bool FT_W32_GetCommTimeouts(IntPtr nFT_Handle , IntPtr pTimeouts);
 	[ DllImport("FTD2XX.dll" , CharSet=CharSet.Ansi ,SetLastError=true) ]
 	public static extern bool FT_W32_SetCommTimeouts(IntPtr nFT_Handle , IntPtr pTimeouts);
 	[ DllImport("FTD2XX.dll" , CharSet=CharSet.Ansi ,SetLastError=true) ]
