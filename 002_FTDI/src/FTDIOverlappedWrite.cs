@@ -45,6 +45,7 @@ namespace FTDI {
                 if(err == 997){
                     return;
                 }
+                cleanup();
                 throw new CableException(
                     "StartIO: FT_W32_WriteFile failed. Error code: "
                     + err.ToString());
@@ -74,6 +75,7 @@ namespace FTDI {
             }
             else{
                 /* failed */
+                cleanup();
                 throw new CableException(
                     "WaitForIO: FT_W32_GetOverlappedResult failed. "
                     + "Error code: "+ err.ToString());
