@@ -17,6 +17,7 @@ namespace FTDI {
         /// </summary>
         private static ArrayList CablesConnected = new ArrayList();
         private PnPMessageHandler pnpMsgHandler;
+        private IntPtr pnpEventHandle;
 
         #region Event handling
 
@@ -30,13 +31,15 @@ namespace FTDI {
         /// </summary>
         public void Init(){
             pnpMsgHandler = new PnPMessageHandler();
-            pnpMsgHandler.RegisterInterface(driverGuid);
+            pnpEventHandle = pnpMsgHandler.RegisterInterface(driverGuid);
             pnpMsgHandler.PnPEvent += new PnPEventDelegate(PnPEventHandler);
             
             UpdateDeviceArray();
         }
 
         public void ShutDown(){
+            pnpMsgHandler.PnPEvent -= new PnPEventDelegate(PnPEventHandler);
+            PnPMessageHandler.Unregister(pnpEventHandle);
         }
 
         /// <summary>
