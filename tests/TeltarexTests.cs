@@ -5,6 +5,7 @@ using CableInterface.Cable;
 using CableInterface.Control;
 using CableInterface.JTAG;
 using CableInterface.Power;
+using CableInterface.Serial;
 using DeviceDatabase;
 using Teltarex;
 using Xunit;
@@ -115,6 +116,50 @@ namespace HardwareTool.Tests
                 jtag.ShutDown();
             }
             Assert.Equal(CableModeStatus.Available, cable.getCableStatus()[(int)Mode.JTAG]);
+        }
+
+        private class BitText : global::Serial.Destination
+        {
+            public string Text = "";
+            public void putBits(bit[] data) { lock (this) foreach (bit b in data) Text += (int)b; }
+            public void open() { }
+            public void close() { }
+            public void setBitFirst(global::Serial.bitfirst val) { }
+        }
+
+        /// <summary>
+        /// DI follows DO on the stand-in. A DO bit sent with a single clock bit holds the line for
+        /// the transfers after it, and an odd number of clock bits is sent without error.
+        /// </summary>
+        [Fact]
+        public void SerialHoldsDoAfterSingleClockBitAndTakesOddClockCounts()
+        {
+            global::Serial.Serial serial = new global::Serial.Serial(FindCable().getSerialInterface(), new GraphConnector());
+            Exception error = null;
+            serial.Error += delegate(Exception ex) { error = ex; };
+            try
+            {
+                serial.setFreq(0, 100, 100);
+                serial.sendBit(line.ext, bit.one);
+                serial.sendBit(line.clk, bit.zero);
+                Thread.Sleep(300);
+                BitText di = new BitText();
+                serial.readDiBits(di, global::Serial.serialMode.DODI, 2, 8, true, global::Serial.parity.Even);
+                serial.pulseClk(2);
+                for (int i = 0; i < 50 && di.Text.Length < 2; i++)
+                    Thread.Sleep(100);
+                serial.stopReadTask();
+                Assert.Equal("11", di.Text);
+
+                serial.sendBit(line.clk, bit.one);
+                serial.pulseClk(1);
+                Thread.Sleep(300);
+                Assert.Null(error);
+            }
+            finally
+            {
+                serial.shutDown();
+            }
         }
 
         [Fact]

@@ -251,9 +251,9 @@ namespace Teltarex
                                 if(config.lines[1]==clkedge && outputconnectors[1].getLength() > 0) {BufDO = outputconnectors[1].fetch(1);};
                                 if(config.lines[2]==clkedge && outputconnectors[2].getLength() > 0) {BufRST = outputconnectors[2].fetch(1);};
                                 bit bitDO = lastvalues[1];
-                                if(BufDO.Length > 0) {bitDO = BufDO[0];};
+                                if(BufDO.Length > 0) {bitDO = BufDO[0]; lastvalues[1] = bitDO;};
                                 bit bitRST = lastvalues[2];
-                                if(BufRST.Length > 0) {bitRST = BufRST[0];};
+                                if(BufRST.Length > 0) {bitRST = BufRST[0]; lastvalues[2] = bitRST;};
                                 byte[] bcmd = new byte[1];
                                 byte[] brcd = new byte[1];
                                 if(bitDO == bit.one) {bcmd[0] |= linemask.DO;}
@@ -372,10 +372,10 @@ namespace Teltarex
                             }
 
                             //step 2: DI
-                            BufDI = new bit[buffer2.Length / 2];
                             j = 0;
                             if (BufCLK[0] == bit.one && config.lines[4] == edge.falling) j = 1;
                             if (BufCLK[0] == bit.zero && config.lines[4] == edge.rising) j = 1;
+                            BufDI = new bit[(buffer2.Length - j + 1) / 2];
                             int cnt = 0;
                             while (j < buffer2.Length)
                             {
