@@ -109,6 +109,14 @@ namespace HardwareTool.Tests
                 id[3] ^= 0x10;
                 Assert.Throws<JTAGException>(delegate { jtag.ScanDR(new byte[4], 0, id, 0, new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, 0, null, 0, 32, ScanDRMode.Header); });
                 Assert.Throws<ApplicationException>(delegate { cable.getJtagInterface(ChainDatabase()); });
+
+                // Reopening resets the TAP, and the next scan starts from Test-Logic-Reset.
+                jtag.TDOMode = TDOMode.ReadWrite;
+                jtag.Close();
+                jtag.Open();
+                ir[0] = 0;
+                jtag.ScanIR(new byte[] { 0x09 }, 0, ir, 0, null, 0, null, 0, 6);
+                Assert.Equal(0x01, ir[0]);
             }
             finally
             {

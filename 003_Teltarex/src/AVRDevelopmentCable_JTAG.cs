@@ -878,6 +878,7 @@ namespace Teltarex
                 Close(false);
                 throw;
             }
+            currentState = TAPControllerState.TestLogicReset;
 
             isOpened = true;
         }
