@@ -6,6 +6,7 @@ using CableInterface.Control;
 using CableInterface.JTAG;
 using CableInterface.Power;
 using CableInterface.Serial;
+using CableInterface.UxRT;
 using DeviceDatabase;
 using Teltarex;
 using Xunit;
@@ -81,6 +82,39 @@ namespace HardwareTool.Tests
             control.SetRST(RSTState.OFF);
             Assert.Equal(CLKState.OFF, control.GetCLK());
             Assert.Equal(RSTState.OFF, control.GetRST());
+        }
+
+        /// <summary>
+        /// The running clock and the second USRT cable (UART) each hold SPI and the first USRT
+        /// cable busy; releasing one leaves them busy while the other still runs.
+        /// </summary>
+        [Fact]
+        public void ClockAndSecondUsrtCableKeepSharedModesBusy()
+        {
+            Cable cable = FindCable();
+            ControlInterface control = cable.getControlInterface();
+            UxRTInterface uxrt = cable.getUxRTInterface();
+            CableModeStatus[] status = cable.getCableStatus();
+            try
+            {
+                control.SetCLK(CLKState.ON);
+                uxrt.getUxRT(false);
+                uxrt.releaseUxRT();
+                Assert.Equal(CableModeStatus.Running, status[(int)Mode.Control]);
+                Assert.Equal(CableModeStatus.Busy, status[(int)Mode.SPI]);
+                Assert.Equal(CableModeStatus.Busy, status[(int)Mode.USRT_Cable1]);
+
+                uxrt.getUxRT(false);
+                control.SetCLK(CLKState.OFF);
+                Assert.Equal(CableModeStatus.Busy, status[(int)Mode.SPI]);
+                Assert.Equal(CableModeStatus.Busy, status[(int)Mode.USRT_Cable1]);
+                uxrt.releaseUxRT();
+                Assert.Equal(CableModeStatus.Available, status[(int)Mode.SPI]);
+            }
+            finally
+            {
+                control.SetCLK(CLKState.OFF);
+            }
         }
 
         [Fact]

@@ -136,6 +136,7 @@ namespace Teltarex
     		// set spi/usrt modes dependant to USRT mode setting.
     		if(GetCLK() == CLKState.ON)
     		{
+    			status[(int)Mode.Control] = CableModeStatus.Running;
     			status[(int)Mode.SPI] = CableModeStatus.Busy;
     			status[(int)Mode.USRT_Cable1] = CableModeStatus.Busy;
     		}
@@ -361,9 +362,13 @@ namespace Teltarex
         public void releaseUxRT()
         {
             status[(int)Mode.USRT_Cable2] = CableModeStatus.Available;
-            status[(int)Mode.USRT_Cable1] = CableModeStatus.Available;
-            status[(int)Mode.SPI] = CableModeStatus.Available;
-			status[(int)Mode.Control] = CableModeStatus.Available;
+            // the running clock still holds SPI and the first USRT cable
+            if (status[(int)Mode.Control] != CableModeStatus.Running)
+            {
+                status[(int)Mode.USRT_Cable1] = CableModeStatus.Available;
+                status[(int)Mode.SPI] = CableModeStatus.Available;
+                status[(int)Mode.Control] = CableModeStatus.Available;
+            }
             Close();
             if ((StatusChange != null) && (!SuppressChange)) StatusChange();
         }
@@ -944,10 +949,13 @@ namespace Teltarex
                                                 1,
                                                 theZalteFenTransfer, 
                                                 500);
-                // when clock was disabled release the cables
+                // when clock was disabled release the cables the second USRT cable does not hold
 				status[(int)Mode.Control] = CableModeStatus.Available;
-				status[(int)Mode.SPI] = CableModeStatus.Available;
-				status[(int)Mode.USRT_Cable1] = CableModeStatus.Available;
+				if (status[(int)Mode.USRT_Cable2] != CableModeStatus.Running)
+				{
+					status[(int)Mode.SPI] = CableModeStatus.Available;
+					status[(int)Mode.USRT_Cable1] = CableModeStatus.Available;
+				}
 			}
 			Close();
 			if(StatusChange != null && !SuppressChange) StatusChange();
