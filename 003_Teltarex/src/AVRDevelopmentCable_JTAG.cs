@@ -1190,7 +1190,10 @@ namespace Teltarex
                 // Prepares the read buffer.
                 readData = new byte[writeSize];
 
-                SetJTAGMode(JTAGFunction.ReadWrite);
+                if (!SetJTAGMode(JTAGFunction.ReadWrite))
+                {
+                    throw new JTAGException("Failed to set the JTAG mode.");
+                }
                 ZalteFenReadWrite(writeData, readData, this.timeOut);
 
                 if (tdo != null)
@@ -1208,7 +1211,10 @@ namespace Teltarex
             }
             else
             {
-                SetJTAGMode(JTAGFunction.Verify);
+                if (!SetJTAGMode(JTAGFunction.Verify))
+                {
+                    throw new JTAGException("Failed to set the JTAG mode.");
+                }
                 ZalteFenWrite(writeData, this.timeOut);
 
                 // Gets the verification result.
@@ -1574,7 +1580,10 @@ namespace Teltarex
                 // Prepares the read buffer.
                 readData = new byte[writeSize];
 
-                SetJTAGMode(JTAGFunction.ReadWrite);
+                if (!SetJTAGMode(JTAGFunction.ReadWrite))
+                {
+                    throw new JTAGException("Failed to set the JTAG mode.");
+                }
                 ZalteFenReadWrite(writeData, readData, this.timeOut);
 
                 if (tdo != null)
@@ -1592,7 +1601,10 @@ namespace Teltarex
             }
             else
             {
-                SetJTAGMode(JTAGFunction.Verify);
+                if (!SetJTAGMode(JTAGFunction.Verify))
+                {
+                    throw new JTAGException("Failed to set the JTAG mode.");
+                }
                 ZalteFenWrite(writeData, this.timeOut);
 
                 // Gets the verification result.
