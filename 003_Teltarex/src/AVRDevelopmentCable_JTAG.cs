@@ -817,7 +817,8 @@ namespace Teltarex
                 {
                     count++;
 
-                    if (count > maxJTAGDeviceNumber)
+                    // The read after the last device sees the terminator.
+                    if (count > maxJTAGDeviceNumber + 1)
                     {
                         Close(false);
                         throw new JTAGException("JTAG chain contains too many devices.");
