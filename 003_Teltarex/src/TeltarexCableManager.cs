@@ -15,6 +15,7 @@ namespace Teltarex
 
         ZalteFenDeviceList deviceList;
         Utils.PnPMessage.PnPMessageHandler pnpMsgHandler;
+        IntPtr pnpRegistration;
 
         public TeltarexCableManager()
         {
@@ -26,7 +27,7 @@ namespace Teltarex
         public void Init()
         {
             pnpMsgHandler = new Utils.PnPMessage.PnPMessageHandler();
-            pnpMsgHandler.RegisterInterface(driverGuid);
+            pnpRegistration = pnpMsgHandler.RegisterInterface(driverGuid);
 
             deviceList = new ZalteFenDeviceList(pnpMsgHandler);
             deviceList.AddGuid(driverGuid, false);
@@ -41,6 +42,8 @@ namespace Teltarex
         /// </summary>
 		public void ShutDown()
 		{
+            deviceList.DeviceListChanged -= new ZalteFen.DeviceListChangedDelegate(ChangedHandler);
+            Utils.PnPMessage.PnPMessageHandler.Unregister(pnpRegistration);
         }
 
 		public CableInterface.Cable.Cable[] GetConnectedCables()
@@ -55,9 +58,10 @@ namespace Teltarex
         private void ChangedHandler(Object sender, EventArgs e)
         {
             UpdateDeviceList();
-            if (d != null)
+            ChangedDelegate handler = d;
+            if (handler != null)
             {
-                d(); 
+                handler(); 
             }
         }
 
@@ -100,9 +104,10 @@ namespace Teltarex
 
         private void nc_StatusChanged()
         {
-            if (d != null)
+            ChangedDelegate handler = d;
+            if (handler != null)
             {
-                d();
+                handler();
             }
         }
 
