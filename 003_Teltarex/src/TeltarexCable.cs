@@ -37,6 +37,7 @@ namespace Teltarex
 		#region Properties
         private CableModeStatus[] status;
         private PowerLineState[] powerstate;
+        private object powerLock = new object();
         private double clkfreq;
         private string description;
         private string serial;
@@ -385,7 +386,7 @@ namespace Teltarex
 
 		public void SetPower(PowerLineState[] stat)
 		{
-			lock(powerstate)
+			lock(powerLock)
 			{
                 Open();
 				byte val = 0;
