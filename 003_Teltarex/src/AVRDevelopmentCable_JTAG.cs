@@ -2034,8 +2034,8 @@ namespace Teltarex
         /// Changes the TAP controller state along the specified transition path.
         /// </summary>
         /// <param name="statePath">Array that stores the transition path from the current TAP controller state to
-        /// the final state. The first item of the array must be the current state, and all of the state values
-        /// must be present in the array. The final state must be one of the stable states.</param>
+        /// the final state. The first item of the array is the state one TCK after the current state, and all of
+        /// the state values must be present in the array. The final state must be one of the stable states.</param>
         /// <exception cref="ObjectDisposedException">Thrown when the object has been disposed of.</exception>
         /// <exception cref="InvalidOperationException">Thrown when the JTAG chain has not been opened.</exception>
         /// <exception cref="ArgumentNullException">Thrown when <paramref name="statePath"/> is null.</exception>
