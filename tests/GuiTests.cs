@@ -91,6 +91,8 @@ namespace HardwareTool.Tests
             Cable cable = manager.GetConnectedCables()[0];
             DownloadForm form = new DownloadForm(cable.getJtagInterface(db));
             form.Show();
+            Thread worker = null;
+            Exception error = null;
             try
             {
                 Call(form, "queryButton_Click", null, EventArgs.Empty);
@@ -105,11 +107,20 @@ namespace HardwareTool.Tests
                 Assert.Equal(100, ((ProgressBar)Field(form, "progressBar1")).Value);
                 Assert.Contains("line 4.", Play(form, string.Format(svf, "01414094")));
                 Assert.StartsWith("Error:", Play(form, null));
+
+                // Closing the window while a run is still going stops the run before the cable.
+                ThreadStart run = (ThreadStart)Delegate.CreateDelegate(typeof(ThreadStart), form,
+                    form.GetType().GetMethod("ProgrammerThreadProc", BindingFlags.Instance | BindingFlags.NonPublic));
+                worker = new Thread(delegate() { try { run(); } catch (ThreadAbortException) { } catch (Exception ex) { error = ex; } });
+                form.GetType().GetField("programmerThread", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, worker);
+                worker.Start();
             }
             finally
             {
                 form.Close();
             }
+            Assert.True(worker.Join(10000));
+            Assert.Null(error);
             Assert.Equal(CableModeStatus.Available, cable.getCableStatus()[(int)CableInterface.Cable.Mode.JTAG]);
         }
     }

@@ -324,10 +324,17 @@ namespace GUI
 		}
 
 		/// <summary>
-		/// Calls ShutDown on the shared cable object when the form closes.
+		/// Calls ShutDown on the shared cable object when the form closes. A run still in progress
+		/// is aborted first, and the form keeps handling the worker's Invoke calls until it ends.
 		/// </summary>
 		private void DownloadForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
+			if (programmerThread != null && programmerThread.IsAlive)
+			{
+				programmerThread.Abort();
+				while (!programmerThread.Join(10))
+					Application.DoEvents();
+			}
 			if (jtag != null)
 				jtag.ShutDown();
 		}
