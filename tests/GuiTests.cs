@@ -5,8 +5,10 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using CableInterface.Cable;
+using CableInterface.Serial;
 using DeviceDatabase;
 using GUI;
+using GUI.VirtualGraph;
 using Teltarex;
 using Xunit;
 
@@ -27,6 +29,35 @@ namespace HardwareTool.Tests
         private static void Call(object form, string name, params object[] args)
         {
             form.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, args);
+        }
+
+        /// <summary>
+        /// Flushes a graph buffer of one line and returns what its waveform holds, as
+        /// time:level, with d for a dashed point.
+        /// </summary>
+        private static string Flush(TempBuff buf, Waveform wave, long time)
+        {
+            buf.AdvanceTo(time);
+            string s = "";
+            for (ListElement e = ((ListElement)Field(wave, "root")).next; e.next != null; e = e.next)
+                s += " " + e.p.time + ":" + e.p.level + (e.p.linemode == LineMode.Dashed ? "d" : "");
+            return s;
+        }
+
+        [Fact]
+        public void GraphBufferFlushesOnlyPointsItHasAndShortensEveryIdleGap()
+        {
+            Waveform wave = new Waveform(0.05f, 0.2f);
+            TempBuff buf = new TempBuff(1, new Waveform[] { wave });
+            Assert.Equal("", Flush(buf, wave, 100));
+            Assert.Equal("", Flush(buf, wave, 200));
+            foreach (long t in new long[] { 1000000000, 3000000000, 5000000000 })
+                buf.Put(0, new outputPair[] { new outputPair(t, t == 3000000000 ? bit.zero : bit.one) });
+            // Two gaps of about 2 s, each drawn dashed and 0.1 s wide.
+            string flushed = Flush(buf, wave, 6000000000);
+            Assert.Equal(4, flushed.Split('d').Length - 1);
+            Assert.EndsWith(" 1350000021:0d 1350000022:0 1400000022:0 1400000022:1 1400000032:1", flushed);
+            Assert.Throws<ApplicationException>(delegate() { buf.AdvanceTo(100); });
         }
 
         [Fact]

@@ -114,6 +114,7 @@ namespace GUI.VirtualGraph {
 
 			lock(this) {
 				if(time < lastTime) throw new ApplicationException("TempBuff.AdvanceTo: time=" + time + " is less than lastTime=" + lastTime);
+				lastTime = time;
 				//
 				// Find a point in time that is beyond the last event in any line.
 				// Note that it is necessary to scan forward to the first item in each line
@@ -226,6 +227,8 @@ namespace GUI.VirtualGraph {
 				}
 				Interval[] cutz = new Interval[cutzones.Count];
 				if(cutzones.Count > 0) cutzones.CopyTo(cutz, 0);
+				// The zones were found oldest first; the lines are walked newest first.
+				Array.Reverse(cutz);
 				int[] peak = new int[linenum];
 				for(int i = 0; i < linenum; i++) {
 					int current_zone = 0;
@@ -262,7 +265,7 @@ namespace GUI.VirtualGraph {
 							cuttzone[3].next = le.next;
 							le.next = cuttzone[0];
 							// peak counts the flushed points: four per inserted zone, one per step
-							// of the walk, and one more after the loop for the last point.
+							// of the walk, and one more after the loop for the last point, if any.
 							peak[i] += 4;
 							le = cuttzone[3];
 							current_zone++;
@@ -270,7 +273,7 @@ namespace GUI.VirtualGraph {
 						le = le.next;
 						peak[i]++;
 					}
-					peak[i]++;
+					if(leftovers[i] != null) peak[i]++;
 				}
 				/*
 				 * Here it is necessary to deal with the weird discontinuity and "freeze"
