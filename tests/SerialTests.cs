@@ -88,6 +88,32 @@ namespace HardwareTool.Tests
             }
         }
 
+        [Fact]
+        public void FileDestinationMarksTheWordBeforeAnErrorAndKeepsItsWordSize()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                GUI.guiFileDestination dst = new GUI.guiFileDestination();
+                GUI.guiFileSource src = new GUI.guiFileSource();
+                foreach (Control c in new Control[] { dst, src })
+                {
+                    SetFile(c, path, "Bin", 5);
+                    ((ComboBox)c.Controls.Find("comboFileMode", true)[0]).SelectedItem = "Hex";
+                    Assert.Equal(5m, ((NumericUpDown)c.Controls.Find("numericBitSize", true)[0]).Value);
+                }
+                SetFile(dst, path, "Bin", 4);
+                dst.open();
+                dst.putBits(Bits("1010E0101"));
+                dst.close();
+                Assert.Equal("! 1010 0101", File.ReadAllText(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         /// <summary>
         /// A USRT frame is a 0 start bit, the data bits, the parity bit if any and a 1 stop bit.
         /// Reading checks parity always and the stop bit when frame checking is on, and puts an

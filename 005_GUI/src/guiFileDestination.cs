@@ -29,8 +29,8 @@ namespace GUI
 		/// </summary>
 		string separator;
 		/// <summary>
-		/// wordQueue holds valid bits, and errorQueue holds one flag per received bit; processQueue
-		/// dequeues the flags in step with the bits.
+		/// wordQueue holds valid bits, and errorQueue holds one flag per valid bit (or one ahead,
+		/// for the next bit); processQueue dequeues the flags in step with the bits.
 		/// </summary>
 		Queue wordQueue;
 		Queue errorQueue;
@@ -114,15 +114,25 @@ namespace GUI
 
 			for(int i=0;i<data.Length;i++)
 			{				
-				// Error bits add no bit to the word stream, only a true flag.
+				// An error bit follows the bits of a bad frame and adds no bit to the word stream:
+				// it sets the flag of the last queued bit, or, when that bit is already written,
+				// the flag queued for the next bit.
 				if(data[i] != bit.error)
 				{
 					wordQueue.Enqueue(data[i]);
-					errorQueue.Enqueue(false);
+					if(errorQueue.Count < wordQueue.Count)
+						errorQueue.Enqueue(false);
+				}
+				else if(wordQueue.Count == 0)
+				{
+					if(errorQueue.Count == 0)
+						errorQueue.Enqueue(true);
 				}
 				else
 				{
-					errorQueue.Enqueue(true);
+					object[] flags = errorQueue.ToArray();
+					flags[flags.Length - 1] = true;
+					errorQueue = new Queue(flags);
 				}
 			}
 			processQueue(false);
@@ -232,8 +242,8 @@ namespace GUI
 			filePos += tempChar.Length;
 
 			// The break comes after the write that passes 80, so a line can run a few characters
-			// past 80.
-			if(filePos > 80)
+			// past 80. Raw output gets no line breaks.
+			if(filePos > 80 && comboFileMode.SelectedIndex != 0)
 			{
 				fs.WriteByte( (byte)13);
 				fs.WriteByte( (byte)10);
@@ -266,15 +276,16 @@ namespace GUI
 		{
 			if(comboFileMode.SelectedIndex == 0)
 			{
-				// Switching to Raw saves the current size and forces 8-bit bytes; the other
-				// formats restore the saved size.
+				// Switching to Raw saves the current size and forces 8-bit bytes; leaving Raw (the
+				// size box is disabled only there) restores the saved size.
 				oldBitSize = numericBitSize.Value;
 				numericBitSize.Value = 8;
 				numericBitSize.Enabled = false;
 			}
 			else
 			{
-				numericBitSize.Value = oldBitSize;
+				if(!numericBitSize.Enabled)
+					numericBitSize.Value = oldBitSize;
 				numericBitSize.Enabled = true;
 			}
 		}

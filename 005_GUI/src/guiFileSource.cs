@@ -446,14 +446,15 @@ namespace GUI
         }
 
         private void comboFileMode_SelectedIndexChanged(object sender, System.EventArgs e) {
-            // Index 0 is Raw. Entering Raw saves the chosen size and forces 8; leaving Raw
-            // restores the saved size.
+            // Index 0 is Raw. Entering Raw saves the chosen size and forces 8; leaving Raw (the
+            // size box is disabled only there) restores the saved size.
             if (comboFileMode.SelectedIndex==0) {
                 oldBitSize = numericBitSize.Value;
                 numericBitSize.Value = 8;
                 numericBitSize.Enabled = false;
             } else {
-                numericBitSize.Value = oldBitSize;
+                if (!numericBitSize.Enabled)
+                    numericBitSize.Value = oldBitSize;
                 numericBitSize.Enabled = true;
             }
         }
