@@ -61,6 +61,16 @@ namespace HardwareTool.Tests
         }
 
         [Fact]
+        public void InteractiveSourceShowsOneCharacterAtWidth8()
+        {
+            guiInteractiveSource src = new guiInteractiveSource();
+            src.MaxLength = 8;
+            ((TextBox)Field(src, "textHex")).Text = "41";
+            Call(src, "textHex_KeyUp", null, null);
+            Assert.Equal("A", ((TextBox)Field(src, "textASCII")).Text);
+        }
+
+        [Fact]
         public void MainWindowOpensOnePanelPerCable()
         {
             MainForm main = new MainForm();

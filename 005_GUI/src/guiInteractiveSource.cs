@@ -373,8 +373,8 @@ public class guiInteractiveSource : UserControl, Source
 		}
 
 		/// <summary>
-		/// Always writes two characters, high byte then low byte, with '?' for any byte below 32,
-		/// so 65 shows as "?A".
+		/// Writes two characters, high byte then low byte, with '?' for any byte below 32, so 65
+		/// shows as "?A". A box that takes one character (width 8) gets the low byte only, "A".
 		/// </summary>
 		private void updateASCII(int val)
 		{
@@ -386,7 +386,7 @@ public class guiInteractiveSource : UserControl, Source
 
 			if ((val & 0xFF) >= 32)
 				right=Convert.ToChar(val & 0xFF);
-			textASCII.Text=left.ToString()+right.ToString();
+			textASCII.Text=(textASCII.MaxLength == 1) ? right.ToString() : left.ToString()+right.ToString();
 		}
 
 
@@ -483,8 +483,8 @@ public class guiInteractiveSource : UserControl, Source
 
 		/// <summary>
 		/// When a second character follows, the first one becomes the high byte: "AB" gives 0x41
-		/// shifted left 8 plus 0x42, which is 16706. An empty box throws on index 0, and the catch
-		/// blanks the other views.
+		/// shifted left 8 plus 0x42, which is 16706. An empty box throws on index 0, and a
+		/// character above 255 throws in Convert.ToByte; the catch blanks the other views.
 		/// </summary>
 		private void textASCII_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
@@ -495,13 +495,13 @@ public class guiInteractiveSource : UserControl, Source
 			try
 			{
 				char c = textASCII.Text[0];
-				val = Convert.ToInt32(c);
+				val = Convert.ToByte(c);
 
 				if (textASCII.Text.Length > 1)
 				{
 					c=textASCII.Text[1];
 					val <<= 8;
-					val += Convert.ToInt32(c);
+					val += Convert.ToByte(c);
 				}
 
 				updateBin(val);
@@ -551,17 +551,19 @@ public class guiInteractiveSource : UserControl, Source
 					if (e.KeyChar != 8)
 						e.Handled=true;
 
+				// The key replaces the selection, at the caret.
+				string s = textDec.Text.Remove(textDec.SelectionStart, textDec.SelectionLength).Insert(textDec.SelectionStart, e.KeyChar.ToString());
 				switch (textDec.MaxLength)
 				{
-					case 2 :if (Convert.ToInt32(textDec.Text+e.KeyChar) > 15)
+					case 2 :if (Convert.ToInt32(s) > 15)
 								e.Handled=true;
 						break;
 			
-					case 3 :if (Convert.ToInt32(textDec.Text+e.KeyChar) > 255)
+					case 3 :if (Convert.ToInt32(s) > 255)
 								e.Handled=true;
 						break;
 
-					case 5 :if (Convert.ToInt32(textDec.Text+e.KeyChar) > 65535)
+					case 5 :if (Convert.ToInt32(s) > 65535)
 								e.Handled=true;
 						break;
 				}
