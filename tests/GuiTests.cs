@@ -71,6 +71,28 @@ namespace HardwareTool.Tests
         }
 
         [Fact]
+        public void SerialWindowRestartsTheUsrtReaderWithANewBitCount()
+        {
+            FTDI.FTDICableManager manager = new FTDI.FTDICableManager();
+            manager.Init();
+            SerialGUI form = new SerialGUI(manager.GetConnectedCables()[0].getSerialInterface());
+            form.Show();
+            try
+            {
+                ((TabControl)Field(form, "tabMode")).SelectedIndex = 1;
+                SPISettingsResults res = (SPISettingsResults)Field(form, "CurrentSPISettings");
+                res.dataBitNum = 5;
+                Call(form, "SPISettingsSaveResults", res);
+                Assert.Equal(5, Field(Field(Field(form, "theSystem"), "diPostprocessing"), "spiDataBitNum"));
+            }
+            finally
+            {
+                form.Close();
+                manager.ShutDown();
+            }
+        }
+
+        [Fact]
         public void MainWindowOpensOnePanelPerCable()
         {
             MainForm main = new MainForm();

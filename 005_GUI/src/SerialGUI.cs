@@ -223,10 +223,11 @@ namespace GUI {
                     guiInteractiveSourceUSRT.MaxLength = res.dataBitNum;
                 }
 
-                // Parity or frame-check changes only restart the interactive reader; a file
-                // receive in progress keeps its settings.
+                // Bit count, parity or frame-check changes only restart the interactive reader; a
+                // file receive in progress keeps its settings.
                 if (InInteraction == Interaction.Interactive) {
-                    if (CurrentSPISettings.dataParity != res.dataParity
+                    if (CurrentSPISettings.dataBitNum != res.dataBitNum
+                        || CurrentSPISettings.dataParity != res.dataParity
                         || CurrentSPISettings.FrameCheck != res.FrameCheck) {
                         ReadNew = true;
                     }
