@@ -151,6 +151,9 @@ namespace GUI.VirtualGraph
 		
 		private void regenerateGraphics()
 		{
+			if (gBuf != null) gBuf.Dispose();
+			if (buffer != null) buffer.Dispose();
+			if (g != null) g.Dispose();
 			g = thePanel.CreateGraphics();
 			// The bitmap matches the panel's visible clip area at the moment it is rebuilt.
 			buffer = new Bitmap((int) g.VisibleClipBounds.Width, (int) g.VisibleClipBounds.Height, g);
@@ -175,6 +178,7 @@ namespace GUI.VirtualGraph
 				{
 					gBuf.DrawLine(gridPen, i, 0, i, (int) gBuf.VisibleClipBounds.Height);
 				}
+				gridPen.Dispose();
 			}
 
 			// Only the first four waveforms are drawn. Each gets a length label, with -1 shown as
@@ -188,7 +192,10 @@ namespace GUI.VirtualGraph
 				else
 					text = lengths[i].ToString();
 				int offs = (int)(gBuf.VisibleClipBounds.Height*(0.115+i*0.25));
-				gBuf.DrawString(text, new Font(FontFamily.GenericMonospace, 10), b, new Point(5, offs));
+				Font font = new Font(FontFamily.GenericMonospace, 10);
+				gBuf.DrawString(text, font, b, new Point(5, offs));
+				font.Dispose();
+				b.Dispose();
 
 				Fragment [] frags = waveforms[i].Query(begin, end);
 				for (int j = 0; j < frags.Length; j++)
