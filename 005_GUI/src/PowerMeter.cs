@@ -184,6 +184,9 @@ namespace GUI {
         }
 
         private void regenerateGraphics() {
+            if (gBuf != null) gBuf.Dispose();
+            if (buffer != null) buffer.Dispose();
+            if (g != null) g.Dispose();
             g = thePanel.CreateGraphics();
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             // The bitmap takes the clip size at this moment, so a resize must set regenerate
@@ -255,6 +258,7 @@ namespace GUI {
                 Pen dashPen = new Pen(Color.Gray);
 
                 gBuf.DrawLine(dashPen, ptNBig, ptNSmall);
+                dashPen.Dispose();
             }
             // The extra 51st point closes the outline back onto the first outer point and needs a
             // matching colour entry.
@@ -277,9 +281,11 @@ namespace GUI {
             int crit = 0;
             // When critical is below 0.4, the red threshold label is moved 20 px left of its tick.
             if (critical < 0.4) crit = -20;
-            gBuf.DrawString("0", new Font(FontFamily.GenericMonospace, 8), grayBrush, cx + (int)(Nbig * Math.Cos(Math.PI * (1.0 / 6 + 2.0 / 3 * 0) - Math.PI)), cy - (int)(Nbig * Math.Sin(Math.PI * (1.0 / 6 + 2.0 / 3 * 0))));
-            gBuf.DrawString((critical*p_max).ToString("0.00"), new Font(FontFamily.GenericMonospace, 8), critBrush, cx + crit + (int)(Nbig * Math.Cos(Math.PI * (1.0 / 6 + 2.0 / 3 * critical) - Math.PI)), cy - 10 - (int)(Nbig * Math.Sin(Math.PI * (1.0 / 6 + 2.0 / 3 * critical))));
-            gBuf.DrawString(p_max.ToString("0.00"), new Font(FontFamily.GenericMonospace, 8), grayBrush, cx + (int)(Nbig * Math.Cos(Math.PI * (1.0 / 6 + 2.0 / 3 * 1) - Math.PI)), cy - (int)(Nbig * Math.Sin(Math.PI * (1.0 / 6 + 2.0 / 3 * 1))));
+            Font font8 = new Font(FontFamily.GenericMonospace, 8);
+            Font font10 = new Font(FontFamily.GenericMonospace, 10);
+            gBuf.DrawString("0", font8, grayBrush, cx + (int)(Nbig * Math.Cos(Math.PI * (1.0 / 6 + 2.0 / 3 * 0) - Math.PI)), cy - (int)(Nbig * Math.Sin(Math.PI * (1.0 / 6 + 2.0 / 3 * 0))));
+            gBuf.DrawString((critical*p_max).ToString("0.00"), font8, critBrush, cx + crit + (int)(Nbig * Math.Cos(Math.PI * (1.0 / 6 + 2.0 / 3 * critical) - Math.PI)), cy - 10 - (int)(Nbig * Math.Sin(Math.PI * (1.0 / 6 + 2.0 / 3 * critical))));
+            gBuf.DrawString(p_max.ToString("0.00"), font8, grayBrush, cx + (int)(Nbig * Math.Cos(Math.PI * (1.0 / 6 + 2.0 / 3 * 1) - Math.PI)), cy - (int)(Nbig * Math.Sin(Math.PI * (1.0 / 6 + 2.0 / 3 * 1))));
             SolidBrush GraphBGbrush = new SolidBrush(Color.FromArgb(30, Color.LightGray));
             SolidBrush GraphBrushBelowCritical = new SolidBrush(Color.FromArgb(30, Color.Green));
             SolidBrush GraphBrushAboveCritical = new SolidBrush(Color.FromArgb(30, Color.Red));
@@ -287,7 +293,7 @@ namespace GUI {
             gBuf.FillRectangle(darkGray, cx - 31, cy + offset - 1, 55, 22);
             gBuf.FillRectangle(White, cx - 30, cy + offset, 53, 20);
             // The readout shows the unscaled realval, not the capped fraction.
-            gBuf.DrawString(realval.ToString("000.00"), new Font(FontFamily.GenericMonospace, 10), valBrush, cx - 30, cy + offset + 3);
+            gBuf.DrawString(realval.ToString("000.00"), font10, valBrush, cx - 30, cy + offset + 3);
 
             gBuf.FillRectangle(darkGray, cx - 100 - 1, gBuf.VisibleClipBounds.Height - 50 - pad - 1, 202, 52);
             gBuf.FillRectangle(White, cx - 100, gBuf.VisibleClipBounds.Height - 50 - pad, 200, 50);
@@ -300,6 +306,8 @@ namespace GUI {
             drawChart(data, gBuf, cx - 100, (int)(gBuf.VisibleClipBounds.Height - pad), 1.0);
             drawChart(mindata, gBuf, cx - 100, (int)(gBuf.VisibleClipBounds.Height - pad), 0.5);
             drawChart(maxdata, gBuf, cx - 100, (int)(gBuf.VisibleClipBounds.Height - pad), 0.5);
+            foreach (IDisposable d in new IDisposable[] { darkGray, White, colorBrush, blackPen, criticalPen, valBrush, critBrush, grayBrush, font8, font10, GraphBGbrush, GraphBrushBelowCritical, GraphBrushAboveCritical })
+                d.Dispose();
             // Copies the finished bitmap to the panel in one call. Any exception from that copy is
             // dropped, so the redraw loop keeps running.
             lock (this) {
@@ -368,7 +376,8 @@ namespace GUI {
                 Point[] lineArray = line.ToArray();
                 gBuf.DrawLines(greenPen, lineArray);
             }
-            
+            greenPen.Dispose();
+            redPen.Dispose();
         }
         /// <summary>
         /// The redraw loop never ends on its own, so this must be called to stop the thread when
