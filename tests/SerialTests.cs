@@ -145,6 +145,31 @@ namespace HardwareTool.Tests
         }
 
         /// <summary>
+        /// A read scheduled while the input is disabled waits for enable, and a purge while
+        /// disabled (as reset does) is not undone by enable.
+        /// </summary>
+        [Fact]
+        public void ReadScheduledOrPurgedWhileDisabledTakesEffectAtEnable()
+        {
+            InputConnector ic = new InputConnector();
+            ListDestination dst = new ListDestination();
+            global::Serial.Postprocessing pp = new global::Serial.Postprocessing(dst, ic, new GraphConnector(), CableInterface.Serial.line.di);
+            pp.disable();
+            pp.schedule(4);
+            ic.putBits(Bits("1010"));
+            pp.enable();
+            ic.putBits(Bits("110011"));
+            Assert.Equal("1100", Text(dst.Bits));
+
+            pp.schedule(4);
+            pp.disable();
+            pp.purge();
+            pp.enable();
+            ic.putBits(Bits("1111"));
+            Assert.Equal("1100", Text(dst.Bits));
+        }
+
+        /// <summary>
         /// Data out is wired back to data in on every simulated cable. A value sent MOSI-MISO (data
         /// out on the rising clock edge, read on the falling one) comes back on DI as the same
         /// value. USRT frames with even parity (both lines on the rising edge, data out idling

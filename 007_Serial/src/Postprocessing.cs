@@ -50,6 +50,7 @@ internal class Postprocessing : InputBitstream{
 	internal void purge()
 	{
 		diNum=0;
+		disabledDiNum=0;
 		
 		theGraph.refresh(whichLine,diNum);
 	}
@@ -76,13 +77,19 @@ internal class Postprocessing : InputBitstream{
 	
 	internal void schedule(int num)
 	{
-		diNum+=num;
+		if(disabled)
+			disabledDiNum+=num;
+		else
+			diNum+=num;
 		theGraph.refresh(whichLine,diNum);
 	}
 	
 	internal void scheduleInfinite()
 	{
-		diNum=-1;
+		if(disabled)
+			disabledDiNum=-1;
+		else
+			diNum=-1;
 		theGraph.refresh(whichLine,diNum);
 	}
 	
