@@ -33,6 +33,20 @@ namespace HardwareTool.Tests
             public void setBitFirst(global::Serial.bitfirst val) { }
         }
 
+        /// <summary>
+        /// Keeps the time of the last bit drawn on each line.
+        /// </summary>
+        private class LastTimeGraph : Graph
+        {
+            public long[] Last = new long[5];
+            public void refresh(line theLine, int length) { }
+            public void refresh(line theLine, outputPair[] pattern) { lock (Last) Last[(int)theLine] = pattern[pattern.Length - 1].time; }
+            public void extendTo(long time) { }
+            public void enable() { }
+            public void disable() { }
+            public void shutDown() { }
+        }
+
         private static bit[] Bits(string s)
         {
             bit[] ret = new bit[s.Length];
@@ -208,6 +222,40 @@ namespace HardwareTool.Tests
                 {
                     manager.ShutDown();
                 }
+            }
+        }
+
+        /// <summary>
+        /// The asynchronous clock runs at eight times the clock's rate at every clock frequency,
+        /// so clock pulses end on both lines at about the same time (0.1 s for 20 cycles at 200 Hz).
+        /// </summary>
+        [Fact]
+        public void AsyncClockKeepsStepWithClockAbove100Hz()
+        {
+            FTDI.FTDICableManager manager = new FTDI.FTDICableManager();
+            manager.Init();
+            try
+            {
+                LastTimeGraph graph = new LastTimeGraph();
+                global::Serial.Serial serial = new global::Serial.Serial(manager.GetConnectedCables()[0].getSerialInterface(), graph);
+                try
+                {
+                    serial.setFreq(0, 200, 200);
+                    serial.pulseClk(20);
+                    for (int i = 0; i < 100 && !(serial.queues[0].Empty && serial.queues[3].Empty); i++)
+                        System.Threading.Thread.Sleep(100);
+                    System.Threading.Thread.Sleep(300);
+                    lock (graph.Last)
+                        Assert.InRange(graph.Last[(int)line.asy] - graph.Last[(int)line.clk], -200000000L, 200000000L);
+                }
+                finally
+                {
+                    serial.shutDown();
+                }
+            }
+            finally
+            {
+                manager.ShutDown();
             }
         }
 

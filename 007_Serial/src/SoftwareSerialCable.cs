@@ -145,10 +145,7 @@ internal class SoftwareSerialCable:SerialCable,CableInterface.Serial.SerialInter
 		// Line frequency is twice clkfreq because each clock cycle needs two edges. For example,
 		// 10 Hz gives 20 edges per second.
 		lines[0].setFreq(clkfreq*2);	//These two lines already contain scaling for
-		// ASYNC_CLK is reprogrammed only at or below 100 Hz. Above that it keeps its previous
-		// frequency.
-		if(clkfreq <= 100)			//clk global and clk local
-			lines[3].setFreq(clkfreq*4*2);	//These two lines already contain scaling for
+		lines[3].setFreq(clkfreq*4*2);	//clk global and clk local
 		lines[1].setFreq(asyncfreq);		//double& quad speed
 		lines[2].setFreq(asyncfreq);
 		lines[4].setFreq(asyncfreq);
