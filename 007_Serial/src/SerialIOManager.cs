@@ -28,7 +28,8 @@ internal class SerialIOManager {
 	
 	/// <summary>
 	/// Slice length, in the same time unit as Line periods, where 1e9 units make one second at
-	/// setFreq. Its value is 100144000, and the producer's throttle reuses it as 1.00144e8 ticks.
+	/// setFreq. Its value is 100144000, and the producer's throttle reuses it as 1.00144e6 ticks
+	/// (100 ns each), the same 0.100144 s.
 	/// </summary>
 	private const long SchedulePeriod=100144000;
 	
@@ -187,12 +188,13 @@ internal class SerialIOManager {
 				long tempabstime=DateTime.Now.Ticks; 
 				long actdiff=tempabstime-lasttime;
 				// Throttle. Queue depth divided by latency scales the wait. For example, 10 queued
-				// slices with latency 5 give 2 × 1.00144e8 ticks; any of that not yet elapsed
-				// since the last pass is slept, after dividing the tick difference by 1e6.
+				// slices with latency 5 give 2 × 1.00144e6 ticks; any of that not yet elapsed
+				// since the last pass is slept, after dividing the tick difference by 1e4 to get
+				// milliseconds.
 				multip=multip/DataQueueLatency;
-				long adddelay=(long)(1.00144e8*multip);
+				long adddelay=(long)(1.00144e6*multip);
 				if(actdiff<adddelay){
-					Thread.Sleep((int) (adddelay-actdiff)/1000000);
+					Thread.Sleep((int) (adddelay-actdiff)/10000);
 				}
 				lasttime=DateTime.Now.Ticks;
 			}else{
