@@ -219,9 +219,9 @@ namespace SVF
                 // 100-byte file gives 25 and 13; the buffer type decides how these grow when the
                 // normalised text outgrows them.
                 int capacity = (fileLength + 3) / 4;
-                int deg = (fileLength + 7) / 8;
+                int growBy = (fileLength + 7) / 8;
 
-                buffer = new DataBuffer(capacity, deg, DataBufferMode.WholeBuffer);
+                buffer = new DataBuffer(capacity, growBy, DataBufferMode.WholeBuffer);
                 buffer.NewLineChar = '\n';
 
                 // The loader is a small state machine that strips comments, collapses tabs and
@@ -474,13 +474,13 @@ namespace SVF
 
             int pos = buffer.Tell;
 
-            int cc = 0;
+            int digitCount = 0;
             int deg = 1;
 
             try
             {
                 // The first pass only counts digits and builds the place value of the leading
-                // digit, so "345" gives cc = 3 and deg = 100.
+                // digit, so "345" gives digitCount = 3 and deg = 100.
                 while (true)
                 {
                     int c = buffer.GetByte();
@@ -490,9 +490,9 @@ namespace SVF
                         break;
                     }
 
-                    cc++;
+                    digitCount++;
 
-                    if (cc > 1)
+                    if (digitCount > 1)
                     {
                         // A checked multiply means a number with more than ten digits raises an
                         // exception here instead of wrapping silently.
@@ -512,7 +512,7 @@ namespace SVF
             // the digits.
             buffer.Seek(pos, SeekOrigin.Begin);
 
-            if (cc == 0)
+            if (digitCount == 0)
             {
                 // No digits at all counts as invalid, which RUNTEST relies on to tell a number
                 // from a state keyword.
@@ -521,7 +521,7 @@ namespace SVF
 
             long number = 0;
 
-            for (int i = 0; i < cc; i++)
+            for (int i = 0; i < digitCount; i++)
             {
                 // Each digit is weighted by a falling power of ten, so "345" is 3*100 + 4*10 +
                 // 5*1.
@@ -546,7 +546,7 @@ namespace SVF
         {
             double realNumber = 0.0;
             double deg = 0.0;
-            int n = 0;
+            int exponent = 0;
 
             try
             {
@@ -616,14 +616,14 @@ namespace SVF
 
                 try
                 {
-                    n = GetIntegerNumber();
+                    exponent = GetIntegerNumber();
                 }
                 catch (SVFException ex)
                 {
                     throw new SVFException("Invalid real number.", buffer.LineNumber, ex);
                 }
 
-                for (int i = 0; i < n; i++)
+                for (int i = 0; i < exponent; i++)
                 {
                     realNumber *= deg;
                 }
@@ -677,7 +677,7 @@ namespace SVF
                 }
             }
 
-            int number = 0;
+            int digitCount = 0;
             int ch;
 
             // The first pass only counts hex digits up to the first other character, which must be
@@ -691,7 +691,7 @@ namespace SVF
                     break;
                 }
 
-                number++;
+                digitCount++;
             }
 
             if (ch != ')')
@@ -701,7 +701,7 @@ namespace SVF
 
             // More digits than needed are allowed; the extra leading digits are ignored because
             // decoding starts at the right-hand end.
-            if (charCount > number)
+            if (charCount > digitCount)
             {
                 throw new SVFException("Size of the hexadecimal data is too small.", buffer.LineNumber);
             }
@@ -712,7 +712,7 @@ namespace SVF
             int state = 0;
             int temp = 0;
             int val = 0;
-            int n = 0;
+            int byteIndex = 0;
 
             if (byteCount > 0)
             {
@@ -754,8 +754,8 @@ namespace SVF
                             break;
                         case 1:
                             val += (temp << 4) & 0xf0;
-                            data[n] = (byte) val;
-                            n++;
+                            data[byteIndex] = (byte) val;
+                            byteIndex++;
                             state = 0;
                             break;
                     }
@@ -768,7 +768,7 @@ namespace SVF
                 // With an odd number of digits the last low nibble is stored alone.
                 if (state == 1)
                 {
-                    data[n] = (byte) val;
+                    data[byteIndex] = (byte) val;
                 }
             }
         }
@@ -1720,7 +1720,7 @@ namespace SVF
         private void ProcessSTATE()
         {
             int oldPos = buffer.Tell;
-            int i, n = 0, id = 0;
+            int i, stateCount = 0, id = 0;
 
             while (true)
             {
@@ -1734,7 +1734,7 @@ namespace SVF
                 {
                     buffer.GetByte();
 
-                    if (n < 1)
+                    if (stateCount < 1)
                     {
                         throw new SVFException("STATE - At least one state is required.", buffer.LineNumber);
                     }
@@ -1762,10 +1762,10 @@ namespace SVF
                     throw new SVFException("STATE - Invalid TAP controller state.", buffer.LineNumber);
                 }
 
-                n++;
+                stateCount++;
             }
 
-            if (n == 1)
+            if (stateCount == 1)
             {
                 // A single state is sent as an index counted from RESET, so RESET is 0 and
                 // IRUPDATE is 15.
@@ -1773,12 +1773,12 @@ namespace SVF
             }
             else
             {
-                int[] states = new int[n];
+                int[] states = new int[stateCount];
                 // With several states the list is read a second time from the start, now that its
                 // length is known, to fill the array.
                 buffer.Seek(oldPos, SeekOrigin.Begin);
 
-                for (i = 0; i < n; i++)
+                for (i = 0; i < stateCount; i++)
                 {
                     states[i] = keywords.Contains(buffer, charsBefore, endChars) - (int) Keyword.RESET;
                 }
