@@ -526,7 +526,7 @@ namespace SVF
                 // Each digit is weighted by a falling power of ten, so "345" is 3*100 + 4*10 +
                 // 5*1.
                 number += (long) (buffer.GetByte() - '0') * deg;
-                deg = (int) (deg / 10);
+                deg = deg / 10;
             }
 
             // A ten-digit value above Int32.MaxValue is refused rather than wrapped.
@@ -793,7 +793,7 @@ namespace SVF
                 data = new byte[byteCount];
             }
 
-            for (int i = 0; i < (int) (bitLength / 8); i++)
+            for (int i = 0; i < bitLength / 8; i++)
             {
                 data[i] = 0xff;
             }
