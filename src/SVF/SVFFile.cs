@@ -982,9 +982,7 @@ namespace SVF
         private void ProcessENDDR()
         {
             // Only the four stable TAP states are accepted as end states.
-            int id = keywords.Contains(buffer, charsBefore, endChars);
-
-            switch ((Keyword) id)
+            switch ((Keyword) keywords.Contains(buffer, charsBefore, endChars))
             {
                 case Keyword.RESET:
                     jtag.DREndState = TAPControllerState.TestLogicReset;
@@ -1012,9 +1010,7 @@ namespace SVF
         // Works for the SVF command ENDIR
         private void ProcessENDIR()
         {
-            int id = keywords.Contains(buffer, charsBefore, endChars);
-
-            switch ((Keyword) id)
+            switch ((Keyword) keywords.Contains(buffer, charsBefore, endChars))
             {
                 case Keyword.RESET:
                     jtag.IREndState = TAPControllerState.TestLogicReset;
