@@ -12,7 +12,7 @@ namespace UxRT
     public delegate void UARTDataReceivedDelegate(byte[] data, int length);
     public delegate void UARTDisconnectedDelegate();
     public delegate void UARTErrorDelegate(string message);
-    public delegate byte[] UARTReadyToSendDelegate(int num);
+    public delegate byte[] UARTReadyToSendDelegate(int maxLength);
 
     private UxRTInterface theUxrtInterface;
     private SerialPort theSerialPort;
@@ -743,10 +743,10 @@ namespace UxRT
       }
     }
 
-    private byte[] OnReadyToSend(int num)
+    private byte[] OnReadyToSend(int maxLength)
     {
       UARTReadyToSendDelegate del = readyToSend;
-      if (del != null) return del(num);
+      if (del != null) return del(maxLength);
       return null;
     }
 
