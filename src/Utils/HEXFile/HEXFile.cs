@@ -64,9 +64,9 @@ namespace Utils.HEXFile {
 		/// <param name="length">The number of characters to be converted.</param>
 		/// <returns>The unsigned, 64 bit, decimal integer value of the string.</returns>
 		private static ulong Hex2Dec(string hex, int offset, int length) {
-			// base10 is the weight of the current digit; digits are read right to left, so it
+			// digitWeight is the weight of the current digit; digits are read right to left, so it
 			// grows 1, 16, 256, ... and at most 16 digits fit a ulong.
-			ulong base10 = 1L;
+			ulong digitWeight = 1L;
 			ulong ret = 0L;
 
 			if(length < 0 || length > 16) {
@@ -80,16 +80,16 @@ namespace Utils.HEXFile {
 			// Example: "1A" gives 0xA*1 + 0x1*16 = 26.
 			for(int i = offset + length - 1;i >= offset;i--) {
 				if(hex[i] >= '0' && hex[i] <= '9') {
-					ret += (ulong)(hex[i] - '0') * base10;
+					ret += (ulong)(hex[i] - '0') * digitWeight;
 				} else if(hex[i] >= 'A' && hex[i] <= 'F') {
-					ret += (ulong)((hex[i] - 'A') + 10) * base10;
+					ret += (ulong)((hex[i] - 'A') + 10) * digitWeight;
 				} else if(hex[i] >= 'a' && hex[i] <= 'f') {
-					ret += (ulong)((hex[i] - 'a') + 10) * base10;
+					ret += (ulong)((hex[i] - 'a') + 10) * digitWeight;
 				} else {
 					throw new Exception("Invalid hexadecimal characrer.");
 				}
 
-				base10 *= 16;
+				digitWeight *= 16;
 			}
 
 			return ret;
