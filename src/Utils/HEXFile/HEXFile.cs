@@ -115,7 +115,7 @@ namespace Utils.HEXFile {
 			byte tempByte;
 			uint upperAddr = 0;
 			uint nextAddr = 0;
-			bool fixed_tmp = true;
+			bool isFirstDataRecord = true;
 			HEXRecord hexRec = new HEXRecord();
 			StreamReader streamReader = new StreamReader(filename, Encoding.ASCII);
 
@@ -149,16 +149,16 @@ namespace Utils.HEXFile {
 								throw new HEXFileException("Invalid HEX file.");
 							}
 
-							// fixed_tmp stays true until the first data record, so the first block
+							// isFirstDataRecord stays true until the first data record, so the first block
 							// takes its start address from that record.
-							if(fixed_tmp == true) {
+							if(isFirstDataRecord == true) {
 								hexRec.p_startAddress = upperAddr + addr;
 							}
 
 							// A data record that does not continue exactly at nextAddr closes the
 							// current block and starts a new one, so each HEXRecord holds one
 							// contiguous address range.
-							if(fixed_tmp == false && upperAddr + addr != nextAddr) {
+							if(isFirstDataRecord == false && upperAddr + addr != nextAddr) {
 								hexRec.p_data = dataList.ToArray();
 								dataList.Clear();
 								ret.Add(hexRec);
@@ -173,7 +173,7 @@ namespace Utils.HEXFile {
 								sum += tempByte;
 							}
 
-							fixed_tmp = false;
+							isFirstDataRecord = false;
 							// Example: upperAddr 0x00010000, addr 0x0100, count 16 gives nextAddr
 							// 0x00010110.
 							nextAddr = (uint)((long)(upperAddr + addr) + count);
@@ -217,7 +217,7 @@ namespace Utils.HEXFile {
 
 				// The last open block is only stored once the end-of-file record is read; a file
 				// with no data records yields an empty list.
-				if(fixed_tmp == false) {
+				if(isFirstDataRecord == false) {
 					hexRec.p_data = dataList.ToArray();
 					dataList.Clear();
 					ret.Add(hexRec);
