@@ -176,7 +176,7 @@ namespace Utils.HEXFile {
 							isFirstDataRecord = false;
 							// Example: upperAddr 0x00010000, addr 0x0100, count 16 gives nextAddr
 							// 0x00010110.
-							nextAddr = (uint)((long)(upperAddr + addr) + count);
+							nextAddr = (uint)(upperAddr + addr + count);
 
 							break;
 
