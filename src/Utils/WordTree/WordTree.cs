@@ -147,23 +147,23 @@ namespace Utils.WordTree {
 
 			WordTreeNode tmp = root;
 			int charIndex = -1;
-			int test = -1;
+			int nextChar = -1;
 			bool isFound = false;
 
 			// Leading characters listed in charsBefore are consumed; the search starts at the
 			// first byte not in that list, or fails on end of data.
 			if(charsBefore.Length > 0) {
 				while(true) {
-					test = buffer.Peek();
+					nextChar = buffer.Peek();
 					
-					if(test == -1) {
+					if(nextChar == -1) {
 						return -1;
 					}
 
 					isFound = true;
 
 					for(int i = 0;i < charsBefore.Length;i++) {
-						if(test == charsBefore[i]) {
+						if(nextChar == charsBefore[i]) {
 							isFound = false;
 							break;
 						}
@@ -182,10 +182,10 @@ namespace Utils.WordTree {
 			// Reading stops at the first end character, which stays in the buffer; each other byte
 			// is consumed and must follow the tree, else -1.
 			while(true) {
-				test = buffer.Peek();
+				nextChar = buffer.Peek();
 				
 				for(int i = 0;i < endChars.Length;i++) {
-					if(endChars[i] == test) {
+					if(endChars[i] == nextChar) {
 						isFound = true;
 						break;
 					}
@@ -198,7 +198,7 @@ namespace Utils.WordTree {
 				buffer.GetByte();
 				// If Peek returned -1 and -1 is not an end character, the cast yields a character
 				// outside validChars and the search returns -1.
-				charIndex = Array.BinarySearch(validChars, (char)test);
+				charIndex = Array.BinarySearch(validChars, (char)nextChar);
 				
 				if(charIndex < 0) {
 					return -1;
