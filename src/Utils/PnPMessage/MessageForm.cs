@@ -28,7 +28,7 @@ namespace Utils.PnPMessage {
 		/// <param name="m">Windows message.</param>
 		protected override void WndProc(ref Message m) {
 			
-			uint status;
+			uint deviceType;
 			DEV_BROADCAST_HEADER header;
 			DEV_BROADCAST_DEVICEINTERFACE devIF;
 			DEV_BROADCAST_HANDLE devHandle;
@@ -42,9 +42,9 @@ namespace Utils.PnPMessage {
 					case Win32API.DBT_DEVICEARRIVAL:
 						// Offset 4 of the broadcast header holds the device type, which selects
 						// the structure used to read the rest of lParam.
-						status = (uint)Marshal.ReadInt32(m.LParam, 4);
+						deviceType = (uint)Marshal.ReadInt32(m.LParam, 4);
 
-						switch(status) {
+						switch(deviceType) {
 							case Win32API.DBT_DEVTYP_DEVICEINTERFACE:
 								devIF = new DEV_BROADCAST_DEVICEINTERFACE();
 								Marshal.PtrToStructure(m.LParam, devIF);
@@ -59,9 +59,9 @@ namespace Utils.PnPMessage {
 						break;
 
 					case Win32API.DBT_DEVICEREMOVECOMPLETE:
-						status = (uint)Marshal.ReadInt32(m.LParam, 4);
+						deviceType = (uint)Marshal.ReadInt32(m.LParam, 4);
 
-						switch(status) {
+						switch(deviceType) {
 							case Win32API.DBT_DEVTYP_DEVICEINTERFACE:
 								devIF = new DEV_BROADCAST_DEVICEINTERFACE();
 								Marshal.PtrToStructure(m.LParam, devIF);
