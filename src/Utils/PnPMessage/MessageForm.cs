@@ -29,7 +29,6 @@ namespace Utils.PnPMessage {
 		protected override void WndProc(ref Message m) {
 			
 			uint deviceType;
-			DEV_BROADCAST_HEADER header;
 			DEV_BROADCAST_DEVICEINTERFACE devIF;
 			DEV_BROADCAST_HANDLE devHandle;
 			Guid guid;
