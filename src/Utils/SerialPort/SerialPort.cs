@@ -2042,7 +2042,7 @@ namespace Utils.SerialPort
             }
         }
 
-        private void OnPinChganged(object state)
+        private void OnPinChanged(object state)
         {
             if (isDisposed != 0 || !isOpened)
             {
@@ -2058,15 +2058,15 @@ namespace Utils.SerialPort
             }
         }
 
-        private void OnPinChganged(SerialPinChange pinChange)
+        private void OnPinChanged(SerialPinChange pinChange)
         {
             if (synchronizationContext != null)
             {
-                synchronizationContext.Send(OnPinChganged, pinChange);
+                synchronizationContext.Send(OnPinChanged, pinChange);
             }
             else
             {
-                OnPinChganged((object)pinChange);
+                OnPinChanged((object)pinChange);
             }
         }
 
@@ -2181,7 +2181,7 @@ namespace Utils.SerialPort
                             serialPinChange |= SerialPinChange.Break;
                         }
 
-                        OnPinChganged(serialPinChange);
+                        OnPinChanged(serialPinChange);
                     }
 
                     if ((eventDataUint & (uint)SerialEvent.RxChar) != 0)
