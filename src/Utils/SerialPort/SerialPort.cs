@@ -2080,8 +2080,8 @@ namespace Utils.SerialPort
 
             EventWaitHandle[] events;
             SerialEvent serialEventsUint;
-            uint mask1;
-            uint mask2;
+            uint pinEventMask;
+            uint waitMask;
             uint eventDataUint;
 
             try
@@ -2097,16 +2097,16 @@ namespace Utils.SerialPort
                 // Set monitored eVents.
                 serialEventsUint = (SerialEvent.CTSChanged | SerialEvent.DSRChanged | SerialEvent.RLSDChanged |
                     SerialEvent.BreakReceived | SerialEvent.Ring);
-                // mask1 holds only the modem-line and break events. It is used later to decide
+                // pinEventMask holds only the modem-line and break events. It is used later to decide
                 // whether PinChanged is raised at all.
-                mask1 = (uint)serialEventsUint;
+                pinEventMask = (uint)serialEventsUint;
                 serialEventsUint |= SerialEvent.RxChar | SerialEvent.RxFlag | SerialEvent.Error;
-                // mask2 is the full wait mask sent to the driver. It adds received-character,
-                // event-character and line-error events to the pin events in mask1.
-                mask2 = (uint)serialEventsUint;
+                // waitMask is the full wait mask sent to the driver. It adds received-character,
+                // event-character and line-error events to the pin events in pinEventMask.
+                waitMask = (uint)serialEventsUint;
 
                 returnValue = DeviceIoControlUint(IOCTL_SERIAL_SET_WAIT_MASK, 
-                    ref mask2, true, overlapped, events, 1, "Unable to set the wait mask.");
+                    ref waitMask, true, overlapped, events, 1, "Unable to set the wait mask.");
                 // The kill event fired before the mask was set. Returning still runs the finally
                 // block, which cancels the pending request.
                 if (returnValue != 1)
@@ -2153,7 +2153,7 @@ namespace Utils.SerialPort
                     }
 
                     // Serial port events?
-                    if ((eventDataUint & mask1) != 0)
+                    if ((eventDataUint & pinEventMask) != 0)
                     {
                         SerialPinChange serialPinChange = SerialPinChange.None;
                         if ((eventDataUint & (uint)SerialEvent.CTSChanged) != 0)
