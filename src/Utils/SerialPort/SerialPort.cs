@@ -2079,7 +2079,7 @@ namespace Utils.SerialPort
             int returnValue = 0;
 
             EventWaitHandle[] events;
-            SerialEvent serialEventsUint;
+            SerialEvent serialEvents;
             uint pinEventMask;
             uint waitMask;
             uint eventDataUint;
@@ -2095,15 +2095,15 @@ namespace Utils.SerialPort
                 events = new EventWaitHandle[] { evKillEventThread, completionEvent };
 
                 // Set monitored eVents.
-                serialEventsUint = (SerialEvent.CTSChanged | SerialEvent.DSRChanged | SerialEvent.RLSDChanged |
+                serialEvents = (SerialEvent.CTSChanged | SerialEvent.DSRChanged | SerialEvent.RLSDChanged |
                     SerialEvent.BreakReceived | SerialEvent.Ring);
                 // pinEventMask holds only the modem-line and break events. It is used later to decide
                 // whether PinChanged is raised at all.
-                pinEventMask = (uint)serialEventsUint;
-                serialEventsUint |= SerialEvent.RxChar | SerialEvent.RxFlag | SerialEvent.Error;
+                pinEventMask = (uint)serialEvents;
+                serialEvents |= SerialEvent.RxChar | SerialEvent.RxFlag | SerialEvent.Error;
                 // waitMask is the full wait mask sent to the driver. It adds received-character,
                 // event-character and line-error events to the pin events in pinEventMask.
-                waitMask = (uint)serialEventsUint;
+                waitMask = (uint)serialEvents;
 
                 returnValue = DeviceIoControlUint(IOCTL_SERIAL_SET_WAIT_MASK, 
                     ref waitMask, true, overlapped, events, 1, "Unable to set the wait mask.");
