@@ -1422,8 +1422,8 @@ namespace Utils.SerialPort
                 // The buffer is pinned for the life of the transfer, and the returned pointer
                 // already points at buffer[offset]. The driver may write to it after this method
                 // returns, so it must stay pinned until the transfer is disposed.
-                IntPtr bufferHandle = serialPortTransfer.LockAndGetPointer(buffer, offset);
-                result = Win32API.WriteFile(serialPortHandle, bufferHandle, count, 
+                IntPtr bufferPointer = serialPortTransfer.LockAndGetPointer(buffer, offset);
+                result = Win32API.WriteFile(serialPortHandle, bufferPointer, count, 
                     out bytesWritten, serialPortTransfer.Overlapped);
                 error = Marshal.GetLastWin32Error();
 
@@ -1589,8 +1589,8 @@ namespace Utils.SerialPort
             {
                 // Same pinning rule as in BeginWrite: the driver fills buffer[offset..] possibly
                 // after this method returns.
-                IntPtr bufferHandle = serialPortTransfer.LockAndGetPointer(buffer, offset);
-                result = Win32API.ReadFile(serialPortHandle, bufferHandle, count,
+                IntPtr bufferPointer = serialPortTransfer.LockAndGetPointer(buffer, offset);
+                result = Win32API.ReadFile(serialPortHandle, bufferPointer, count,
                     out bytesRead, serialPortTransfer.Overlapped);
                 error = Marshal.GetLastWin32Error();
 
