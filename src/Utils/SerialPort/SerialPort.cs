@@ -1318,9 +1318,9 @@ namespace Utils.SerialPort
         /// </summary>
         private void OnAsyncOperationCompleted(object state, bool timedOut)
         {
-            object[] array = state as object[];
-            SerialPortTransfer serialPortTransfer = array[0] as SerialPortTransfer;
-            AsyncCallback callback = array[1] as AsyncCallback;
+            object[] transferAndCallback = state as object[];
+            SerialPortTransfer serialPortTransfer = transferAndCallback[0] as SerialPortTransfer;
+            AsyncCallback callback = transferAndCallback[1] as AsyncCallback;
 
             serialPortTransfer.IsCompleted = true;
             if (serialPortTransfer.WaitHandle != null)
@@ -1359,9 +1359,9 @@ namespace Utils.SerialPort
         /// </summary>
         private void OnAsyncOperationCompleted(object state)
         {
-            object[] array = state as object[];
-            SerialPortTransfer serialPortTransfer = array[0] as SerialPortTransfer;
-            AsyncCallback callback = array[1] as AsyncCallback;
+            object[] transferAndCallback = state as object[];
+            SerialPortTransfer serialPortTransfer = transferAndCallback[0] as SerialPortTransfer;
+            AsyncCallback callback = transferAndCallback[1] as AsyncCallback;
 
             if (isDisposed != 0 || !isOpened)
             {
@@ -1433,11 +1433,11 @@ namespace Utils.SerialPort
                     {
                         throw new Win32Exception(error, "Unable to start the write operation.");
                     }
-                    object[] array = new object[] { serialPortTransfer, callback };
+                    object[] transferAndCallback = new object[] { serialPortTransfer, callback };
                     // Only pending operations get a registered wait. The -1 timeout means it waits
                     // forever, and true means it fires only once.
                     serialPortTransfer.WaitHandle = ThreadPool.RegisterWaitForSingleObject(
-                        serialPortTransfer.AsyncWaitHandle, OnAsyncOperationCompleted, array, -1, true);
+                        serialPortTransfer.AsyncWaitHandle, OnAsyncOperationCompleted, transferAndCallback, -1, true);
                 }
                 else
                 {
@@ -1600,9 +1600,9 @@ namespace Utils.SerialPort
                     {
                         throw new Win32Exception(error, "Unable to start the read operation.");
                     }
-                    object[] array = new object[] { serialPortTransfer, callback };
+                    object[] transferAndCallback = new object[] { serialPortTransfer, callback };
                     serialPortTransfer.WaitHandle = ThreadPool.RegisterWaitForSingleObject(
-                        serialPortTransfer.AsyncWaitHandle, OnAsyncOperationCompleted, array, -1, true);
+                        serialPortTransfer.AsyncWaitHandle, OnAsyncOperationCompleted, transferAndCallback, -1, true);
                 }
                 else
                 {
@@ -1986,14 +1986,14 @@ namespace Utils.SerialPort
             SerialDataReceivedEventHandler dataReceivedHandler = DataReceived;
             if (dataReceivedHandler != null)
             {
-                object[] array = state as object[];
+                object[] eventData = state as object[];
 
                 SerialDataReceivedEventArgs serialDataReceivedEventArgs = new SerialDataReceivedEventArgs();
                 // Array layout is fixed by the caller below: [0] queued byte count, [1] event
                 // character seen, [2] end-of-file character seen.
-                serialDataReceivedEventArgs.BytesInRxBuffer = (int)array[0];
-                serialDataReceivedEventArgs.IsEventCharReceived = (bool)array[1];
-                serialDataReceivedEventArgs.IsEofCharReceived = (bool)array[2];
+                serialDataReceivedEventArgs.BytesInRxBuffer = (int)eventData[0];
+                serialDataReceivedEventArgs.IsEventCharReceived = (bool)eventData[1];
+                serialDataReceivedEventArgs.IsEofCharReceived = (bool)eventData[2];
                 dataReceivedHandler(this, serialDataReceivedEventArgs);
             }  
         }
