@@ -1,12 +1,12 @@
 using System;
-using Ctxlib = ZalteFen.ZalteFenTransfer;
+using ZalteFen;
 
 namespace Teltarex
 {
 	class TeltarexOverlappedRead : CableInterface.Serial.BitBang.OverlappedRead
 	{
 		TeltarexCable theCable;
-		Ctxlib rdTransfer;
+		ZalteFenTransfer rdTransfer;
 
 		public TeltarexOverlappedRead(TeltarexCable theCable, int bytesToRead) : base(bytesToRead)
 		{
