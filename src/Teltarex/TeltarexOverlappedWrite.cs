@@ -23,7 +23,6 @@ namespace Teltarex
             IOStart = DateTime.Now.Ticks;
             try
             {
-                uint BaudRate = p_BaudRate;
                 wrTransfer = theCable.BeginWriteTransfer(p_buf);
             }
             catch (Exception e) { throw new CableException(e.Message); }
