@@ -93,9 +93,9 @@ namespace Teltarex
 
                 if (NewItem==true)
                 {
-                    TeltarexCable acab2 = new TeltarexCable(tmpList[i], pnpMsgHandler );
-                    acab2.StatusChanged += new ChangedDelegate(nc_StatusChanged);
-                    NewConnectedCables.Add(acab2);
+                    TeltarexCable nc = new TeltarexCable(tmpList[i], pnpMsgHandler );
+                    nc.StatusChanged += new ChangedDelegate(nc_StatusChanged);
+                    NewConnectedCables.Add(nc);
                 }
             }
             ConnectedCables = new TeltarexCable[NewConnectedCables.Count];
