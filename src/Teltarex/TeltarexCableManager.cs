@@ -58,7 +58,7 @@ namespace Teltarex
         private void ChangedHandler(Object sender, EventArgs e)
         {
             UpdateDeviceList();
-            ChangedDelegate handler = d;
+            ChangedDelegate handler = changedHandlers;
             if (handler != null)
             {
                 handler(); 
@@ -104,7 +104,7 @@ namespace Teltarex
 
         private void nc_StatusChanged()
         {
-            ChangedDelegate handler = d;
+            ChangedDelegate handler = changedHandlers;
             if (handler != null)
             {
                 handler();
@@ -122,9 +122,9 @@ namespace Teltarex
             {
                 CableInterface.Cable.ChangedDelegate tmp;
                 do {
-                    tmp = d;
+                    tmp = changedHandlers;
                 } while 
-                (System.Threading.Interlocked.CompareExchange(ref d,
+                (System.Threading.Interlocked.CompareExchange(ref changedHandlers,
                 (CableInterface.Cable.ChangedDelegate) System.Delegate.Combine(tmp,
                 value), tmp) != tmp);
             }
@@ -132,14 +132,14 @@ namespace Teltarex
             {
                 CableInterface.Cable.ChangedDelegate tmp;
                 do {
-                    tmp = d;
+                    tmp = changedHandlers;
                 } while 
-                (System.Threading.Interlocked.CompareExchange(ref d,
+                (System.Threading.Interlocked.CompareExchange(ref changedHandlers,
                 (CableInterface.Cable.ChangedDelegate) System.Delegate.Remove(tmp,
                 value), tmp) != tmp);
             }
         }
 
-        ChangedDelegate d;
+        ChangedDelegate changedHandlers;
 	}
 }
