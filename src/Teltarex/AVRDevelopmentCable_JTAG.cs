@@ -1332,7 +1332,7 @@ namespace Teltarex
             int writeSize = 0;              // Size of data to be transferred.
             int readOffset = 0;             // Read offset.
             int writeOffset = 0;            // Write offset.
-            bool withinSection;             // Flag that indicates if this shift holds the last bit in the section.
+            bool exitFromShift;             // Flag that indicates if this shift holds the last bit in the section.
 
             // Checks the TAP controller state.
             switch (mode)
@@ -1452,7 +1452,7 @@ namespace Teltarex
                 }
             }
 
-            withinSection = (tdrLength == 0 && (mode == ScanDRMode.Header || mode == ScanDRMode.DataRegisterTrailer));
+            exitFromShift = (tdrLength == 0 && (mode == ScanDRMode.Header || mode == ScanDRMode.DataRegisterTrailer));
 
             // Evaluates the expected write size.
             switch (mode)
@@ -1525,7 +1525,7 @@ namespace Teltarex
             /////////////////////////////////////////////////////
 
             // Puts bytes that are sent to the device.
-            CopyToArray(tdi, tdiOffset, tdo, tdoOffset, mask, maskOffset, smask, smaskOffset, bitSize, withinSection,
+            CopyToArray(tdi, tdiOffset, tdo, tdoOffset, mask, maskOffset, smask, smaskOffset, bitSize, exitFromShift,
                 writeData, writeOffset);
 
             if (tdoMode == TDOMode.ReadWrite)
