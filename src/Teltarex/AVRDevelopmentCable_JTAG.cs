@@ -1202,7 +1202,7 @@ namespace Teltarex
                     // Gets array with bits connected with the device.
                     for (int i = 0; i < byteSize; i++)
                     {
-                        tdo[tdoOffset + i] = (byte)(readData[readOffset + 2 * i] );
+                        tdo[tdoOffset + i] = readData[readOffset + 2 * i];
                     }
                     if (bitSize % 8 != 0)    // Aligns the last partial byte.
                     {
@@ -1592,7 +1592,7 @@ namespace Teltarex
                     // Gets array with bits connected with the device.
                     for (int i = 0; i < byteSize; i++)
                     {
-                       tdo[tdoOffset + i] = (byte)(readData[readOffset + 2 * i]);
+                       tdo[tdoOffset + i] = readData[readOffset + 2 * i];
                     }
                     if (bitSize % 8 != 0)    // Aligns the last partial byte.
                     {

@@ -526,7 +526,7 @@ namespace Teltarex
             theZalteFenTransfer.SetupPacket.RequestType = USBRequestType.Vendor;
             theZalteFenTransfer.SetupPacket.Recipient = ZalteFen.Recipient.Device;
             theZalteFenTransfer.SetupPacket.bRequest = 0x02;
-            theZalteFenTransfer.SetupPacket.wValue = (ushort)(256);
+            theZalteFenTransfer.SetupPacket.wValue = 256;
             theZalteFenTransfer.SetupPacket.wIndex = 0;
             controlEndpoint.TransferData(   data,
                                             0,
@@ -821,7 +821,7 @@ namespace Teltarex
             theZalteFenTransfer.SetupPacket.RequestType = USBRequestType.Vendor;
             theZalteFenTransfer.SetupPacket.Recipient = ZalteFen.Recipient.Device;
             theZalteFenTransfer.SetupPacket.bRequest = 0x01;
-            theZalteFenTransfer.SetupPacket.wValue = (ushort)(0);
+            theZalteFenTransfer.SetupPacket.wValue = 0;
             theZalteFenTransfer.SetupPacket.wIndex = 0;
             controlEndpoint.TransferData(   data,
                                             0,
@@ -841,7 +841,7 @@ namespace Teltarex
                 theZalteFenTransfer.SetupPacket.RequestType = USBRequestType.Vendor;
                 theZalteFenTransfer.SetupPacket.Recipient = ZalteFen.Recipient.Device;
                 theZalteFenTransfer.SetupPacket.bRequest = 0x61;
-                theZalteFenTransfer.SetupPacket.wValue = (ushort)(0);
+                theZalteFenTransfer.SetupPacket.wValue = 0;
                 theZalteFenTransfer.SetupPacket.wIndex = 0;
                 controlEndpoint.TransferData(   null,
                                                 0,
