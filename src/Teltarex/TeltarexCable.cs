@@ -695,16 +695,16 @@ namespace Teltarex
 		{
 			UInt32 status;
 			byte[] data = new byte[1];
-			UInt16 wIndex = 0;
-			if (WriteOnRising) wIndex |= 0x01;
-			if (ReadOnRising) wIndex |= 0x02;
+			UInt16 wValue = 0;
+			if (WriteOnRising) wValue |= 0x01;
+			if (ReadOnRising) wValue |= 0x02;
             ZalteFenTransfer theZalteFenTransfer = new ZalteFenTransfer();
             theZalteFenTransfer.EndpointAddress = 0x00;
             theZalteFenTransfer.SetupPacket.Direction = USBTransferDirection.In;
             theZalteFenTransfer.SetupPacket.RequestType = USBRequestType.Vendor;
             theZalteFenTransfer.SetupPacket.Recipient = ZalteFen.Recipient.Device;
             theZalteFenTransfer.SetupPacket.bRequest = 0x46;
-            theZalteFenTransfer.SetupPacket.wValue = wIndex;
+            theZalteFenTransfer.SetupPacket.wValue = wValue;
             theZalteFenTransfer.SetupPacket.wIndex = 0;
             controlEndpoint.TransferData(   data,
                                             0,
@@ -722,15 +722,15 @@ namespace Teltarex
 		{
 			UInt32 status;
 			byte[] data = new byte[1];
-			UInt16 wIndex = 0;
-			if (high) wIndex |= 0x40;
+			UInt16 wValue = 0;
+			if (high) wValue |= 0x40;
             ZalteFenTransfer theZalteFenTransfer = new ZalteFenTransfer();
             theZalteFenTransfer.EndpointAddress = 0x00;
             theZalteFenTransfer.SetupPacket.Direction = USBTransferDirection.In;
             theZalteFenTransfer.SetupPacket.RequestType = USBRequestType.Vendor;
             theZalteFenTransfer.SetupPacket.Recipient = ZalteFen.Recipient.Device;
             theZalteFenTransfer.SetupPacket.bRequest = 0x44;
-            theZalteFenTransfer.SetupPacket.wValue = wIndex;
+            theZalteFenTransfer.SetupPacket.wValue = wValue;
             theZalteFenTransfer.SetupPacket.wIndex = 0;
             controlEndpoint.TransferData(   data,
                                             0,
@@ -747,16 +747,16 @@ namespace Teltarex
 		{
 			UInt32 status;
             byte[] data = new byte[1];
-            UInt16 wIndex = 0;
-            if (DO) wIndex |= 0x08;
-            if (RST) wIndex |= 0x10;
+            UInt16 wValue = 0;
+            if (DO) wValue |= 0x08;
+            if (RST) wValue |= 0x10;
             ZalteFenTransfer theZalteFenTransfer = new ZalteFenTransfer();
             theZalteFenTransfer.EndpointAddress = 0x00;
             theZalteFenTransfer.SetupPacket.Direction = USBTransferDirection.In;
             theZalteFenTransfer.SetupPacket.RequestType = USBRequestType.Vendor;
             theZalteFenTransfer.SetupPacket.Recipient = ZalteFen.Recipient.Device;
             theZalteFenTransfer.SetupPacket.bRequest = 0x45;
-            theZalteFenTransfer.SetupPacket.wValue = wIndex;
+            theZalteFenTransfer.SetupPacket.wValue = wValue;
             theZalteFenTransfer.SetupPacket.wIndex = 0;
             controlEndpoint.TransferData(   data,
                                             0,
