@@ -295,7 +295,7 @@ namespace Teltarex
                         if (numbits > 0)
                         {
                             byte[] buffer = new byte[numbits];
-                            byte[] buffer2 = new byte[numbits];
+                            byte[] readBuffer = new byte[numbits];
 
                             int i = 0;
                             int j = 0;
@@ -365,9 +365,9 @@ namespace Teltarex
                                 lock (this)
                                 {
                                     wr = theCable.BeginWriteTransfer(buffer);
-                                    rd = theCable.BeginReadTransfer(buffer2);  // Careful about the order of these calls to prevent the rd buffer from being read before the wr one is written
+                                    rd = theCable.BeginReadTransfer(readBuffer);  // Careful about the order of these calls to prevent the rd buffer from being read before the wr one is written
                                     theCable.WaitForWriteTransfer(buffer, wr);
-                                    theCable.WaitForReadTransfer(buffer2, rd);
+                                    theCable.WaitForReadTransfer(readBuffer, rd);
                                 }
                             }
 
@@ -375,11 +375,11 @@ namespace Teltarex
                             j = 0;
                             if (BufCLK[0] == bit.one && config.lines[4] == edge.falling) j = 1;
                             if (BufCLK[0] == bit.zero && config.lines[4] == edge.rising) j = 1;
-                            BufDI = new bit[(buffer2.Length - j + 1) / 2];
+                            BufDI = new bit[(readBuffer.Length - j + 1) / 2];
                             int cnt = 0;
-                            while (j < buffer2.Length)
+                            while (j < readBuffer.Length)
                             {
-                                if ((buffer2[j] & linemask.DI) == linemask.DI)
+                                if ((readBuffer[j] & linemask.DI) == linemask.DI)
                                     BufDI[cnt] = bit.one;
                                 else BufDI[cnt] = bit.zero;
                                 cnt++;
