@@ -224,7 +224,7 @@ namespace Teltarex
                 while (true)
                 {
                     SyncConfig config;
-                    int l = outputconnectors[0].getLength(); // before the config, so clocks put after setSyncConfig get the new one
+                    int clkLength = outputconnectors[0].getLength(); // before the config, so clocks put after setSyncConfig get the new one
                     lock (this)
                     {
                         config = currentconfig; // Make a local copy here for thread safety
@@ -238,10 +238,10 @@ namespace Teltarex
                         //We have a clock that we have to resolve
                         int numbits = 0;
                         int curmyfreq = (int)Math.Min(Math.Ceiling(((double)currentfreq) / 2.0 / 10.0), MaxWrite);
-                        if (l != -1)
+                        if (clkLength != -1)
                         {
                             //We have some bits
-                            if (l == 1)
+                            if (clkLength == 1)
                             { //Only one bit
                                 BufCLK = outputconnectors[0].fetch(1);
                                 //detect sync state
@@ -280,11 +280,11 @@ namespace Teltarex
                                 numbits = 0;
                             }
                             else
-                                if (l > 1)
+                                if (clkLength > 1)
                                 { //Only use MODI!
-                                    numbits = Math.Min(l, curmyfreq * 2);
+                                    numbits = Math.Min(clkLength, curmyfreq * 2);
                                     //Subtract the half-unknown stuff
-                                    BufCLK = outputconnectors[0].fetch(Math.Min(numbits, l));
+                                    BufCLK = outputconnectors[0].fetch(Math.Min(numbits, clkLength));
                                 }
                         }
                         else
