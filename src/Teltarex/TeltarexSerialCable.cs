@@ -402,16 +402,16 @@ namespace Teltarex
                         towrite[3] = new outputPair[BufCLK.Length * 2];
 
                         int clkPos = 0;
-                        int dPos = 0;
                         int doPos = 0;
-                        int riPos = 0;
+                        int rstPos = 0;
+                        int diPos = 0;
                         long pulseTime = curtime;
 
-                        if (riPos < BufDI.Length && config.lines[4] == lastCLKedge)
+                        if (diPos < BufDI.Length && config.lines[4] == lastCLKedge)
                         {
-                            towrite[4][riPos].data = BufDI[riPos];
-                            towrite[4][riPos].time = lastCLKtime;
-                            riPos++;
+                            towrite[4][diPos].data = BufDI[diPos];
+                            towrite[4][diPos].time = lastCLKtime;
+                            diPos++;
                         }
 
 
@@ -425,23 +425,23 @@ namespace Teltarex
                             edge clockedge = edge.continuous;
                             if (BufCLK[clkPos] == bit.one) clockedge = edge.falling;
                             if (BufCLK[clkPos] == bit.zero) clockedge = edge.rising;
-                            if (dPos < BufDO.Length && config.lines[1] == clockedge)
+                            if (doPos < BufDO.Length && config.lines[1] == clockedge)
                             {
-                                towrite[1][dPos].data = BufDO[dPos];
-                                towrite[1][dPos].time = pulseTime;
-                                dPos++;
-                            }
-                            if (riPos < BufDI.Length && config.lines[4] == clockedge)
-                            {
-                                towrite[4][riPos].data = BufDI[riPos];
-                                towrite[4][riPos].time = pulseTime;
-                                riPos++;
-                            }
-                            if (doPos < BufRST.Length && config.lines[2] == clockedge)
-                            {
-                                towrite[2][doPos].data = BufRST[doPos];
-                                towrite[2][doPos].time = pulseTime;
+                                towrite[1][doPos].data = BufDO[doPos];
+                                towrite[1][doPos].time = pulseTime;
                                 doPos++;
+                            }
+                            if (diPos < BufDI.Length && config.lines[4] == clockedge)
+                            {
+                                towrite[4][diPos].data = BufDI[diPos];
+                                towrite[4][diPos].time = pulseTime;
+                                diPos++;
+                            }
+                            if (rstPos < BufRST.Length && config.lines[2] == clockedge)
+                            {
+                                towrite[2][rstPos].data = BufRST[rstPos];
+                                towrite[2][rstPos].time = pulseTime;
+                                rstPos++;
                             }
                             lastCLKedge = clockedge;
                             lastCLKtime = pulseTime;
