@@ -121,7 +121,7 @@ namespace ZalteFen
                 IntPtr inBufferPtr;
 
                 if (data != null)
-                    inBufferPtr = (IntPtr)((IntPtr)transferData.LockAndGetPointer(data) + offset);
+                    inBufferPtr = transferData.LockAndGetPointer(data) + offset;
                 else
                     inBufferPtr = (IntPtr)0;
 
@@ -168,7 +168,7 @@ namespace ZalteFen
                 IntPtr inBufferPtr;
 
                 if (data != null)
-                    inBufferPtr = (IntPtr)((IntPtr)gcHandle.AddrOfPinnedObject() + offset);
+                    inBufferPtr = gcHandle.AddrOfPinnedObject() + offset;
                 else
                     inBufferPtr = (IntPtr)0;
 

@@ -186,7 +186,7 @@ namespace ZalteFen
 
                 for (int i = 0; i < pendingTransfers.Count; i++)
                 {
-                    ZalteFenTransfer transferData = (ZalteFenTransfer)pendingTransfers[i];
+                    ZalteFenTransfer transferData = pendingTransfers[i];
 
                     transferData.CompletionEvent.WaitOne();
                     transferData.Unlock();

@@ -35,8 +35,8 @@ namespace ZalteFen
 				transferData.SetupPacket_RequestType	= USBRequestType.Standard;
 				transferData.SetupPacket_Recipient		= Recipient.Device;
 				transferData.SetupPacket_bRequest		= (byte)USBDeviceRequests.GET_DESCRIPTOR;
-				transferData.SetupPacket_wValue			= (ushort)(((int)USBDescriptorType.String << 8) + (byte)(0));
-				transferData.SetupPacket_wIndex			= (ushort)0;
+				transferData.SetupPacket_wValue			= (ushort)(((int)USBDescriptorType.String << 8) + 0);
+				transferData.SetupPacket_wIndex			= 0;
 				transferData.SetupPacket_wLength		= (ushort)ptr.Length;
 				transferData.EndpointAddress			= 0;
 
@@ -80,8 +80,8 @@ namespace ZalteFen
 				transferData.SetupPacket_RequestType	= USBRequestType.Standard;
 				transferData.SetupPacket_Recipient		= Recipient.Device;
 				transferData.SetupPacket_bRequest		= (byte)USBDeviceRequests.GET_DESCRIPTOR;
-				transferData.SetupPacket_wValue			= (ushort)(((int)USBDescriptorType.String << 8) + (byte)(0));
-				transferData.SetupPacket_wIndex			= (ushort)0;
+				transferData.SetupPacket_wValue			= (ushort)(((int)USBDescriptorType.String << 8) + 0);
+				transferData.SetupPacket_wIndex			= 0;
 				transferData.SetupPacket_wLength		= (ushort)ptr.Length;
 				transferData.EndpointAddress			= 0;
 
