@@ -14,7 +14,7 @@ namespace ZalteFen
 
 		internal USBEndpointDescriptor(byte[] data, int offset)
 		{
-			if (offset + 7 > data.Length)
+			if (offset + USBDescriptorSize.USB_ENDPOINT_DESCRIPTOR > data.Length)
 				throw new ArgumentException("Invalid data size.");
 
 			bLength = data[offset++];

@@ -297,7 +297,7 @@ namespace ZalteFen
 						USBDeviceDescriptor devDscr = new USBDeviceDescriptor(ptrDevDscr, 0);
 
 						// Retrieve the configuration descriptor (first 9 bytes which contain the wTotalLength field).
-						byte[] ptrConfDscr = new byte[9];
+						byte[] ptrConfDscr = new byte[USBDescriptorSize.USB_CONFIGURATION_DESCRIPTOR];
 
 						// Initialize the Overlapped structure.
 						overlapped.Initialize(completionEvent);
