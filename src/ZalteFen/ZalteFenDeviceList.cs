@@ -274,12 +274,12 @@ namespace ZalteFen
 						if (handle == new IntPtr(-1)) throw new ZalteFenException("Unable to open the USB device.");
 
 						// Retrieve the device descriptor.
-						byte[] ptrDevDscr = new byte[18];
+						byte[] devDscrBytes = new byte[18];
 
 						// Initialize the Overlapped structure.
 						overlapped.Initialize(completionEvent);
 
-						success = Win32API.DeviceIoControl(handle, 0x0022000Cu, IntPtr.Zero, 0, ptrDevDscr, ptrDevDscr.Length, out bytesReturned, overlapped);
+						success = Win32API.DeviceIoControl(handle, 0x0022000Cu, IntPtr.Zero, 0, devDscrBytes, devDscrBytes.Length, out bytesReturned, overlapped);
 
 						if (success == 0)
 						{
@@ -291,18 +291,18 @@ namespace ZalteFen
 							success = Win32API.GetOverlappedResult(handle, overlapped, out bytesReturned, false);
 						}
 
-						if (success == 0 || bytesReturned != ptrDevDscr.Length) throw new ZalteFenException("Unable to query the USB device descriptor.");
+						if (success == 0 || bytesReturned != devDscrBytes.Length) throw new ZalteFenException("Unable to query the USB device descriptor.");
 
 						// Convert the byte array into a USB device descriptor.
-						USBDeviceDescriptor devDscr = new USBDeviceDescriptor(ptrDevDscr, 0);
+						USBDeviceDescriptor devDscr = new USBDeviceDescriptor(devDscrBytes, 0);
 
 						// Retrieve the configuration descriptor (first 9 bytes which contain the wTotalLength field).
-						byte[] ptrConfDscr = new byte[USBDescriptorSize.USB_CONFIGURATION_DESCRIPTOR];
+						byte[] confDscrBytes = new byte[USBDescriptorSize.USB_CONFIGURATION_DESCRIPTOR];
 
 						// Initialize the Overlapped structure.
 						overlapped.Initialize(completionEvent);
 
-						success = Win32API.DeviceIoControl(handle, 0x00220010u, IntPtr.Zero, 0, ptrConfDscr, ptrConfDscr.Length, out bytesReturned, overlapped);
+						success = Win32API.DeviceIoControl(handle, 0x00220010u, IntPtr.Zero, 0, confDscrBytes, confDscrBytes.Length, out bytesReturned, overlapped);
 
 						if (success == 0)
 						{
@@ -314,21 +314,21 @@ namespace ZalteFen
 							success = Win32API.GetOverlappedResult(handle, overlapped, out bytesReturned, false);
 						}
 
-						if (success == 0 || bytesReturned != ptrConfDscr.Length) throw new ZalteFenException("Unable to query the USB configuration descriptor.");
+						if (success == 0 || bytesReturned != confDscrBytes.Length) throw new ZalteFenException("Unable to query the USB configuration descriptor.");
 
 						// Convert the byte array into a USB configuration descriptor.
-						USBConfigurationDescriptor confDscr = new USBConfigurationDescriptor(ptrConfDscr, 0);
+						USBConfigurationDescriptor confDscr = new USBConfigurationDescriptor(confDscrBytes, 0);
 
 						// Only devices with exactly one interface are supported.
 						if (confDscr.bNumInterfaces != 1) throw new ZalteFenException("Only one interface is supported.");
 
 						// Retrieve the rest of the USB configuration descriptor.
-						ptrConfDscr = new byte[confDscr.wTotalLength];
+						confDscrBytes = new byte[confDscr.wTotalLength];
 
 						// Initialize the Overlapped structure.
 						overlapped.Initialize(completionEvent);
 
-						success = Win32API.DeviceIoControl(handle, 0x00220010u, IntPtr.Zero, 0, ptrConfDscr, ptrConfDscr.Length, out bytesReturned, overlapped);
+						success = Win32API.DeviceIoControl(handle, 0x00220010u, IntPtr.Zero, 0, confDscrBytes, confDscrBytes.Length, out bytesReturned, overlapped);
 
 						if (success == 0)
 						{
@@ -340,7 +340,7 @@ namespace ZalteFen
 							success = Win32API.GetOverlappedResult(handle, overlapped, out bytesReturned, false);
 						}
 
-						if (success == 0 || bytesReturned != ptrConfDscr.Length) throw new ZalteFenException("Unable to query the USB configuration descriptor.");
+						if (success == 0 || bytesReturned != confDscrBytes.Length) throw new ZalteFenException("Unable to query the USB configuration descriptor.");
 
 						// Retrieve the language ID (the first one supported by the device).
 						ushort[] languages = ZalteFenUtils.GetLanguageIds(handle);
@@ -355,12 +355,12 @@ namespace ZalteFen
 
 						while (index < confDscr.wTotalLength)
 						{
-							if (index + USBDescriptorSize.USB_INTERFACE_DESCRIPTOR > ptrConfDscr.Length)
+							if (index + USBDescriptorSize.USB_INTERFACE_DESCRIPTOR > confDscrBytes.Length)
 							{
 								throw new ZalteFenException("Invalid USB configuration descriptor length.");
 							}
 
-							USBInterfaceDescriptor ifDscr = new USBInterfaceDescriptor(ptrConfDscr, index);
+							USBInterfaceDescriptor ifDscr = new USBInterfaceDescriptor(confDscrBytes, index);
 
 							index += USBDescriptorSize.USB_INTERFACE_DESCRIPTOR;
 
@@ -374,12 +374,12 @@ namespace ZalteFen
 
 							for (int j = 0; j < ifDscr.bNumEndpoints; j++)
 							{
-								if (index + USBDescriptorSize.USB_ENDPOINT_DESCRIPTOR > ptrConfDscr.Length)
+								if (index + USBDescriptorSize.USB_ENDPOINT_DESCRIPTOR > confDscrBytes.Length)
 								{
 									throw new ZalteFenException("Invalid USB configuration descriptor length.");
 								}
 
-								USBEndpointDescriptor epDscr = new USBEndpointDescriptor(ptrConfDscr, index);
+								USBEndpointDescriptor epDscr = new USBEndpointDescriptor(confDscrBytes, index);
 
 								index += USBDescriptorSize.USB_ENDPOINT_DESCRIPTOR;
 

@@ -164,7 +164,7 @@ namespace ZalteFen
 			object	item = null;
 			int		bytesReturned = 0;
 			int		success;
-			UInt32	ptrCapabilities = 0;
+			UInt32	capabilities = 0;
 
 			this.driverGuid		= driverGuid;
 			this.symbolicLink	= symbolicLink;
@@ -205,7 +205,7 @@ namespace ZalteFen
 				// Retrieve the USB device capabilities by sending custom-control requets to the device.
 				overlapped.Initialize(completionEvent);
 
-				success = Win32API.DeviceIoControl(handle, 0x00220008u, ref ptrCapabilities, sizeof(UInt32), ref ptrCapabilities, sizeof(UInt32), out bytesReturned, overlapped);
+				success = Win32API.DeviceIoControl(handle, 0x00220008u, ref capabilities, sizeof(UInt32), ref capabilities, sizeof(UInt32), out bytesReturned, overlapped);
 
 				if (success == 0)
 				{
@@ -226,9 +226,9 @@ namespace ZalteFen
 			}
 
 			// Parse the device capabilities
-			if ((ptrCapabilities & 0x01) != 0) isRemoteWakeupCapable = true;
-			if ((ptrCapabilities & 0x02) != 0) isHighSpeed = true;
-			if ((ptrCapabilities & 0x04) != 0) isSelfPowered = true;
+			if ((capabilities & 0x01) != 0) isRemoteWakeupCapable = true;
+			if ((capabilities & 0x02) != 0) isHighSpeed = true;
+			if ((capabilities & 0x04) != 0) isSelfPowered = true;
 
 			interfaceList = new List<ZalteFenInterfaceListItem>();
 		}

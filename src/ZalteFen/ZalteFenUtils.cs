@@ -22,7 +22,7 @@ namespace ZalteFen
 		{
 			Int32	bytesReturned = 0;
 			Int32	success = 0;
-			byte[]	ptr = new byte[2];
+			byte[]	buffer = new byte[2];
 
 			ZalteFenTransferData	transferData = new ZalteFenTransferData();
 			Overlapped				overlapped = new Overlapped();
@@ -37,14 +37,14 @@ namespace ZalteFen
 				transferData.SetupPacket_bRequest		= (byte)USBDeviceRequests.GET_DESCRIPTOR;
 				transferData.SetupPacket_wValue			= (ushort)(((int)USBDescriptorType.String << 8) + 0);
 				transferData.SetupPacket_wIndex			= 0;
-				transferData.SetupPacket_wLength		= (ushort)ptr.Length;
+				transferData.SetupPacket_wLength		= (ushort)buffer.Length;
 				transferData.EndpointAddress			= 0;
 
 				// Initialize the Overlapped structure.
 				overlapped.Initialize(completionEvent);
 
 				// Retrieve the the size of the language ID descriptor.
-				success = Win32API.DeviceIoControl(handle, 0x0022002Fu, transferData, transferData.Size, ptr, ptr.Length, out bytesReturned, overlapped);
+				success = Win32API.DeviceIoControl(handle, 0x0022002Fu, transferData, transferData.Size, buffer, buffer.Length, out bytesReturned, overlapped);
 
 				if (success == 0)
 				{
@@ -59,20 +59,20 @@ namespace ZalteFen
 					success = Win32API.GetOverlappedResult(handle, overlapped, out bytesReturned, false);
 				}
 
-				if (success == 0 || bytesReturned != ptr.Length)
+				if (success == 0 || bytesReturned != buffer.Length)
 				{
 					throw new ZalteFenException("Unable to query the language-ID codes.");
 				}
 
 				// Retrieve the language ID descriptor.
-				int length = ptr[0] & 0xFE;	// LangId = Length - 2.
+				int length = buffer[0] & 0xFE;	// LangId = Length - 2.
 
 				if (length < 2)
 				{
 					throw new ZalteFenException("Unable to query the language-ID codes.");
 				}
 
-				ptr = new byte[length];
+				buffer = new byte[length];
 				ushort[] languages = new ushort[(length - 2) / 2];
 
 				// Set up the transfer data.
@@ -82,14 +82,14 @@ namespace ZalteFen
 				transferData.SetupPacket_bRequest		= (byte)USBDeviceRequests.GET_DESCRIPTOR;
 				transferData.SetupPacket_wValue			= (ushort)(((int)USBDescriptorType.String << 8) + 0);
 				transferData.SetupPacket_wIndex			= 0;
-				transferData.SetupPacket_wLength		= (ushort)ptr.Length;
+				transferData.SetupPacket_wLength		= (ushort)buffer.Length;
 				transferData.EndpointAddress			= 0;
 
 				// Initialize the Overlapped structure.
 				overlapped.Initialize(completionEvent);
 
 				// Retrieve the string descriptor.
-				success = Win32API.DeviceIoControl(handle, 0x0022002Fu, transferData, transferData.Size, ptr, ptr.Length, out bytesReturned, overlapped);
+				success = Win32API.DeviceIoControl(handle, 0x0022002Fu, transferData, transferData.Size, buffer, buffer.Length, out bytesReturned, overlapped);
 
 				if (success == 0)
 				{
@@ -104,7 +104,7 @@ namespace ZalteFen
 					success = Win32API.GetOverlappedResult(handle, overlapped, out bytesReturned, false);
 				}
 
-				if (success == 0 || bytesReturned != ptr.Length)
+				if (success == 0 || bytesReturned != buffer.Length)
 				{
 					throw new ZalteFenException("Unable to query the language-ID codes.");
 				}
@@ -112,7 +112,7 @@ namespace ZalteFen
 				// Convert the byte array into language ID codes.
 				for (int i = 0; i < languages.Length; i++)
 				{
-					languages[i]	= (ushort)(ptr[2 * i + 2] + (ptr[2 * i + 3] << 8));
+					languages[i]	= (ushort)(buffer[2 * i + 2] + (buffer[2 * i + 3] << 8));
 				}
 
 				return languages;
@@ -129,7 +129,7 @@ namespace ZalteFen
 		{
 			Int32	bytesReturned = 0;
 			Int32	success = 0;
-			byte[]	ptr = new byte[2];
+			byte[]	buffer = new byte[2];
 
 			ZalteFenTransferData	transferData = new ZalteFenTransferData();
 			Overlapped				overlapped = new Overlapped();
@@ -144,14 +144,14 @@ namespace ZalteFen
 				transferData.SetupPacket_bRequest		= (byte)USBDeviceRequests.GET_DESCRIPTOR;
 				transferData.SetupPacket_wValue			= (ushort)(((int)USBDescriptorType.String << 8) + index);
 				transferData.SetupPacket_wIndex			= langId;
-				transferData.SetupPacket_wLength		= (ushort)ptr.Length;
+				transferData.SetupPacket_wLength		= (ushort)buffer.Length;
 				transferData.EndpointAddress			= 0;
 
 				// Initialize the Overlapped structure.
 				overlapped.Initialize(completionEvent);
 
 				// Retrieve the size of the string descriptor.
-				success = Win32API.DeviceIoControl(handle, 0x0022002Fu, transferData, transferData.Size, ptr, ptr.Length, out bytesReturned, overlapped);
+				success = Win32API.DeviceIoControl(handle, 0x0022002Fu, transferData, transferData.Size, buffer, buffer.Length, out bytesReturned, overlapped);
 
 				if (success == 0)
 				{
@@ -166,20 +166,20 @@ namespace ZalteFen
 					success = Win32API.GetOverlappedResult(handle, overlapped, out bytesReturned, false);
 				}
 
-				if (success == 0 || bytesReturned != ptr.Length)
+				if (success == 0 || bytesReturned != buffer.Length)
 				{
 					throw new ZalteFenException("Unable to query the USB string descriptor.");
 				}
 
 				// Retrieve the string descriptor.
-				int	length = ptr[0] & 0xFE;	// CharCount = Length - 2.
+				int	length = buffer[0] & 0xFE;	// CharCount = Length - 2.
 
 				if (length < 2)
 				{
 					throw new ZalteFenException("Unable to query the USB string descriptor.");
 				}
 
-				ptr = new byte[length];
+				buffer = new byte[length];
 				char[] chars = new char[(length - 2) / 2];
 
 				// Set up the transfer data.
@@ -189,14 +189,14 @@ namespace ZalteFen
 				transferData.SetupPacket_bRequest		= (byte)USBDeviceRequests.GET_DESCRIPTOR;
 				transferData.SetupPacket_wValue			= (ushort)(((int)USBDescriptorType.String << 8) + index);
 				transferData.SetupPacket_wIndex			= langId;
-				transferData.SetupPacket_wLength		= (ushort)ptr.Length;
+				transferData.SetupPacket_wLength		= (ushort)buffer.Length;
 				transferData.EndpointAddress			= 0;
 
 				// Initialize the Overlapped structure.
 				overlapped.Initialize(completionEvent);
 
 				// Retrieve the string descriptor.
-				success = Win32API.DeviceIoControl(handle, 0x0022002Fu, transferData, transferData.Size, ptr, ptr.Length, out bytesReturned, overlapped);
+				success = Win32API.DeviceIoControl(handle, 0x0022002Fu, transferData, transferData.Size, buffer, buffer.Length, out bytesReturned, overlapped);
 
 				if (success == 0)
 				{
@@ -211,7 +211,7 @@ namespace ZalteFen
 					success = Win32API.GetOverlappedResult(handle, overlapped, out bytesReturned, false);
 				}
 
-				if (success == 0 || bytesReturned != ptr.Length)
+				if (success == 0 || bytesReturned != buffer.Length)
 				{
 					throw new ZalteFenException("Unable to query the USB string descriptor.");
 				}
@@ -219,7 +219,7 @@ namespace ZalteFen
 				// Convert the byte array into an unicode string.
 				for (int i = 0; i < chars.Length; i++)
 				{
-					chars[i] = (char)(ptr[2 * i + 2] + (ptr[2 * i + 3] << 8));
+					chars[i] = (char)(buffer[2 * i + 2] + (buffer[2 * i + 3] << 8));
 				}
 
 				return new string(chars);
