@@ -79,7 +79,7 @@ namespace ZalteFen
             if (usbDevice.IsRemoved)
                 return false;
 
-            byte byteValue = endpointData.Descriptor.bEndpointAddress;
+            byte endpointAddress = endpointData.Descriptor.bEndpointAddress;
             int result = 0;
             int bytesReturned = 0;
 
@@ -90,7 +90,7 @@ namespace ZalteFen
             {
                 overlapped.Initialize(resetEvent);
 
-                result = Win32API.DeviceIoControl(usbDevice.DeviceHandle, 0x220024u, ref byteValue, sizeof(byte), ref byteValue, 1, out bytesReturned, overlapped);
+                result = Win32API.DeviceIoControl(usbDevice.DeviceHandle, 0x220024u, ref endpointAddress, sizeof(byte), ref endpointAddress, 1, out bytesReturned, overlapped);
                 if (result == 0)
                 {
                     if (Marshal.GetLastWin32Error() != Win32API.ERROR_IO_PENDING)
@@ -115,7 +115,7 @@ namespace ZalteFen
             if (usbDevice.IsRemoved)
                 return false;
 
-            byte byteValue = endpointData.Descriptor.bEndpointAddress;
+            byte endpointAddress = endpointData.Descriptor.bEndpointAddress;
             int result = 0;
             int bytesReturned = 0;
 
@@ -126,7 +126,7 @@ namespace ZalteFen
             {
                 overlapped.Initialize(resetEvent);
 
-                result = Win32API.DeviceIoControl(usbDevice.DeviceHandle, 0x220028u, ref byteValue, sizeof(byte), ref byteValue, 1, out bytesReturned, overlapped);
+                result = Win32API.DeviceIoControl(usbDevice.DeviceHandle, 0x220028u, ref endpointAddress, sizeof(byte), ref endpointAddress, 1, out bytesReturned, overlapped);
                 if (result == 0)
                 {
                     if (Marshal.GetLastWin32Error() != Win32API.ERROR_IO_PENDING)
@@ -152,7 +152,7 @@ namespace ZalteFen
 
         internal void AbortAndFinishPendingTransfers(IntPtr deviceHandle)
         {
-            byte byteValue = endpointData.Descriptor.bEndpointAddress;
+            byte endpointAddress = endpointData.Descriptor.bEndpointAddress;
             int result = 0;
             int bytesReturned = 0;
 
@@ -169,7 +169,7 @@ namespace ZalteFen
                 {
                     overlapped.Initialize(resetEvent);
 
-                    result = Win32API.DeviceIoControl(deviceHandle, 0x220028u, ref byteValue, sizeof(byte), ref byteValue, 1, out bytesReturned, overlapped);
+                    result = Win32API.DeviceIoControl(deviceHandle, 0x220028u, ref endpointAddress, sizeof(byte), ref endpointAddress, 1, out bytesReturned, overlapped);
                     if (result == 0)
                     {
                         if (Marshal.GetLastWin32Error() == Win32API.ERROR_IO_PENDING)
