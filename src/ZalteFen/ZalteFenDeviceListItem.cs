@@ -161,7 +161,7 @@ namespace ZalteFen
 
 		internal ZalteFenDeviceListItem(Guid driverGuid, string symbolicLink, USBDeviceDescriptor devDscr, USBConfigurationDescriptor cfgDscr, IntPtr handle, ushort langId)
 		{
-			object	item = null;
+			object	deviceDesc = null;
 			int		bytesReturned = 0;
 			int		success;
 			UInt32	capabilities = 0;
@@ -190,11 +190,11 @@ namespace ZalteFen
 			}
 
 			// Try to find a device description in the registry which is the friendly name.
-			item = Utils.PnPMessage.SymbolicLink.GetDeviceRegistryValue(symbolicLink, null, "DeviceDesc");
+			deviceDesc = Utils.PnPMessage.SymbolicLink.GetDeviceRegistryValue(symbolicLink, null, "DeviceDesc");
 
-			if (item != null)
+			if (deviceDesc != null)
 			{
-				friendlyName = (string)item;
+				friendlyName = (string)deviceDesc;
 			}
 
 			Overlapped			overlapped = new Overlapped();
