@@ -54,12 +54,10 @@ namespace ZalteFen
 			get
 			{
 				ZalteFenDeviceListItem[]	retVal;
-				int n;
 
 				lock (lockObject)
 				{
-					n = deviceList.Count;
-					if (n == 0) { retVal = new ZalteFenDeviceListItem[0]; }
+					if (deviceList.Count == 0) { retVal = new ZalteFenDeviceListItem[0]; }
 					else
 					{
 						retVal = deviceList.ToArray();
