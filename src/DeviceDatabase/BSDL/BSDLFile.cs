@@ -89,7 +89,7 @@ namespace DeviceDatabase.BSDL
 
         private int[] endChars = new int[] { ' ', -1, ';', ',', '\"', '(', ')', ':', '&', '\n' };
         private int[] charsBefore = new int[] { ' ' };
-        private System.Collections.Generic.List<string> stringList1 = new System.Collections.Generic.List<string>();
+        private System.Collections.Generic.List<string> portNames = new System.Collections.Generic.List<string>();
         
         private enum Keyword
         {
@@ -846,7 +846,7 @@ namespace DeviceDatabase.BSDL
 
             while (true)
             {
-                stringList1.Clear();
+                portNames.Clear();
                 bool isVectorPort = false;
                 int lowerIndex = 0, upperIndex = 0;
                 buffer.ReadMode = DataBufferReadMode.MoveToNextWord;
@@ -856,7 +856,7 @@ namespace DeviceDatabase.BSDL
                     if (portName == "")
                         throw new BSDLException("Port name expected.", buffer.LineNumber);
 
-                    stringList1.Add(portName);
+                    portNames.Add(portName);
 
                     while (buffer.Peek() == ' ')
                         buffer.GetByte();
@@ -954,13 +954,13 @@ namespace DeviceDatabase.BSDL
                 else if (ch != ';')
                     throw new BSDLException("')' or ';' expected.", buffer.LineNumber);
 
-                for (int i = 0; i < stringList1.Count; i++)
+                for (int i = 0; i < portNames.Count; i++)
                 {
-                    if (bsdlData.logicalPorts.ContainsKey(stringList1[i]))
-                        throw new BSDLException("Port name '" + stringList1[i] + "' is already in the list.", buffer.LineNumber);
+                    if (bsdlData.logicalPorts.ContainsKey(portNames[i]))
+                        throw new BSDLException("Port name '" + portNames[i] + "' is already in the list.", buffer.LineNumber);
 
                     PortData port = new PortData(upperIndex - lowerIndex + 1);
-                    port.PortName = stringList1[i];
+                    port.PortName = portNames[i];
                     port.PortType = pt;
                     port.IsVector = isVectorPort;
                     if (isVectorPort)
@@ -968,14 +968,14 @@ namespace DeviceDatabase.BSDL
                         port.FirstIndex = lowerIndex;
                         port.LastIndex = upperIndex;
                     }
-                    bsdlData.logicalPorts.Add(stringList1[i], port);
+                    bsdlData.logicalPorts.Add(portNames[i], port);
                     bsdlData.logicalPortList.Add(port);
                 }
 
                 if (isEndFound) break;
             }
 
-            stringList1.Clear();
+            portNames.Clear();
 
             while (buffer.Peek() == ' ')
                 buffer.GetByte();
