@@ -227,10 +227,10 @@ namespace DeviceDatabase.BSDL
                 fs.Seek(0, SeekOrigin.End);
                 int fileLength = (int)fs.Position;
                 fs.Seek(0, SeekOrigin.Begin);
-                int asterisks = (fileLength + 3) / 4;
-                int addDataBlocks = (fileLength + 7) / 8;
+                int capacity = (fileLength + 3) / 4;
+                int growBy = (fileLength + 7) / 8;
 
-                buffer = new DataBuffer(asterisks, addDataBlocks, DataBufferMode.AppendAtEnd);
+                buffer = new DataBuffer(capacity, growBy, DataBufferMode.AppendAtEnd);
                 buffer.NewLineChar = '\n';
                 buffer.ReadMode = DataBufferReadMode.MoveToNextWord;
 
