@@ -234,7 +234,7 @@ namespace DeviceDatabase.BSDL
                 buffer.NewLineChar = '\n';
                 buffer.ReadMode = DataBufferReadMode.MoveToNextWord;
 
-                PreprocessState state1 = PreprocessState.Start;
+                PreprocessState state = PreprocessState.Start;
                 int lineCounter = 1;
                 bool inString = false;
 
@@ -246,31 +246,31 @@ namespace DeviceDatabase.BSDL
 
                     char ch = (char)dataByte;
 
-                    switch (state1)
+                    switch (state)
                     {
                         case PreprocessState.Start:
                             switch (ch)
                             {
                                 case '\r':
-                                    state1 = PreprocessState.Newline1;
+                                    state = PreprocessState.Newline1;
                                     break;
 
                                 case '\n':
-                                    state1 = PreprocessState.Newline2;
+                                    state = PreprocessState.Newline2;
                                     break;
 
                                 case '\t':
                                 case ' ':
-                                    state1 = PreprocessState.UnnecessaryChar;
+                                    state = PreprocessState.UnnecessaryChar;
                                     break;
 
                                 case '-':
-                                    state1 = PreprocessState.Comment1;
+                                    state = PreprocessState.Comment1;
                                     break;
 
                                 case '\"':
                                     buffer.PutByte((byte)ch);
-                                    state1 = PreprocessState.String;
+                                    state = PreprocessState.String;
                                     break;
 
                                 default:
@@ -287,27 +287,27 @@ namespace DeviceDatabase.BSDL
                                     break;
 
                                 case '\n':
-                                    state1 = PreprocessState.Newline2;
+                                    state = PreprocessState.Newline2;
                                     break;
 
                                 case '\r':
-                                    state1 = PreprocessState.Newline1;
+                                    state = PreprocessState.Newline1;
                                     break;
 
                                 case '-':
-                                    state1 = PreprocessState.Comment1;
+                                    state = PreprocessState.Comment1;
                                     break;
 
                                 case '\"':
                                     buffer.PutByte((byte)' ');
                                     buffer.PutByte((byte)ch);
-                                    state1 = PreprocessState.String;
+                                    state = PreprocessState.String;
                                     break;
 
                                 default:
                                     buffer.PutByte((byte)' ');
                                     buffer.PutByte((byte)ch);
-                                    state1 = PreprocessState.Start;
+                                    state = PreprocessState.Start;
                                     break;
                             }
                             break;
@@ -317,34 +317,34 @@ namespace DeviceDatabase.BSDL
                             {
                                 case '\r':
                                     buffer.PutByte((byte)'-');
-                                    state1 = PreprocessState.Newline1;
+                                    state = PreprocessState.Newline1;
                                     break;
 
                                 case '\n':
                                     buffer.PutByte((byte)'-');
-                                    state1 = PreprocessState.Newline2;
+                                    state = PreprocessState.Newline2;
                                     break;
 
                                 case '\t':
                                 case ' ':
                                     buffer.PutByte((byte)'-');
-                                    state1 = PreprocessState.UnnecessaryChar;
+                                    state = PreprocessState.UnnecessaryChar;
                                     break;
 
                                 case '-':
-                                    state1 = PreprocessState.Comment2;
+                                    state = PreprocessState.Comment2;
                                     break;
 
                                 case '\"':
                                     buffer.PutByte((byte)'-');
                                     buffer.PutByte((byte)ch);
-                                    state1 = PreprocessState.String;
+                                    state = PreprocessState.String;
                                     break;
 
                                 default:
                                     buffer.PutByte((byte)'-');
                                     buffer.PutByte((byte)ch);
-                                    state1 = PreprocessState.Start;
+                                    state = PreprocessState.Start;
                                     break;
                             }
                             break;
@@ -353,11 +353,11 @@ namespace DeviceDatabase.BSDL
                             switch (ch)
                             {
                                 case '\r':
-                                    state1 = PreprocessState.Newline1;
+                                    state = PreprocessState.Newline1;
                                     break;
 
                                 case '\n':
-                                    state1 = PreprocessState.Newline2;
+                                    state = PreprocessState.Newline2;
                                     break;
                             }
                             break;
@@ -371,10 +371,10 @@ namespace DeviceDatabase.BSDL
                             if (!inString)
                             {
                                 buffer.PutByte((byte)' ');
-                                state1 = PreprocessState.Start;
+                                state = PreprocessState.Start;
                             }
                             else
-                                state1 = PreprocessState.StringContinue;
+                                state = PreprocessState.StringContinue;
                             break;
 
                         case PreprocessState.Newline2:
@@ -385,10 +385,10 @@ namespace DeviceDatabase.BSDL
                             if (!inString)
                             {
                                 buffer.PutByte((byte)' ');
-                                state1 = PreprocessState.Start;
+                                state = PreprocessState.Start;
                             }
                             else
-                                state1 = PreprocessState.StringContinue;
+                                state = PreprocessState.StringContinue;
                             break;
 
                         case PreprocessState.String:
@@ -408,7 +408,7 @@ namespace DeviceDatabase.BSDL
                                     break;
 
                                 case '\"':
-                                    state1 = PreprocessState.StringEnd;
+                                    state = PreprocessState.StringEnd;
                                     break;
 
                                 default:
@@ -426,23 +426,23 @@ namespace DeviceDatabase.BSDL
 
                                 case '\n':
                                     buffer.PutByte((byte)'\"');
-                                    state1 = PreprocessState.Newline2;
+                                    state = PreprocessState.Newline2;
                                     break;
 
                                 case '\r':
                                     buffer.PutByte((byte)'\"');
-                                    state1 = PreprocessState.Newline1;
+                                    state = PreprocessState.Newline1;
                                     break;
 
                                 case '&':
                                     inString = true;
-                                    state1 = PreprocessState.StringContinue;
+                                    state = PreprocessState.StringContinue;
                                     break;
 
                                 default:
                                     buffer.PutByte((byte)'\"');
                                     buffer.PutByte((byte)ch);
-                                    state1 = PreprocessState.Start;
+                                    state = PreprocessState.Start;
                                     break;
                             }
                             break;
@@ -455,11 +455,11 @@ namespace DeviceDatabase.BSDL
                                     break;
 
                                 case '\n':
-                                    state1 = PreprocessState.Newline2;
+                                    state = PreprocessState.Newline2;
                                     break;
 
                                 case '\r':
-                                    state1 = PreprocessState.Newline1;
+                                    state = PreprocessState.Newline1;
                                     break;
 
                                 case '-':
@@ -471,13 +471,13 @@ namespace DeviceDatabase.BSDL
                                                 lineCounter
                                             );
                                         else if(data == '-')
-                                            state1 = PreprocessState.Comment2;
+                                            state = PreprocessState.Comment2;
                                     }
                                     break;
 
                                 case '\"':
                                     inString = false;
-                                    state1 = PreprocessState.String;
+                                    state = PreprocessState.String;
                                     break;
 
                                 default:
