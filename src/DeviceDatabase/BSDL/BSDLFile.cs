@@ -498,24 +498,24 @@ namespace DeviceDatabase.BSDL
         
         private int GetIntegerNumber()
         {
-            int i = 1, j = 0;
+            int placeValue = 1, digitCount = 0;
 
             while (buffer.Peek() == ' ')
                 buffer.GetByte();
 
             int pos = buffer.Tell;
 
-            int b1;
+            int ch;
             try
             {
                 while (true)
                 {
-                    b1 = buffer.GetByte();
-                    if ((b1 < '0') || (b1 > '9'))
+                    ch = buffer.GetByte();
+                    if ((ch < '0') || (ch > '9'))
                         break;
-                    j++;
-                    if (j > 1)
-                        i = checked(i * 10);
+                    digitCount++;
+                    if (digitCount > 1)
+                        placeValue = checked(placeValue * 10);
                 }
             }
             catch (OverflowException ex)
@@ -526,15 +526,15 @@ namespace DeviceDatabase.BSDL
 
             buffer.Seek(pos, SeekOrigin.Begin);
 
-            if (j == 0)
+            if (digitCount == 0)
                 throw new BSDLException("Invalid integer number.", buffer.LineNumber);
 
             long r = 0;
 
-            for (int q = 0; q < j; q++)
+            for (int q = 0; q < digitCount; q++)
             {
-                r += ((long)(buffer.GetByte() - '0') * i);
-                i /= 10;
+                r += ((long)(buffer.GetByte() - '0') * placeValue);
+                placeValue /= 10;
             }
 
             if (r > int.MaxValue)
