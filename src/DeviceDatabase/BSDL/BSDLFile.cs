@@ -546,7 +546,7 @@ namespace DeviceDatabase.BSDL
         private double GetRealNumber()
         {
             double r = 0.0;
-            double b = 0.0; ;
+            double b = 0.0;
             int i = 0;
 
             try
