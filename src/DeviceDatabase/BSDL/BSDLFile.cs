@@ -546,8 +546,8 @@ namespace DeviceDatabase.BSDL
         private double GetRealNumber()
         {
             double r = 0.0;
-            double b = 0.0;
-            int i = 0;
+            double factor = 0.0;
+            int exponent = 0;
 
             try
             {
@@ -562,22 +562,22 @@ namespace DeviceDatabase.BSDL
             {
                 // skip the '.'
                 buffer.GetByte();
-                b = 0.1;
+                factor = 0.1;
                 while (true)
                 {
-                    int j = buffer.Peek();
-                    if ((j < '0') || (j > '9'))
+                    int ch = buffer.Peek();
+                    if ((ch < '0') || (ch > '9'))
                         break;
                     // skip the digit
                     buffer.GetByte();
-                    if (j != '0')
-                        r += ((j - '0') * b);
-                    b *= 0.1;
+                    if (ch != '0')
+                        r += ((ch - '0') * factor);
+                    factor *= 0.1;
                 }
             }
 
-            int k = buffer.Peek();
-            if ((k == 'e') || (k == 'E'))
+            int nextChar = buffer.Peek();
+            if ((nextChar == 'e') || (nextChar == 'E'))
             {
                 // skip the 'e' or 'E'
                 buffer.GetByte();
@@ -586,31 +586,31 @@ namespace DeviceDatabase.BSDL
                     case '+':
                         // skip the '+'
                         buffer.GetByte();
-                        b = 10.0;
+                        factor = 10.0;
                         break;
 
                     case '-':
                         // skip the '-'
                         buffer.GetByte();
-                        b = 0.1;
+                        factor = 0.1;
                         break;
 
                     default:
-                        b = 10;
+                        factor = 10;
                         break;
                 }
 
                 try
                 {
-                    i = GetIntegerNumber();
+                    exponent = GetIntegerNumber();
                 }
                 catch (BSDLException ex)
                 {
                     throw new BSDLException("Invalid real number.", buffer.LineNumber, ex);
                 }
 
-                for (int l = 0; l < i; l++)
-                    r *= b;
+                for (int l = 0; l < exponent; l++)
+                    r *= factor;
             }
 
             return r;
