@@ -868,23 +868,23 @@ namespace DeviceDatabase.BSDL
                 }
 
                 buffer.ReadMode = DataBufferReadMode.StopOnWhiteSpace;
-                PortType pt;
+                PortType portType;
                 switch ((Keyword)keywords.Contains(buffer, charsBefore, endChars))
                 {
                     case Keyword.IN:
-                        pt = PortType.In;
+                        portType = PortType.In;
                         break;
                     case Keyword.OUT:
-                        pt = PortType.Out;
+                        portType = PortType.Out;
                         break;
                     case Keyword.BUFFER:
-                        pt = PortType.Buffer;
+                        portType = PortType.Buffer;
                         break;
                     case Keyword.INOUT:
-                        pt = PortType.InOut;
+                        portType = PortType.InOut;
                         break;
                     case Keyword.LINKAGE:
-                        pt = PortType.Linkage;
+                        portType = PortType.Linkage;
                         break;
                     default:
                         throw new BSDLException("Invalid port type.", buffer.LineNumber);
@@ -961,7 +961,7 @@ namespace DeviceDatabase.BSDL
 
                     PortData port = new PortData(upperIndex - lowerIndex + 1);
                     port.PortName = portNames[i];
-                    port.PortType = pt;
+                    port.PortType = portType;
                     port.IsVector = isVectorPort;
                     if (isVectorPort)
                     {
