@@ -1267,9 +1267,9 @@ namespace DeviceDatabase.BSDL
                 if (codeName.Length != bsdlData.instructionRegisterLength)
                     throw new BSDLException("Invalid instruction code length.", buffer.LineNumber);
 
-                byte[] b = new byte[(bsdlData.instructionRegisterLength + 7) / 8];
+                byte[] code = new byte[(bsdlData.instructionRegisterLength + 7) / 8];
 
-                int i = 0;
+                int codeByte = 0;
                 int bitIndex = 1;
                 int bitCounter = 0;
                 int byteCounter = 0;
@@ -1283,19 +1283,19 @@ namespace DeviceDatabase.BSDL
                         throw new BSDLException("Invalid binary constant.", buffer.LineNumber);
 
                     if (ch == '1')
-                        i |= bitIndex;
+                        codeByte |= bitIndex;
                     bitIndex <<= 1;
                     if (bitCounter == 8)
                     {
-                        b[byteCounter++] = (byte)(i & 0xff);
-                        i = 0;
+                        code[byteCounter++] = (byte)(codeByte & 0xff);
+                        codeByte = 0;
                         bitIndex = 1;
                         bitCounter = 0;
                     }
                 }
 
                 if (bitCounter > 0)
-                    b[byteCounter] = (byte)(i & 0xff);
+                    code[byteCounter] = (byte)(codeByte & 0xff);
 
                 // An instruction may list further opcodes; the first one is used.
                 while (buffer.Peek() == ',')
@@ -1321,7 +1321,7 @@ namespace DeviceDatabase.BSDL
 
                 JTAGInstructionData instruction = new JTAGInstructionData();
                 instruction.InstructionName = instructionName;
-                instruction.InstructionCode = b;
+                instruction.InstructionCode = code;
                 instruction.BitLength = bsdlData.instructionRegisterLength;
                 bsdlData.instructions.Add(instructionName, instruction);
                 bsdlData.instructionList.Add(instruction);
@@ -1353,11 +1353,11 @@ namespace DeviceDatabase.BSDL
             if (codeName.Length != bsdlData.instructionRegisterLength)
                 throw new BSDLException("Invalid instruction code length.", buffer.LineNumber);
 
-            byte[] b = new byte[(bsdlData.instructionRegisterLength + 7) / 8];
-            byte[] m = new byte[(bsdlData.instructionRegisterLength + 7) / 8];
+            byte[] value = new byte[(bsdlData.instructionRegisterLength + 7) / 8];
+            byte[] mask = new byte[(bsdlData.instructionRegisterLength + 7) / 8];
 
-            int i = 0;
-            int i1 = 0;
+            int valueByte = 0;
+            int maskByte = 0;
             int bitIndex = 1;
             int bitCounter = 0;
             int byteCounter = 0;
@@ -1372,22 +1372,22 @@ namespace DeviceDatabase.BSDL
 
                 if (ch == '1')
                 {
-                    i |= bitIndex;
-                    i1 |= bitIndex;
+                    valueByte |= bitIndex;
+                    maskByte |= bitIndex;
                 }
                 else if (ch == '0')
                 {
-                    i1 |= bitIndex;
+                    maskByte |= bitIndex;
                 }
 
                 bitIndex <<= 1;
                 if (bitCounter == 8)
                 {
-                    b[byteCounter] = (byte)(i & 0xff);
-                    m[byteCounter++] = (byte)(i1 & 0xff);
+                    value[byteCounter] = (byte)(valueByte & 0xff);
+                    mask[byteCounter++] = (byte)(maskByte & 0xff);
 
-                    i = 0;
-                    i1 = 0;
+                    valueByte = 0;
+                    maskByte = 0;
                     bitIndex = 1;
                     bitCounter = 0;
                 }
@@ -1395,8 +1395,8 @@ namespace DeviceDatabase.BSDL
 
             if (bitCounter > 0)
             {
-                b[byteCounter] = (byte)(i & 0xff);
-                m[byteCounter] = (byte)(i1 & 0xff);
+                value[byteCounter] = (byte)(valueByte & 0xff);
+                mask[byteCounter] = (byte)(maskByte & 0xff);
             }
 
             while (buffer.Peek() == ' ')
@@ -1411,8 +1411,8 @@ namespace DeviceDatabase.BSDL
             if (buffer.GetByte() != ';')
                 throw new BSDLException("';' expected.", buffer.LineNumber);
 
-            bsdlData.instructionCaptureValue = b;
-            bsdlData.instructionCaptureMask = m;
+            bsdlData.instructionCaptureValue = value;
+            bsdlData.instructionCaptureMask = mask;
         }
 
         private void GetPrivateInstructions()
@@ -1492,7 +1492,7 @@ namespace DeviceDatabase.BSDL
             int filePosition = buffer.Tell;
             bool isExpected = false;
 
-            uint i1 = 0, i2 = 0;
+            uint value = 0, mask = 0;
             uint bitIndex = 1;
 
             #region IDCODE Register
@@ -1528,12 +1528,12 @@ namespace DeviceDatabase.BSDL
                     throw new BSDLException("Invalid binary constant.", buffer.LineNumber);
                 if (ch == '1')
                 {
-                    i1 |= bitIndex;
-                    i2 |= bitIndex;
+                    value |= bitIndex;
+                    mask |= bitIndex;
                 }
                 else if (ch == '0')
                 {
-                    i2 |= bitIndex;
+                    mask |= bitIndex;
                 }
 
                 bitIndex <<= 1;
@@ -1552,8 +1552,8 @@ namespace DeviceDatabase.BSDL
                 throw new BSDLException("';' expected.", buffer.LineNumber);
 
             bsdlData.idcodeRegisterAvailable = true;
-            bsdlData.deviceIDCode = i1;
-            bsdlData.deviceIDMask = i2;
+            bsdlData.deviceIDCode = value;
+            bsdlData.deviceIDMask = mask;
 
             #endregion
 
@@ -1585,8 +1585,8 @@ namespace DeviceDatabase.BSDL
             if ((codeName == "") || (codeName.Length != 32))
                 throw new BSDLException("32 bit binary constant expected.", buffer.LineNumber);
 
-            i1 = 0;
-            i2 = 0;
+            value = 0;
+            mask = 0;
             bitIndex = 1;
             for (int i = codeName.Length - 1; i >= 0; i--)
             {
@@ -1595,12 +1595,12 @@ namespace DeviceDatabase.BSDL
                     throw new BSDLException("Invalid binary constant.", buffer.LineNumber);
                 if (ch == '1')
                 {
-                    i1 |= bitIndex;
-                    i2 |= bitIndex;
+                    value |= bitIndex;
+                    mask |= bitIndex;
                 }
                 else if (ch == '0')
                 {
-                    i2 |= bitIndex;
+                    mask |= bitIndex;
                 }
 
                 bitIndex <<= 1;
@@ -1619,8 +1619,8 @@ namespace DeviceDatabase.BSDL
                 throw new BSDLException("';' expected.", buffer.LineNumber);
 
             bsdlData.userCodeRegisterAvailable = true;
-            bsdlData.userCodeRegisterValue = i1;
-            bsdlData.userCodeRegisterMask = i2;
+            bsdlData.userCodeRegisterValue = value;
+            bsdlData.userCodeRegisterMask = mask;
 
             #endregion
         }
