@@ -63,8 +63,8 @@ namespace DeviceDatabase
 				case 0:
 					for(int i = 0; i < Nodes.Count; i++) {
 						for(int j = 0; j < Nodes[i].Nodes.Count; j++) {
-							JTAGTreeNode node2 = (JTAGTreeNode)Nodes[i].Nodes[j];
-							deviceDatabase.RemoveDeviceData(node2.deviceData);
+							JTAGTreeNode deviceNode = (JTAGTreeNode)Nodes[i].Nodes[j];
+							deviceDatabase.RemoveDeviceData(deviceNode.deviceData);
 						}
 					}
 					deviceDatabase.RemoveRootNode(this);
