@@ -113,8 +113,7 @@ namespace DeviceDatabase
                 // and any other way of closing it returns false. The dialog is disposed on return.
                 using (JTAGDeviceDataForm deviceDataForm = new JTAGDeviceDataForm(this))
                 {
-                    DialogResult result = deviceDataForm.ShowDialog(owner);
-                    return (result == DialogResult.OK);
+                    return (deviceDataForm.ShowDialog(owner) == DialogResult.OK);
                 }
             }
             finally

@@ -1457,8 +1457,7 @@ namespace DeviceDatabase.BSDL
                 else if (ch != ',')
                     throw new BSDLException("',' or '\"' expected.", buffer.LineNumber);
 
-                JTAGInstructionData instruction = bsdlData.instructions[instructionName];
-                instruction.IsPrivate = true;
+                bsdlData.instructions[instructionName].IsPrivate = true;
             }
 
             while (buffer.Peek() == ' ')
