@@ -370,23 +370,23 @@ namespace GUI
 		{
 			string xilinxPath = null;
 
-			string tmp = @"HKEY_CLASSES_ROOT\isefile\shell\open\Command";
-			string tmp2 = Microsoft.Win32.Registry.GetValue(tmp, "", null) as string;
+			string openCommandKey = @"HKEY_CLASSES_ROOT\isefile\shell\open\Command";
+			string openCommand = Microsoft.Win32.Registry.GetValue(openCommandKey, "", null) as string;
 
-			if (tmp2 != null)
+			if (openCommand != null)
 			{
 				int lastSlash = 0;
 
-				for (int i = 1; i < tmp2.Length; i++)
+				for (int i = 1; i < openCommand.Length; i++)
 				{
-					if (tmp2[i] == '\\')
+					if (openCommand[i] == '\\')
 						lastSlash = i;
 
-					if (tmp2[i] == '"')
+					if (openCommand[i] == '"')
 						break;
 				}
 
-				xilinxPath = tmp2.Substring(1, lastSlash - 1);
+				xilinxPath = openCommand.Substring(1, lastSlash - 1);
 				UpdateMessages("Found Xilinx path in the registry: " + xilinxPath + "\r\n\r\n");
 				return xilinxPath;
 			}
