@@ -1924,7 +1924,7 @@ namespace GUI {
             theSystem.sendBit(CableInterface.Serial.line.rst, CableInterface.Serial.bit.zero);
         }
 
-        private int abc = 0;
+        private int overlayCycleStep = 0;
 
 		/// <summary>
 		/// Cycles through four display states on each click: DODI interactive overlays, USRT file
@@ -1932,18 +1932,18 @@ namespace GUI {
 		/// counter back to 0.
 		/// </summary>
 		private void button3_Click(object sender, System.EventArgs e) {
-			abc++;
-			if (abc == 1) {
+			overlayCycleStep++;
+			if (overlayCycleStep == 1) {
                 pictureTabModeDisablerDODI.BringToFront();
                 pictureTabOutputDisablerInteractive.BringToFront();
                 pictureTabInputDisablerInteractive.BringToFront();
 			}
-			if (abc==2) {
+			if (overlayCycleStep==2) {
                 pictureTabModeDisablerUSRT.BringToFront();
                 pictureTabOutputDisablerFromFile.BringToFront();
                 pictureTabInputDisablerToFile.BringToFront();
 			}
-			if (abc==3) {
+			if (overlayCycleStep==3) {
                 pictureTabModeDisablerDODI.SendToBack();
                 pictureTabOutputDisablerInteractive.SendToBack();
                 pictureTabInputDisablerInteractive.SendToBack();
@@ -1953,9 +1953,9 @@ namespace GUI {
 
 				tabMode.Enabled = false;
 			}
-			if (abc==4) {
+			if (overlayCycleStep==4) {
 				tabMode.Enabled = true;
-				abc = 0;
+				overlayCycleStep = 0;
 			}
         }
 
