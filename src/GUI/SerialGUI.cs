@@ -1967,33 +1967,33 @@ namespace GUI {
             int num = Convert.ToInt32(numericDoNum.Value);
             int gap = Convert.ToInt32(numericDoGap.Value);
             // "---" matches no case and leaves the action as none.
-            Serial.action a = Serial.action.none;
+            Serial.action dataAction = Serial.action.none;
             switch ((string) comboDOFunction.SelectedItem) {
                 case "inc":
-                    a = Serial.action.inc;
+                    dataAction = Serial.action.inc;
                     break;
                 case "dec":
-                    a = Serial.action.dec;
+                    dataAction = Serial.action.dec;
                     break;
                 case "shl":
-                    a = Serial.action.shl;
+                    dataAction = Serial.action.shl;
                     break;
                 case "shr":
-                    a = Serial.action.shr;
+                    dataAction = Serial.action.shr;
                     break;
                 case "rol":
-                    a = Serial.action.rol;
+                    dataAction = Serial.action.rol;
                     break;
                 case "ror":
-                    a = Serial.action.ror;
+                    dataAction = Serial.action.ror;
                     break;
                 case "rnd":
-                    a = Serial.action.rnd;
+                    dataAction = Serial.action.rnd;
                     break;
             }
             // DODI sends use no data bit count (0) and no parity.
             theSystem.sendDo(guiInteractiveSourceDODI, Serial.serialMode.DODI,
-                num, gap, 0, Serial.parity.None, a);
+                num, gap, 0, Serial.parity.None, dataAction);
             OutProcessState = ProcessState.Idle;
             UpdateControls();
         }
