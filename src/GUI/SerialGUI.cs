@@ -192,14 +192,14 @@ namespace GUI {
                 // compared over their own line count, so each must be no longer than
                 // newConfig.lines.
                 for (int i = 0; i < specs.domains[comboFreqMode.SelectedIndex].configs.Length; i++) {
-                    bool corr = true;
+                    bool matches = true;
                     for (int j = 0; j < specs.domains[comboFreqMode.SelectedIndex].configs[i].lines.Length; j++) {
                         if (specs.domains[comboFreqMode.SelectedIndex].configs[i].lines[j] != newConfig.lines[j]) {
-                            corr = false;
+                            matches = false;
                         }
                     }
                     
-                    if (corr) {
+                    if (matches) {
                         newConfigNum = i;
                         break;
                     }
@@ -262,14 +262,14 @@ namespace GUI {
                 // matches.
                 int newConfigNum = 0;
                 for (int i = 0; i < specs.domains[comboFreqMode.SelectedIndex].configs.Length; i++) {
-                    bool corr = true;
+                    bool matches = true;
                     for (int j = 0; j < specs.domains[comboFreqMode.SelectedIndex].configs[i].lines.Length; j++) {
                         if (specs.domains[comboFreqMode.SelectedIndex].configs[i].lines[j] != newConfig.lines[j]) {
-                            corr = false;
+                            matches = false;
                         }
                     }
 
-                    if (corr) {
+                    if (matches) {
                         newConfigNum = i;
                         break;
                     }
