@@ -182,8 +182,8 @@ namespace GUI {
                 }
                 // The output and input lines take their own edges, as in MOSI-MISO mode. With the
                 // input on the output's edge, it would read each bit one clock late.
-                newConfig.lines[1] = res.DOedge;
-                newConfig.lines[4] = res.DIedge;
+                newConfig.lines[(int)CableInterface.Serial.line.ext] = res.DOedge;
+                newConfig.lines[(int)CableInterface.Serial.line.di] = res.DIedge;
 
                 // Index 0 stays selected if no config in the domain matches every line of
                 // newConfig.
@@ -254,8 +254,8 @@ namespace GUI {
                     newConfig.lines[i] = sconfig.lines[i];
                 }
                 // The output and input lines get separate edges.
-                newConfig.lines[1] = res.DOedge;
-                newConfig.lines[4] = res.DIedge;
+                newConfig.lines[(int)CableInterface.Serial.line.ext] = res.DOedge;
+                newConfig.lines[(int)CableInterface.Serial.line.di] = res.DIedge;
 
 
                 // Same matching rule as the USRT path: first full match, or index 0 if none
