@@ -154,7 +154,7 @@ namespace GUI {
 
         /// <summary>
         /// May be raised on the cable's I/O thread, so it is handed to the form's thread; closing
-        /// the form shuts the graph and the serial system down in NewGUI_FormClosing.
+        /// the form shuts the graph and the serial system down in SerialGUI_FormClosing.
         /// </summary>
         private void errorProc(Exception ex) {
             if (InvokeRequired) {
@@ -1776,8 +1776,8 @@ namespace GUI {
             this.Name = "SerialGUI";
             this.TabText = "Serial IO";
             this.Text = "BitBang IO";
-            this.Resize += new System.EventHandler(this.NewGUI_Resize);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.NewGUI_FormClosing);
+            this.Resize += new System.EventHandler(this.SerialGUI_Resize);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.SerialGUI_FormClosing);
             this.splitContainer1.Panel1.ResumeLayout(false);
             this.splitContainer1.Panel1.PerformLayout();
             this.splitContainer1.Panel2.ResumeLayout(false);
@@ -2158,10 +2158,10 @@ namespace GUI {
             UpdateControls();
         }
 
-		private void NewGUI_Resize(object sender, System.EventArgs e) {
+		private void SerialGUI_Resize(object sender, System.EventArgs e) {
 		}
 
-		private void NewGUI_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e) {
+		private void SerialGUI_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e) {
             // The graph is shut down before the serial system.
             theGraph.shutDown();
             theSystem.shutDown();
