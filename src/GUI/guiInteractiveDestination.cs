@@ -207,10 +207,10 @@ public class guiInteractiveDestination : UserControl, Serial.Destination
 			textHex.Text = Convert.ToString(val,16);
 			textDec.Text = Convert.ToString(val,10);
 			// One character per started byte, '?' for a byte below 32.
-			string a = ((val & 0xFF) >= 32) ? ((char)(val & 0xFF)).ToString() : "?";
+			string chars = ((val & 0xFF) >= 32) ? ((char)(val & 0xFF)).ToString() : "?";
 			if (s.Length > 8)
-				a = (((val >> 8) >= 32) ? ((char)(val >> 8)).ToString() : "?") + a;
-			textASCII.Text=a;
+				chars = (((val >> 8) >= 32) ? ((char)(val >> 8)).ToString() : "?") + chars;
+			textASCII.Text=chars;
 		}
 		#endregion
 	}
