@@ -354,12 +354,12 @@ public class guiInteractiveSource : UserControl, Source
 
 		private void updateBin(int val)
 		{
-			string fourBitString = Convert.ToString(val,2);
+			string binString = Convert.ToString(val,2);
 			string newText="";
 			// Left-pads to whole nibbles. For 5 the text is "101", and 4 minus 3 mod 4 gives
 			// padding 1, so the result is "0101". A length that is already a multiple of 4 yields
 			// 4, which is reset to 0.
-			int paddingRequired = 4-fourBitString.Length%4;
+			int paddingRequired = 4-binString.Length%4;
 			if (paddingRequired == 4)
 				paddingRequired = 0;
 			
@@ -367,7 +367,7 @@ public class guiInteractiveSource : UserControl, Source
 			{
 				newText+="0";
 			}
-			newText+=fourBitString;
+			newText+=binString;
 				
 			textBin.Text=newText;
 		}
