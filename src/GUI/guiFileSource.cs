@@ -377,7 +377,7 @@ namespace GUI
             
             //Output bits
             bits = new bit[words.Count*bitSize];
-            int bitpos = 0;
+            int wordpos = 0;
             // Test bit for the top position of a word; for bitSize 4 it is 8.
             int wordfullmask = (int)Math.Pow(2, bitSize-1);
             while (words.Count>0) {
@@ -394,9 +394,9 @@ namespace GUI
                         bitval = word&1;
                         word >>= 1;
                     }
-                    bits[bitpos*bitSize + i] = (bit)bitval;
+                    bits[wordpos*bitSize + i] = (bit)bitval;
                 }
-                ++bitpos;
+                ++wordpos;
             }
         }
 
