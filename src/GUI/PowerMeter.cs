@@ -202,7 +202,6 @@ namespace GUI {
             Brush White = new SolidBrush(Color.White);
             gBuf.FillRectangle(darkGray, 0, 0, gBuf.VisibleClipBounds.Width, gBuf.VisibleClipBounds.Height);
             gBuf.FillRectangle(White, 1, 1, gBuf.VisibleClipBounds.Width-2, gBuf.VisibleClipBounds.Height-2);
-            Color black = Color.Black;
             // The gauge pivot sits at the horizontal centre, 20 px above the bottom edge. The
             // fixed radii below are pixel distances from that point.
             int cx = (int)(gBuf.VisibleClipBounds.Width / 2);

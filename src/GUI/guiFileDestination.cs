@@ -222,7 +222,6 @@ namespace GUI
 					// Raw, the item at index 0, writes the value's low byte directly, with no
 					// separator and no line counting.
 					default:
-						byte temp = (byte)rawNumericVal;
 						fs.WriteByte( (byte)rawNumericVal);
 						break;
 				}
