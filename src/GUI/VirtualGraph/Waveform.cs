@@ -168,9 +168,9 @@ namespace GUI.VirtualGraph
                 f2.linemode = lastlinemode;
                 fs.Enqueue(f2);
 
-                Fragment[] ans_ = new Fragment[fs.Count];
-                fs.CopyTo(ans_, 0);
-                return ans_;
+                Fragment[] fragments = new Fragment[fs.Count];
+                fs.CopyTo(fragments, 0);
+                return fragments;
             }
         }
     }
