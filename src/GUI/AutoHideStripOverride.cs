@@ -6,7 +6,6 @@ using WeifenLuo.WinFormsUI;
 using System.Drawing;
 using System.Windows.Forms.VisualStyles;
 using System.Windows.Forms;
-using System.Windows.Forms.VisualStyles;
 
 namespace GUI {
     /**
