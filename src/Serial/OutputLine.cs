@@ -17,9 +17,9 @@ namespace Serial
             : base(graph, startTime, whichLine)
         {
             synchronizationLinks = new Hashtable();
-            currentValue = 0;
+            currentValue = bit.zero;
             outputpattern = new outputPair[1];
-            outputpattern[0] = new outputPair(startTime, (bit)0);
+            outputpattern[0] = new outputPair(startTime, bit.zero);
         }
         internal override void runTo(long time)
         {
@@ -164,7 +164,7 @@ namespace Serial
                     newData[i] = new outputPair(times[i], bitstream[i]);
                     if (newData[i].data != currentValue) // check for changes in the data
                     {
-                        if (newData[i].data == (bit)1) // new rising edge
+                        if (newData[i].data == bit.one) // new rising edge
                         {
                             // Edge times are shifted by tProp, half a period, so the linked lines
                             // sample in the middle of the bit.

@@ -30,7 +30,7 @@ namespace Serial
             }
             // The top cell is forced to 1 so the register never starts all zero, which would make
             // the feedback produce zeros forever.
-            LFSR[LFSR.Length - 1] = (bit)1;
+            LFSR[LFSR.Length - 1] = bit.one;
             for (int i = 0; i < doNum; i++)
             {
                 bit carry;
@@ -46,7 +46,7 @@ namespace Serial
                     for (int l = 0; l < data.Length; l += spiDataBitNum)
                     {
                         int pc = 0;
-                        theQueue.put(new bit[] { 0 });
+                        theQueue.put(new bit[] { bit.zero });
                         for (int k = 0; k < spiDataBitNum; k++)
                         {
                             if ((l + k) < data.Length)
@@ -61,7 +61,7 @@ namespace Serial
                                 carry = data[data.Length - 1];
                             }
                             theQueue.put(new bit[] { carry });
-                            if (carry == (bit)1) pc++;
+                            if (carry == bit.one) pc++;
                         }
                         if (spiParity == parity.Even)
                         {
@@ -76,7 +76,7 @@ namespace Serial
                             // of ones is odd.
                             theQueue.put(new bit[] { (bit)(byte)((pc + 1) % 2) });
                         }
-                        theQueue.put(new bit[] { (bit)1 });
+                        theQueue.put(new bit[] { bit.one });
                     }
                 }
                 // The gap is put even when doGap is 0, as an empty array, and it also follows the
@@ -92,7 +92,7 @@ namespace Serial
                     // Adds 1 with data[0] as the least significant bit, rippling the carry upward.
                     // Any final carry is dropped, so all ones wrap to all zeros.
                     case action.inc:
-                        carry = (bit)1;
+                        carry = bit.one;
                         for (j = 0; j < data.Length; j++)
                         {
                             int x, y;
@@ -105,7 +105,7 @@ namespace Serial
                     // Adds all ones, which subtracts 1 in two's complement. For example, 1,0
                     // becomes 0,0 and 0,0 wraps to 1,1.
                     case action.dec:
-                        carry = 0;
+                        carry = bit.zero;
                         for (j = 0; j < data.Length; j++)
                         {
                             int x, y;
@@ -123,7 +123,7 @@ namespace Serial
                         {
                             data[j] = data[j - 1];
                         }
-                        data[0] = 0;
+                        data[0] = bit.zero;
                         break;
                     case action.shr:
                         if (data.Length == 0) continue;
@@ -131,7 +131,7 @@ namespace Serial
                         {
                             data[j] = data[j + 1];
                         }
-                        data[data.Length - 1] = 0;
+                        data[data.Length - 1] = bit.zero;
                         break;
                     case action.rol:
                         if (data.Length == 0) continue;
@@ -158,7 +158,7 @@ namespace Serial
                         int n = 0;
                         for (j = 0; j < LFSR_feedback.Length; j++)
                         {
-                            if (LFSR[LFSR_feedback[j]] == (bit)1)
+                            if (LFSR[LFSR_feedback[j]] == bit.one)
                             {
                                 n++;
                             }
