@@ -105,7 +105,7 @@ namespace Serial
             {
                 // Clearing the clock also clears the asynchronous clock, so the pair stays in
                 // step.
-                queues[3].purge();
+                queues[(int)line.asy].purge();
             }
         }
 
@@ -123,7 +123,7 @@ namespace Serial
                     queues[(int)theLine].enable();
                     if (theLine == line.clk)
                     {
-                        queues[3].enable(); // enable asynchronous clock for the litte-used pulseClk function
+                        queues[(int)line.asy].enable(); // enable asynchronous clock for the litte-used pulseClk function
                     }
                 }
                 else
@@ -131,7 +131,7 @@ namespace Serial
                     queues[(int)theLine].disable();
                     if (theLine == line.clk)
                     {
-                        queues[3].disable(); // disable asynchronous clock for the litte-used pulseClk function
+                        queues[(int)line.asy].disable(); // disable asynchronous clock for the litte-used pulseClk function
                     }
                 }
             }
@@ -167,7 +167,7 @@ namespace Serial
             // The asynchronous queue gets the data four times, for 4 × count cycles.
             for (int i = 0; i < 4; i++)
             {
-                queues[3].put(data);
+                queues[(int)line.asy].put(data);
             }
         }
 
