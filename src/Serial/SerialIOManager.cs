@@ -111,8 +111,8 @@ internal class SerialIOManager {
 				Thread.Sleep(PollingInterval);
 				continue;
 			}
-			((OverlappedIO)datapack.ow).WaitForIO();
-			((OverlappedIO)datapack.or).WaitForIO();
+			datapack.ow.WaitForIO();
+			datapack.or.WaitForIO();
 			// The input timing window starts at the slice start plus the error that output
 			// processing reported for that slice.
 			CableInterface.Serial.outputPair[][] retpairs=theCable.processInputTiming(datapack.or.getData(),datapack.qip,(datapack.startTime+datapack.error),datapack.endTime);
@@ -177,8 +177,8 @@ internal class SerialIOManager {
 			datapack.ow=theCable.write(conf.data,(uint)conf.baudRate);
 			datapack.or=theCable.read(conf.data.Length);
 			
-			((OverlappedIO)datapack.ow).StartIO();
-			((OverlappedIO)datapack.or).StartIO();
+			datapack.ow.StartIO();
+			datapack.or.StartIO();
 			
 			lock(DataQueue){
 				DataQueue.Enqueue(datapack);

@@ -170,7 +170,7 @@ internal class SoftwareSerialCable:SerialCable,CableInterface.Serial.SerialInter
 		// Ties every line except the trigger line to the trigger line, using that line's edge from
 		// the config.
 		for(int i=0;i<lines.Length; i++){
-			if(lines[i]!=(Line)clklocal){
+			if(lines[i]!=clklocal){
 				clklocal.synchronizeLine(lines[i],currentconfig.lines[i]);
 			}
 		}
