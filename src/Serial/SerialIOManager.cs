@@ -93,13 +93,11 @@ internal class SerialIOManager {
 		
 		// The consumer takes slices in FIFO order, so sample data is applied in the order the
 		// slices were written.
-		long lasttime=DateTime.Now.Ticks;
 		
 		try{
 		while(true){
 			consume=false;
 			lock(DataQueue){
-				int num=DataQueue.Count;
 				if (DataQueue.Count>0){
 						datapack=(dataPack)DataQueue.Dequeue();
 				}else{ 
@@ -185,8 +183,7 @@ internal class SerialIOManager {
 				multip=DataQueue.Count;
 			}
 			if(iter==0){
-				long tempabstime=DateTime.Now.Ticks; 
-				long actdiff=tempabstime-lasttime;
+				long actdiff=DateTime.Now.Ticks-lasttime;
 				// Throttle. Queue depth divided by latency scales the wait. For example, 10 queued
 				// slices with latency 5 give 2 × 1.00144e6 ticks; any of that not yet elapsed
 				// since the last pass is slept, after dividing the tick difference by 1e4 to get
