@@ -137,15 +137,15 @@ internal class Postprocessing : InputBitstream{
 						}
 						break;
 					case spiState.WAIT_PARITY:
-						bit actParity;
+						bit expectedParity;
 						// Even parity expects the count of ones mod 2. For example, 3 ones gives
 						// bit.one.
 						if(spiParity==parity.Even){
-							actParity=(bit) (currentParity % 2);
+							expectedParity=(bit) (currentParity % 2);
 						}else{
-							actParity=(bit) ((currentParity + 1) % 2);
+							expectedParity=(bit) ((currentParity + 1) % 2);
 						}
-						if(data[i] != actParity){
+						if(data[i] != expectedParity){
 							// An error bit is put into the data stream to mark a parity error.
 							posBits.Enqueue(bit.error);  //P_ERROR
 						}

@@ -88,7 +88,7 @@ internal class SerialIOManager {
 	
 	private void IOConsumer()
 	{
-		bool consume;
+		bool queueEmpty;
 		dataPack datapack=new dataPack();
 		
 		// The consumer takes slices in FIFO order, so sample data is applied in the order the
@@ -96,16 +96,16 @@ internal class SerialIOManager {
 		
 		try{
 		while(true){
-			consume=false;
+			queueEmpty=false;
 			lock(DataQueue){
 				if (DataQueue.Count>0){
 						datapack=(dataPack)DataQueue.Dequeue();
 				}else{ 
-					consume=true;
+					queueEmpty=true;
 				}
 				
 			}
-			if(consume){
+			if(queueEmpty){
 				Thread.Sleep(PollingInterval);
 				continue;
 			}
