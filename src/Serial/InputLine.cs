@@ -31,18 +31,18 @@ internal class InputLine:Line {
 	{
 		long[] locInputPattern=new long[0];
 		if(!locked){
-			int num=0;
+			int numSamples=0;
 			long timeLeftOld=timeLeft;
 			// timeLeft is the time until the next sample. For example, with period 10, timeLeft 3
-			// and a 25-unit step, samples fall at +3, +13, +23, num is 3, and the new timeLeft is
+			// and a 25-unit step, samples fall at +3, +13, +23, numSamples is 3, and the new timeLeft is
 			// 8.
 			if(time-currentTime>=timeLeft){
-				num=(int)(((time-currentTime)-timeLeft)/period+1);
+				numSamples=(int)(((time-currentTime)-timeLeft)/period+1);
 				timeLeft=period-(((time-currentTime)-timeLeft) % period);	
 			}else
 				timeLeft-=(time-currentTime);
-			locInputPattern=new long[num];
-			for(int i=0;i< num;i++){
+			locInputPattern=new long[numSamples];
+			for(int i=0;i< numSamples;i++){
 				locInputPattern[i]=(i*period)+currentTime+timeLeftOld;
 			}
 		}
@@ -67,14 +67,14 @@ internal class InputLine:Line {
 	internal long[] getSampleTimes(long endTime)
 	{
 		
-		int num=0;
+		int dueCount=0;
 		for(int i=0;i<inputPattern.Length;i++){
 			if(inputPattern[i] <= endTime){
-				num++;
+				dueCount++;
 			}
 		}
-		long[] retpattern=new long[num];
-		long[] remainingpattern= new long[inputPattern.Length-num];
+		long[] retpattern=new long[dueCount];
+		long[] remainingpattern= new long[inputPattern.Length-dueCount];
 		
 		int j=0;
 		int k=0;

@@ -179,14 +179,14 @@ internal class Queue : OutputBitstream {
 		}
 		
 		//shorten the result if fewer bits were fetched
-		bit[] ret2=ret;
+		bit[] fetched=ret;
 		if(i<num){
-			ret2=new bit[i];
+			fetched=new bit[i];
 			for(int j=0;j<i;j++)
-				ret2[j]=ret[j];
+				fetched[j]=ret[j];
 		}
 
-		return ret2;
+		return fetched;
 		
 	}
 	/// <summary>

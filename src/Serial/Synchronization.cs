@@ -21,15 +21,15 @@ namespace Serial
         /// </summary>
         internal void edges(triggerPair[] triggerpattern)
         {
-            int num = 0;
+            int numEdges = 0;
             foreach (triggerPair pair in triggerpattern)
             {
                 if (pair.data == theEdge)
-                    num++;
+                    numEdges++;
             }
-            if (num > 0)  // don't trigger if there were no edges
+            if (numEdges > 0)  // don't trigger if there were no edges
             {
-                long[] times = new long[num];
+                long[] times = new long[numEdges];
                 int i = 0;
                 foreach (triggerPair pair in triggerpattern)
                 {
