@@ -189,42 +189,42 @@ namespace FTDI {
                 /* Now iterate through all the unclaimed cables to see if
                  * we have a master/slave match. */
                 foreach(FT_DEVICE_LIST_INFO_NODE node in UnclaimedPnPs){
-                    String nSErIALSTRING = node.GetSerialNumberString();
+                    String nSerialString = node.GetSerialNumberString();
                     String nDescString = node.GetDescriptionString();
 
                     // Pass two starts from each A node and looks for a B node whose serial and
                     // description match once their last characters are dropped.
-                    if(nSErIALSTRING[nSErIALSTRING.Length-1]!='A'){
+                    if(nSerialString[nSerialString.Length-1]!='A'){
                         continue;
                     }
 
-                    nSErIALSTRING = nSErIALSTRING.Remove(
-                        nSErIALSTRING.Length-1,1);
+                    nSerialString = nSerialString.Remove(
+                        nSerialString.Length-1,1);
                     nDescString = nDescString.Remove(
                         nDescString.Length-1,1);
 
                     foreach(FT_DEVICE_LIST_INFO_NODE node1 in UnclaimedPnPs){
-                        String SErIALSTRING = 
+                        String SerialString = 
                             node1.GetSerialNumberString();
                         String DescString =
                              node1.GetDescriptionString();
 
-                        if(SErIALSTRING[SErIALSTRING.Length-1]!='B'){
+                        if(SerialString[SerialString.Length-1]!='B'){
                             continue;
                         }
 
-                        SErIALSTRING = SErIALSTRING.Remove(
-                            SErIALSTRING.Length-1,1);
+                        SerialString = SerialString.Remove(
+                            SerialString.Length-1,1);
                         DescString = DescString.Remove(
                             DescString.Length-1,1);
 
                         if(nDescString==DescString
-                            && nSErIALSTRING == SErIALSTRING){
+                            && nSerialString == SerialString){
 
                             // The new cable is named with the stripped description and serial, so
                             // pass one on the next scan finds it again.
                             FTDICable tempcable = new FTDICable(
-                                nDescString, nSErIALSTRING,pnpMsgHandler);
+                                nDescString, nSerialString,pnpMsgHandler);
                             tempcable.StatusChanged += new
                                 ChangedDelegate(StatusChanged);
                             NewlyClaimedCables.Add(tempcable);
