@@ -374,9 +374,9 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
     internal void setBaudRate(uint BaudRate) {
         // The DCB holds a quarter of the requested rate. SetCommState is called only when that
         // value changes, so repeated calls at the same rate cost nothing.
-        uint BaudRateTimesFour = BaudRate/4;
-        if(BaudRateTimesFour!=theFTDCB.BaudRate) {
-            theFTDCB.BaudRate=BaudRateTimesFour;
+        uint QuarterBaudRate = BaudRate/4;
+        if(QuarterBaudRate!=theFTDCB.BaudRate) {
+            theFTDCB.BaudRate=QuarterBaudRate;
             FTDI.FT_W32_SetCommState(W32Handle,theFTDCB.pFTDCB);
         }
     }
