@@ -101,18 +101,18 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
 			SerialBytes[i]=(byte)mySerial[i];
 		}
 		SerialBytes[SerialBytes.Length-1]=0; // Add termination character
-		IntPtr H;
-		H = Marshal.AllocHGlobal(SerialBytes.Length);
-		Marshal.Copy(SerialBytes,0,H,SerialBytes.Length);
+		IntPtr serialPtr;
+		serialPtr = Marshal.AllocHGlobal(SerialBytes.Length);
+		Marshal.Copy(SerialBytes,0,serialPtr,SerialBytes.Length);
 		W32Handle=FTDI.FT_W32_CreateFile(
-			H,
+			serialPtr,
 			0xC0000000, // GENERIC_READ | GENERIC_WRITE
 			0,
 			System.IntPtr.Zero,
 			3, // OPEN_EXISTING
 			(uint)(W32_FT_FileFlagsAndAttributes.FILE_FLAG_OVERLAPPED|W32_FT_FileFlagsAndAttributes.FILE_ATTRIBUTE_NORMAL|W32_FT_FileFlagsAndAttributes.FT_OPEN_BY_SERIAL_NUMBER),
 			System.IntPtr.Zero);
-		Marshal.FreeHGlobal(H);
+		Marshal.FreeHGlobal(serialPtr);
 		if(W32Handle == new IntPtr(-1)) {
 			throw new CableException("openDevice: FT_W32_CreateFile failed. Error code: "+Marshal.GetLastWin32Error());
 		}
@@ -121,14 +121,14 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
 		IntPtr pDriverHandle = Marshal.ReadIntPtr((System.IntPtr)((long)W32Handle+8));
 		if(OpenedEvent != null) OpenedEvent(pDriverHandle);
 		// Get the current DCB.
-		IntPtr H2 = Marshal.AllocHGlobal(80);
+		IntPtr dcbPtr = Marshal.AllocHGlobal(80);
 		// FTDCB wraps this buffer, which is larger than a DCB. setBaudRate later writes it back
 		// through pFTDCB.
-		if(!FTDI.FT_W32_GetCommState(W32Handle,H2)) {
+		if(!FTDI.FT_W32_GetCommState(W32Handle,dcbPtr)) {
 			FTDI.FT_W32_CloseHandle(W32Handle);
 			throw new CableException("openDevice: FT_W32_GetCommState failed. Error code: "+Marshal.GetLastWin32Error());
 		}
-		theFTDCB = new FTDCB(H2);
+		theFTDCB = new FTDCB(dcbPtr);
 		// Set the read and write timeouts
 		theCOMMTIMEOUTS = new WinAPI.COMMTIMEOUTS();
 		// Total read and write timeouts are a fixed 2000 each, with no per-byte multiplier and no
@@ -138,9 +138,9 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
 		theCOMMTIMEOUTS.ReadTotalTimeoutMultiplier = 0;
 		theCOMMTIMEOUTS.WriteTotalTimeoutMultiplier = 0;
 		theCOMMTIMEOUTS.ReadIntervalTimeout = 0;
-		IntPtr H3 = Marshal.AllocHGlobal(Marshal.SizeOf(theCOMMTIMEOUTS));
-		Marshal.StructureToPtr(theCOMMTIMEOUTS,H3,false);
-		FTDI.FT_W32_SetCommTimeouts(W32Handle, H3);
+		IntPtr timeoutsPtr = Marshal.AllocHGlobal(Marshal.SizeOf(theCOMMTIMEOUTS));
+		Marshal.StructureToPtr(theCOMMTIMEOUTS,timeoutsPtr,false);
+		FTDI.FT_W32_SetCommTimeouts(W32Handle, timeoutsPtr);
         open=true;
 	}
     public void closeDevice() {
@@ -348,27 +348,27 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
     internal void setBitMode(byte mask, byte enable) {
         WinAPI.OVERLAPPED theOverlapped = new WinAPI.OVERLAPPED();
         int sizeOfOverlapped = Marshal.SizeOf(theOverlapped);
-        IntPtr H1_OVL2 = Marshal.AllocHGlobal(sizeOfOverlapped);
-        Marshal.StructureToPtr(theOverlapped , H1_OVL2 , false);
+        IntPtr overlappedPtr = Marshal.AllocHGlobal(sizeOfOverlapped);
+        Marshal.StructureToPtr(theOverlapped , overlappedPtr , false);
         // The low byte holds the pin mask and the next byte holds the mode. Only these 2 bytes are
         // passed to the ioctl.
         uint data = (enable*256u)+mask; // enable output on select pins.
-        IntPtr H2 = Marshal.AllocHGlobal(Marshal.SizeOf(data));
-        Marshal.WriteInt32(H2, (int)data);
+        IntPtr dataPtr = Marshal.AllocHGlobal(Marshal.SizeOf(data));
+        Marshal.WriteInt32(dataPtr, (int)data);
         uint n = 0;
-        FTDI.FT_IoCtl(W32Handle,0x220178,H2,2,System.IntPtr.Zero,0,ref n , H1_OVL2);
+        FTDI.FT_IoCtl(W32Handle,0x220178,dataPtr,2,System.IntPtr.Zero,0,ref n , overlappedPtr);
     }
     internal void setLatencyTimer(byte timer) {
         // Set packet Latency timer
         WinAPI.OVERLAPPED theOverlapped = new WinAPI.OVERLAPPED();
         int sizeOfOverlapped = Marshal.SizeOf(theOverlapped);
-        IntPtr H1_OVL3 = Marshal.AllocHGlobal(sizeOfOverlapped);
-        Marshal.StructureToPtr(theOverlapped , H1_OVL3 , false);
+        IntPtr overlappedPtr = Marshal.AllocHGlobal(sizeOfOverlapped);
+        Marshal.StructureToPtr(theOverlapped , overlappedPtr , false);
         uint data = (uint)timer;
-        IntPtr H2 = Marshal.AllocHGlobal(Marshal.SizeOf(data));
-        Marshal.WriteInt32(H2, (int)data);
+        IntPtr dataPtr = Marshal.AllocHGlobal(Marshal.SizeOf(data));
+        Marshal.WriteInt32(dataPtr, (int)data);
         uint n = 0;
-        FTDI.FT_IoCtl(W32Handle,0x220170,H2,2,System.IntPtr.Zero,0,ref n , H1_OVL3);
+        FTDI.FT_IoCtl(W32Handle,0x220170,dataPtr,2,System.IntPtr.Zero,0,ref n , overlappedPtr);
     }
 
     internal void setBaudRate(uint BaudRate) {
