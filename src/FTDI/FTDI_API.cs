@@ -525,80 +525,80 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
     }
 
     internal void MPSSE_SetBitsAndDirections(int dir, int val) {
-        byte[] temp = new byte[3];
-        temp[0] = 0x80;
-        temp[1] = (byte)(val);
-        temp[2] = (byte)(dir);
-        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,temp,0);
+        byte[] command = new byte[3];
+        command[0] = 0x80;
+        command[1] = (byte)(val);
+        command[2] = (byte)(dir);
+        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,command,0);
         theWrite.StartIO();
         theWrite.WaitForIO();
     }
 
     internal void MPSSE_SetBitsAndDirectionsHigh(int dir, int val) {
-        byte[] temp = new byte[3];
-        temp[0] = 0x82;  // 0x82 Sets I/O of the Upper port.
-        temp[1] = (byte)(val);
-        temp[2] = (byte)(dir);
-        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,temp,0);
+        byte[] command = new byte[3];
+        command[0] = 0x82;  // 0x82 Sets I/O of the Upper port.
+        command[1] = (byte)(val);
+        command[2] = (byte)(dir);
+        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,command,0);
         theWrite.StartIO();
         theWrite.WaitForIO();
     }
 
     internal int MPSSE_ReadBits() {
-        byte[] temp1 = new byte[1];
-        byte[] temp2 = new byte[1];
-        temp1[0]=0x81; // 0x81 Read Data bits (lower port)
-        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,temp1,0);
+        byte[] command = new byte[1];
+        byte[] reply = new byte[1];
+        command[0]=0x81; // 0x81 Read Data bits (lower port)
+        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,command,0);
         theWrite.StartIO();
         theWrite.WaitForIO();
         // Read byte
-        FTDIOverlappedRead theread = new FTDIOverlappedRead(this , temp2.Length);
+        FTDIOverlappedRead theread = new FTDIOverlappedRead(this , reply.Length);
         theread.StartIO();
         theread.WaitForIO();
-        temp2 = theread.getData();
-        return temp2[0];
+        reply = theread.getData();
+        return reply[0];
     }
 
     internal int MPSSE_ReadBitsHigh() {
-        byte[] temp1 = new byte[1];
-        byte[] temp2 = new byte[1];
-        temp1[0]=0x83; // 0x83 Read Data bits (upper port)
-        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,temp1,0);
+        byte[] command = new byte[1];
+        byte[] reply = new byte[1];
+        command[0]=0x83; // 0x83 Read Data bits (upper port)
+        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,command,0);
         theWrite.StartIO();
         theWrite.WaitForIO();
         // Read byte
-        FTDIOverlappedRead theread = new FTDIOverlappedRead(this , temp2.Length);
+        FTDIOverlappedRead theread = new FTDIOverlappedRead(this , reply.Length);
         theread.StartIO();
         theread.WaitForIO();
-        temp2 = theread.getData();
-        return temp2[0];
+        reply = theread.getData();
+        return reply[0];
     }
     internal void MPSSE_EnableLoopback() {
-        byte[] temp = new byte[1];
-        temp[0] = 0x84;// Enable Internal Loopback
-        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,temp,0);
+        byte[] command = new byte[1];
+        command[0] = 0x84;// Enable Internal Loopback
+        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,command,0);
         theWrite.StartIO();
         theWrite.WaitForIO();
     }
     internal void MPSSE_DisableLoopback() {
-        byte[] temp = new byte[1];
-        temp[0] = 0x85; // Disable Internal Loopback
-        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,temp,0);
+        byte[] command = new byte[1];
+        command[0] = 0x85; // Disable Internal Loopback
+        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,command,0);
         theWrite.StartIO();
         theWrite.WaitForIO();
     }
     internal void MPSSE_SetTCKFreq(int freq) {
-        byte[] temp = new byte[3];
+        byte[] command = new byte[3];
         if(freq < 92 || freq > 6000000) {
             throw new CableException("MPSSE_SetTCKFreq: Invalid TCK Frequency (must be between 92 and 6000000)");
         }
         // Worked number: 1000000 gives a divisor of 6000000/1000000-1 = 5. The range 92..6000000
         // keeps the divisor within 16 bits, 0..65216.
-        uint dTemp = (uint)(6000000/freq - 1);
-        temp[2] = (byte)(dTemp/0x100);
-        temp[1] = (byte)(dTemp%0x100);
-        temp[0] = 0x86; // Enable TCK Freq
-        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,temp,0);
+        uint divisor = (uint)(6000000/freq - 1);
+        command[2] = (byte)(divisor/0x100);
+        command[1] = (byte)(divisor%0x100);
+        command[0] = 0x86; // Enable TCK Freq
+        FTDIOverlappedWrite theWrite = new FTDIOverlappedWrite(this,command,0);
         theWrite.StartIO();
         theWrite.WaitForIO();
     }
