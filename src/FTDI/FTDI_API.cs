@@ -279,34 +279,34 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
 		processedOutputData newOutputData = new processedOutputData(new byte[ByteCount],BaudRate,0);
 		// Output starts from the last byte sent in the previous call, so pins that no pattern
 		// touches keep their state across calls.
-		byte b=lastByteOut;
+		byte initialByte=lastByteOut;
 		changetimes[changetimes.Length-1]=endTime;
 		// apply the initial values
 		for(i=0;changetimes[i]==startTime;i++) {
 			// clear bits set/cleared at this time.
-			b &= (byte)(~System.Math.Abs(changevalues[i]));
+			initialByte &= (byte)(~System.Math.Abs(changevalues[i]));
 			if(changevalues[i]>0)
-				b |= (byte)changevalues[i];
+				initialByte |= (byte)changevalues[i];
 		}
 		int startbyte=0;
 		// Worked number: with TimePerByte 25000 and the first change at startTime+60000, bytes
 		// 0..2 are given the initial value.
 		int endbyte=(int)System.Math.Floor((double)((changetimes[0]-startTime)/TimePerByte));
 		for(j=startbyte;j<=endbyte && j<ByteCount;j++) {
-			newOutputData.data[j]=b;
+			newOutputData.data[j]=initialByte;
 		}
-		byte c = b;
+		byte outByte = initialByte;
 		for(int changeIndex=0;changeIndex<totallen;changeIndex++) {
 			// Each change holds its value from the byte after the previous segment up to the byte
 			// containing the next change time, or endTime for the last one.
 			startbyte=endbyte+1;
 			endbyte=(int)System.Math.Floor((double)((changetimes[changeIndex+1]-startTime)/TimePerByte));
-			c&=(byte)(~System.Math.Abs(changevalues[changeIndex]));
+			outByte&=(byte)(~System.Math.Abs(changevalues[changeIndex]));
 			if(changevalues[changeIndex]>0)
-				c |= (byte)changevalues[changeIndex];
+				outByte |= (byte)changevalues[changeIndex];
 
 			for(j=startbyte;j<=endbyte && j<ByteCount;j++) {
-				newOutputData.data[j]=c;
+				newOutputData.data[j]=outByte;
 			}
 		}
 		// This byte is remembered as the starting state for the next call.
