@@ -2375,7 +2375,7 @@ namespace FTDI
 			// in the path. The bits are packed least-significant bit first, eight to a byte.
 			int length = (statePath.Length - 1 + 7) / 8; // Total bit / 8
 			data = new byte[length];
-			int temp = 1;
+			int bitMask = 1;
 			int buffer = 0;
 			int element = 0;
 			int bitCount = 0;
@@ -2391,14 +2391,14 @@ namespace FTDI
 				{
 					throw new JTAGException("Invalid state transition.");
 				}
-				buffer |= temp * element;
-				temp <<= 1;
+				buffer |= bitMask * element;
+				bitMask <<= 1;
 
 				if (bitCount == 8)
 				{
 					data[index++] = (byte)buffer;
 					bitCount = 0;
-					temp = 1;
+					bitMask = 1;
 					buffer = 0;
 				}
 			}
@@ -2526,7 +2526,7 @@ namespace FTDI
 			byte[] TrailerTdo, byte[] TrailerMask, int DataLength, byte[] Data)
 		{
 			int index = 0;
-			byte temp = 1;
+			byte bitMask = 1;
 			int count = 0;
 			byte[] dataArray = null;
 			byte[] maskArray = null;
@@ -2564,19 +2564,19 @@ namespace FTDI
 								if (maskArray == null || (maskArray[i] & j) != 0)
 								{
 									// Verify against Mask if the mask bit is 1, skip verification if the mask is 0.
-									if ((Data[index] & temp) / temp != (dataArray[i] & j) / j)
+									if ((Data[index] & bitMask) / bitMask != (dataArray[i] & j) / j)
 									{
 										// Verify against the predefined data.
 										// Set pass to false if data mismatches.
 										pass = false;
 									}
 								}
-							// temp is a byte, and the wrap from 0x80 to 0 moves reading on to the
+							// bitMask is a byte, and the wrap from 0x80 to 0 moves reading on to the
 							// next byte of Data.
-							temp *= 2;
-							if (temp == 0)
+							bitMask *= 2;
+							if (bitMask == 0)
 							{
-								temp = 1;
+								bitMask = 1;
 								++index;
 							}
 							bitCount++;
@@ -2596,10 +2596,10 @@ namespace FTDI
 					// A section without an array still takes its count bits of Data.
 					for (int k = 0; k < count; ++k)
 					{
-						temp *= 2;
-						if (temp == 0)
+						bitMask *= 2;
+						if (bitMask == 0)
 						{
-							temp = 1;
+							bitMask = 1;
 							++index;
 						}
 					}
@@ -2626,7 +2626,7 @@ namespace FTDI
 			int TrailerLength, ref byte[] TrailerTdo, byte[] TrailerMask, int DataLength, byte[] Data)
 		{
 			int index = 0;
-			byte temp = 1;
+			byte bitMask = 1;
 			byte[] dataArray;
 			byte[] maskArray;
 			int count;
@@ -2665,13 +2665,13 @@ namespace FTDI
 							{
 								// Each masked bit is added at its own bit position. The positions
 								// never overlap, so the addition acts the same as OR.
-								dataArray[i] += (byte)(j * ((Data[index] & temp) / temp));
+								dataArray[i] += (byte)(j * ((Data[index] & bitMask) / bitMask));
 							}
-							temp *= 2;
+							bitMask *= 2;
 
-							if (temp == 0)
+							if (bitMask == 0)
 							{
-								temp = 1;
+								bitMask = 1;
 								++index;
 							}
 							bitCount++;
@@ -2692,10 +2692,10 @@ namespace FTDI
 					// A section without an array still takes its count bits of Data.
 					for (int k = 0; k < count; ++k)
 					{
-						temp *= 2;
-						if (temp == 0)
+						bitMask *= 2;
+						if (bitMask == 0)
 						{
-							temp = 1;
+							bitMask = 1;
 							++index;
 						}
 					}
