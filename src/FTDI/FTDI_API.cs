@@ -364,7 +364,7 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
         int sizeOfOverlapped = Marshal.SizeOf(theOverlapped);
         IntPtr overlappedPtr = Marshal.AllocHGlobal(sizeOfOverlapped);
         Marshal.StructureToPtr(theOverlapped , overlappedPtr , false);
-        uint data = (uint)timer;
+        uint data = timer;
         IntPtr dataPtr = Marshal.AllocHGlobal(Marshal.SizeOf(data));
         Marshal.WriteInt32(dataPtr, (int)data);
         uint n = 0;

@@ -1866,7 +1866,7 @@ namespace FTDI
 				tckBuffer[i][0] = 0x00;
 			}
 			int tckIndex = 0;
-			byte tckBitMask = (byte)0x01;
+			byte tckBitMask = 0x01;
 			for (int i = offset; i < statePath.Length; ++i)
 			{
 				currentState = this.currentState;
@@ -1903,10 +1903,10 @@ namespace FTDI
 				tckBitCount[tckIndex]++;
 				// A buffer is closed once six bits have been written to it, when the mask reaches
 				// 0x40.
-				if (tckBitMask == (byte)0x40)
+				if (tckBitMask == 0x40)
 				{
 					tckIndex++;
-					tckBitMask = (byte)0x01;
+					tckBitMask = 0x01;
 				}
 			}
 
