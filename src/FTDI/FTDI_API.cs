@@ -347,8 +347,7 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
 
     internal void setBitMode(byte mask, byte enable) {
         WinAPI.OVERLAPPED theOverlapped = new WinAPI.OVERLAPPED();
-        int sizeOfOverlapped = Marshal.SizeOf(theOverlapped);
-        IntPtr overlappedPtr = Marshal.AllocHGlobal(sizeOfOverlapped);
+        IntPtr overlappedPtr = Marshal.AllocHGlobal(Marshal.SizeOf(theOverlapped));
         Marshal.StructureToPtr(theOverlapped , overlappedPtr , false);
         // The low byte holds the pin mask and the next byte holds the mode. Only these 2 bytes are
         // passed to the ioctl.
@@ -361,8 +360,7 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
     internal void setLatencyTimer(byte timer) {
         // Set packet Latency timer
         WinAPI.OVERLAPPED theOverlapped = new WinAPI.OVERLAPPED();
-        int sizeOfOverlapped = Marshal.SizeOf(theOverlapped);
-        IntPtr overlappedPtr = Marshal.AllocHGlobal(sizeOfOverlapped);
+        IntPtr overlappedPtr = Marshal.AllocHGlobal(Marshal.SizeOf(theOverlapped));
         Marshal.StructureToPtr(theOverlapped , overlappedPtr , false);
         uint data = timer;
         IntPtr dataPtr = Marshal.AllocHGlobal(Marshal.SizeOf(data));

@@ -2088,10 +2088,9 @@ namespace FTDI
 			}
 
 			// Dummy TDO buffer.
-			int bufferLength = MAX_TAP_CLK_COUNT;
 			// 32767 bytes is more than the largest chunk needs, which is (32767 + 7) / 8 bytes of
 			// TDO.
-			byte[] dummyBuffer = new byte[bufferLength];
+			byte[] dummyBuffer = new byte[MAX_TAP_CLK_COUNT];
 
 			for (int i = 0; i < divCount; i++)
 			{
