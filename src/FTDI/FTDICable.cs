@@ -81,7 +81,7 @@ namespace FTDI
             if (status[(int)Mode.SPI] != CableModeStatus.Available)
                 throw new ApplicationException("Device unavailable!");
             serialDevice.openDevice();
-            serialDevice.setBitMode(0x0d, 0x04); // CLK, RST, DO out; DI in; synchronous bit-bang
+            serialDevice.setBitMode(0x0d, (byte)FT_BitMode.SyncBitBang); // CLK, RST, DO out; DI in; synchronous bit-bang
             status[(int)Mode.SPI] = CableModeStatus.Running;
             if (StatusChanged != null) StatusChanged();
             return serialDevice;

@@ -170,7 +170,7 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
     public void close() {
         // The bit mode is changed before the handle is closed, because setBitMode needs the handle
         // to be open.
-        setBitMode(0x0d,0x00);
+        setBitMode(0x0d,(byte)FT_BitMode.Reset);
         closeDevice();
     }
     public LineMask getLineMask() {

@@ -2181,7 +2181,7 @@ namespace FTDI
 			// The FTDI device is opened and set to MPSSE mode before any TCK setting or TMS write
 			// in Open.
 			theDevice.openDevice();
-			theDevice.setBitMode(0x0B, 0x02); // 11(TCK, TDI, TMS, Set low) 2(MPSSE bit mode)
+			theDevice.setBitMode(0x0B, (byte)FT_BitMode.MPSSE); // 11(TCK, TDI, TMS, Set low) 2(MPSSE bit mode)
 			theDevice.setLatencyTimer(0x02); // 2ms latency timer
 			theDevice.setBaudRate(6000000); // 6MHz
 			theDevice.MPSSE_SetBitsAndDirections(0x0B, 0x08); // 11(TCK, TDI, TMS, Set low) 8(TDO input, others output)
