@@ -47,14 +47,14 @@ namespace FTDI {
         /// unchanged.
         /// </summary>
         public Cable[] GetConnectedCables(){
-            FTDICable[] tmp;
+            FTDICable[] cables;
 
             lock(CablesConnected.SyncRoot){
-                tmp = new FTDICable[CablesConnected.Count];
-                CablesConnected.CopyTo(tmp);
+                cables = new FTDICable[CablesConnected.Count];
+                CablesConnected.CopyTo(cables);
             }
 
-            return tmp;
+            return cables;
         }
 
         /// <summary>
@@ -108,10 +108,10 @@ namespace FTDI {
                     FTDI.FT_GetDeviceInfoList(p,ref NumDevs);
                     for(int i = 0; i<NumDevs; i++)
                     {
-                        IntPtr temp = 
+                        IntPtr nodePtr = 
                             new IntPtr((long)p + (i*(long)size));
                         Marshal.PtrToStructure(
-                            temp, FT_Device_Info_List[i]);
+                            nodePtr, FT_Device_Info_List[i]);
                         if(FT_Device_Info_List[i].GetDescriptionString()
                             ==null){
                             wellFormedList = false;
@@ -223,11 +223,11 @@ namespace FTDI {
 
                             // The new cable is named with the stripped description and serial, so
                             // pass one on the next scan finds it again.
-                            FTDICable tempcable = new FTDICable(
+                            FTDICable newCable = new FTDICable(
                                 nDescString, nSerialString,pnpMsgHandler);
-                            tempcable.StatusChanged += new
+                            newCable.StatusChanged += new
                                 ChangedDelegate(StatusChanged);
-                            NewlyClaimedCables.Add(tempcable);
+                            NewlyClaimedCables.Add(newCable);
                         }
                     }
 
