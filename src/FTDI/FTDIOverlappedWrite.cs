@@ -64,12 +64,12 @@ namespace FTDI {
             if(this.p_Complete){
                 return;
             }
-            uint err = p_theDevice.getOverlappedResult(p_OverlappedPtr,
+            uint result = p_theDevice.getOverlappedResult(p_OverlappedPtr,
                 ref p_BytesTransferred);
 
-            // Here a result of zero means failure, so err is nonzero on success and zero in the
+            // Here a result of zero means failure, so result is nonzero on success and zero in the
             // error text.
-            if(err != 0){
+            if(result != 0){
                 p_Complete = true;
                 IOEnd = DateTime.Now.Ticks;
             }
@@ -78,7 +78,7 @@ namespace FTDI {
                 cleanup();
                 throw new CableException(
                     "WaitForIO: FT_W32_GetOverlappedResult failed. "
-                    + "Error code: "+ err.ToString());
+                    + "Error code: "+ result.ToString());
             }
             cleanup();
         }
