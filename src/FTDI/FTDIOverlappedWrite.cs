@@ -38,11 +38,11 @@ namespace FTDI {
 
                 uint err = p_theDevice.getLastError();
 
-                /* 997 is what should pop up if the write actually is
+                /* ERROR_IO_PENDING is what should pop up if the write actually is
                  * overlapping such that we should wait til later on to make
                  * sure the write occurs. */
 
-                if(err == 997){
+                if(err == Utils.AsynchronousIO.Win32API.ERROR_IO_PENDING){
                     return;
                 }
                 cleanup();

@@ -106,10 +106,10 @@ internal class FTDIDevice : BitBangDevice, SerialInterface {
 		Marshal.Copy(SerialBytes,0,serialPtr,SerialBytes.Length);
 		W32Handle=FTDI.FT_W32_CreateFile(
 			serialPtr,
-			0xC0000000, // GENERIC_READ | GENERIC_WRITE
+			Utils.AsynchronousIO.Win32API.GENERIC_READ | Utils.AsynchronousIO.Win32API.GENERIC_WRITE,
 			0,
 			System.IntPtr.Zero,
-			3, // OPEN_EXISTING
+			Utils.AsynchronousIO.Win32API.OPEN_EXISTING,
 			(uint)(W32_FT_FileFlagsAndAttributes.FILE_FLAG_OVERLAPPED|W32_FT_FileFlagsAndAttributes.FILE_ATTRIBUTE_NORMAL|W32_FT_FileFlagsAndAttributes.FT_OPEN_BY_SERIAL_NUMBER),
 			System.IntPtr.Zero);
 		Marshal.FreeHGlobal(serialPtr);
@@ -631,8 +631,8 @@ internal class FTDIOverlappedRead : OverlappedRead {
         Marshal.StructureToPtr(p_theOverlapped ,p_OverlappedPtr,true);
         if(p_theDevice.doRead(p_bufPtr,p_BytesToTransfer,ref p_BytesTransferred,p_OverlappedPtr)==0) {
             uint status = p_theDevice.getLastError();
-            // Code 997 means the read is still pending, and WaitForIO finishes it.
-            if(status == 997) {
+            // ERROR_IO_PENDING means the read is still pending, and WaitForIO finishes it.
+            if(status == Utils.AsynchronousIO.Win32API.ERROR_IO_PENDING) {
                 return;
             } else {
                 cleanup();
